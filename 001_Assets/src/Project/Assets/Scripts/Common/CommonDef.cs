@@ -1,0 +1,6 @@
+namespace ZENLANIX {
+public class CommonDef {
+  const int InvalidEntity = -1;
+}
+
+}

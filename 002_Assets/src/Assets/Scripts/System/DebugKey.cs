@@ -1,0 +1,8 @@
+using UnityEngine;
+
+using ZENLANIX.UI;
+
+public class DebugKey : MonoBehaviour
+{
+    bool bShowUI = true;
+}

@@ -1,0 +1,7 @@
+public class DeckVO
+{
+    public DeckVO ()
+    {
+
+    }
+}

@@ -1,0 +1,4 @@
+public class CardDetailVO
+{
+    public DeckItemVO detail;
+}

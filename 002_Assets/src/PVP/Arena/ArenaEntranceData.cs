@@ -1,0 +1,16 @@
+using ZENLANIX.Net;
+using FC.Action;
+using Newtonsoft.Json.Linq;
+using FC.DS;
+using ZENLANIX;
+using ZENLANIX.State;
+
+
+public class ArenaEntranceData
+{
+	public string arenaName;
+	public string downCount;
+	public string playerCount;
+	public int    smallArenaID;
+	public bool   showMask;
+}

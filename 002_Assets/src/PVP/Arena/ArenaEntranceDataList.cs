@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using ZENLANIX.Net;
+using FC.Action;
+using Newtonsoft.Json.Linq;
+using FC.DS;
+using ZENLANIX;
+using ZENLANIX.State;
+
+
+public class ArenaEntranceDataList
+{
+    public List<ArenaEntranceData> list = new List<ArenaEntranceData>();
+}

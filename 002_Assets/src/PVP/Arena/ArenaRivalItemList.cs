@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using ZENLANIX.Net;
+using FC.Action;
+using Newtonsoft.Json.Linq;
+using FC.DS;
+using ZENLANIX;
+using ZENLANIX.State;
+
+public class ArenaRivalItemList
+{
+    public List<ArenaRivalItemVO> list = new List<ArenaRivalItemVO>();
+}

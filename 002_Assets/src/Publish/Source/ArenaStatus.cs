@@ -1,0 +1,8 @@
+public enum ArenaStatusT
+{
+    INVAILD,
+    OPENNING,
+    EXPERIED,
+    PREOPEN,
+    MAX
+}

@@ -1,0 +1,6 @@
+public enum ListOption
+{
+    ADD,
+    DELETE,
+    CLEAR
+}

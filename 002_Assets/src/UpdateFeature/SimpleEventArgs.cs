@@ -1,0 +1,12 @@
+using System;
+using FC.Event;
+
+public class SimpleEventArgs : EventArgs
+{
+    public object data;
+
+    public SimpleEventArgs( object obj = null )
+    {
+        data = obj;
+    }
+}// SimpleEventArgs
