@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using FC.Data;
 using ZENLANIX.Net;
 using ZENLANIX.UI;
 using FC.DS;

@@ -1,4 +1,3 @@
-using FC.Data;
 using ZENLANIX.Net;
 using ZENLANIX.UI;
 using ZENLANIX.State;

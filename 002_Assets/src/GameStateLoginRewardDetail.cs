@@ -1,4 +1,3 @@
-using FC.Data;
 using ZENLANIX.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

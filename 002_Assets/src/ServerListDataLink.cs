@@ -1,5 +1,4 @@
 using FC.DS;
-using FC.Data;
 using ZENLANIX.UI;
 using ZENLANIX.State;
 

@@ -1,15 +1,11 @@
 using UnityEngine;
 using System;
 using ZENLANIX;
-using SimpleJSON;
 using Newtonsoft.Json.Linq;
 using System.Collections;
 using FC.DS;
 using ZENLANIX.Scene;
-using FC.Port;
-using FC.Serialization;
 using System.Collections.Generic;
-using Holoville.HOTween;
 using ZENLANIX.UI;
 
 public class BattleController_circle : ZENLANIX.UI.UIDataLink

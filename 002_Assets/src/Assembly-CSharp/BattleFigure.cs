@@ -1,8 +1,5 @@
 using UnityEngine;
 using ZENLANIX;
-using SimpleJSON;
-using LCD.Resource;
-using FC.FS;
 using Newtonsoft.Json.Linq;
 
 public class BattleFigure : DataLinkFigureBase

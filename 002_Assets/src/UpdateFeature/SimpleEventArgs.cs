@@ -1,5 +1,4 @@
 using System;
-using FC.Event;
 
 public class SimpleEventArgs : EventArgs
 {

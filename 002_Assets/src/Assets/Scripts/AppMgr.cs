@@ -1,8 +1,6 @@
 using ZENLANIX;
-using FC.Achievement;
 using FC.DS;
 using ZENLANIX.Net;
-using FC.Quest;
 using ValnoVia.ADS;
 using ValnoVia.Adx;
 using ValnoVia.Core;

@@ -1,5 +1,4 @@
 using ZENLANIX;
-using FC.DB;
 using FC.DS;
 using ZENLANIX.Net;
 using Newtonsoft.Json.Linq;

@@ -2,8 +2,6 @@ using System;
 using System.Text;
 using ZENLANIX.UI;
 using ZENLANIX;
-using FC.Collection;
-using FC.Action;
 
 public class DownCounting : UnityEngine.MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System.Text;
 using ZENLANIX.UI;
 using FC.DS;
 using ZENLANIX;
-using FC.Action;
 
 public class ArenaRankingItemDataLink : UIDataLink
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ZENLANIX.Net;
-using FC.Action;
 using Newtonsoft.Json.Linq;
 using FC.DS;
 using ZENLANIX;

@@ -3,7 +3,6 @@ using System.Text;
 using ZENLANIX.UI;
 using FC.DS;
 using ZENLANIX;
-using FC.Action;
 
 public class ArenaRewardItemDataLink : UIDataLink
 {

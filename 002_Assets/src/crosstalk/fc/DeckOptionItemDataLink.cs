@@ -2,7 +2,6 @@ using System.Text;
 using ZENLANIX;
 using FC.DS;
 using ZENLANIX.UI;
-using CMD;
 using UnityEngine;
 
 public class DeckOptionItemDataLink : UIDataLink {

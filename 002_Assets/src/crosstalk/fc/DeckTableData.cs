@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CMD;
 using ZENLANIX;
 using FC.DS;
 using UnityEngine;

@@ -4,7 +4,6 @@ using ZENLANIX;
 using FC.DS;
 using UnityEngine;
 using ZENLANIX.UI;
-using FC.Audio;
 
 public class DeckTableDataLink : UIDataListLink {
 	private UINode node_;

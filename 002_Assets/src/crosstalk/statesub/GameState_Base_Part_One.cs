@@ -1,4 +1,3 @@
-using CMD;
 using ZENLANIX.Net;
 using ZENLANIX.State;
 using ZENLANIX.UI;

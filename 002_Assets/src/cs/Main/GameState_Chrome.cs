@@ -4,11 +4,9 @@ using ZENLANIX;
 using ZENLANIX.State;
 using ZENLANIX.UI;
 using ZENLANIX.Net;
-using FC.Achievement;
 using FC.DS;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
-using DataCache;
 
 class GameStateChrome : GameState {
 	public const string StateName = "chrome";

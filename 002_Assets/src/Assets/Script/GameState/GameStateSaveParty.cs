@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using FC.NAUI;
 using ZENLANIX.State;
 using FC.DS;
 using ZENLANIX.UI;

@@ -1,10 +1,8 @@
 using UnityEngine;
-using FC.NAUI;
 using ZENLANIX.State;
 using ZENLANIX.UI;
 using FC.DS;
 using ZENLANIX.Net;
-using FC.Event;
 
 public class GameStateTeamBonus : GameState
 {

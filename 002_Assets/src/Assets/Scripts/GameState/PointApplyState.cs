@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Newtonsoft.Json.Linq;
 using ZENLANIX;
-using FC.Data;
 using ZENLANIX.Net;
 using ZENLANIX.State;
 using FC.DS;

@@ -1,4 +1,3 @@
-using FC.Data;
 using FC.DS;
 using ZENLANIX.UI;
 using Newtonsoft.Json.Linq;

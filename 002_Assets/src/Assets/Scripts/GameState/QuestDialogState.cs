@@ -2,13 +2,10 @@ using UnityEngine;
 using Newtonsoft.Json.Linq;
 using FC.DS;
 using ZENLANIX;
-using FC.Data;
-using FC.EventSystem;
 using ZENLANIX.State;
 
 using System.Collections;
 
-using Users;
 using System.Collections.Generic;
 using ZENLANIX.UI;
 

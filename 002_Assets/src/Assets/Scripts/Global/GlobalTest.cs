@@ -1,4 +1,3 @@
-using ValnoVia.Test;
 using RENNOTO;
 using UnityEngine;
 

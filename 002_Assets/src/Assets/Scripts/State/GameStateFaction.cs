@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using ZENLANIX.Net;
-using FC.Action;
 using ZENLANIX;
 using ZENLANIX.UI;
 using ZENLANIX.State;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 using ZENLANIX.Net;
-using FC.Action;
 using ZENLANIX;
 using ZENLANIX.UI;
 using ZENLANIX.State;

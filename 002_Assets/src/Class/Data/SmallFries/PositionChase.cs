@@ -1,4 +1,3 @@
-using FC.Details;
 using UnityEngine;
 
 /**

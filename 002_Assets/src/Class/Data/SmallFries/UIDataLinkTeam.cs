@@ -1,6 +1,5 @@
 using UnityEngine;
 using FC.DS;
-using FC.Details;
 using Newtonsoft.Json.Linq;
 using ZENLANIX.UI;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FC.NAUI;
 using ZENLANIX.State;
 using FC.DS;
 using ZENLANIX.UI;

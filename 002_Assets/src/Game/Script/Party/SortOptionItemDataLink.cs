@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FC.DS;
-using FC.NAUI;
 using ZENLANIX.UI;
 using Object = UnityEngine.Object;
 

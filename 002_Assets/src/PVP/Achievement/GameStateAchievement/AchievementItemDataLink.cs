@@ -4,8 +4,6 @@ using ZENLANIX.UI;
 using FC.DS;
 using ZENLANIX.Net;
 using ZENLANIX.State;
-using FC.Event;
-using FC.Action;
 using ZENLANIX;
 
 public class AchievementItemDataLink : UIDataLink

@@ -1,8 +1,6 @@
 using ZENLANIX.UI;
 using FC.DS;
 using ZENLANIX.State;
-using FC.Event;
-using FC.Action;
 using ZENLANIX;
 
 public class AchievementListLink : UIGeneralListLink

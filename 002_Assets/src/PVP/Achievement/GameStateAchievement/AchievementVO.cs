@@ -1,5 +1,4 @@
 using ZENLANIX.Net;
-using FC.Action;
 using Newtonsoft.Json.Linq;
 using FC.DS;
 using ZENLANIX;

@@ -1,12 +1,8 @@
 using System;
 using ZENLANIX.Net;
-using FC.Action;
 using ZENLANIX.UI;
-using FC.Anim;
-using FC.Resource;
 using ZENLANIX.State;
 using FC.DS;
-using FC.Event;
 
 using Newtonsoft.Json.Linq;
 

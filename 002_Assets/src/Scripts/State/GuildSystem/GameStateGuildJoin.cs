@@ -1,7 +1,6 @@
 using UnityEngine;
 using ZENLANIX.DS;
 using ZENLANIX.Net;
-using com.facebook.csharpsdk;
 using ZENLANIX.UI;
 using ZENLANIX.State;
 using Newtonsoft.Json;

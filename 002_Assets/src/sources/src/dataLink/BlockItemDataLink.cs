@@ -3,10 +3,6 @@ using UnityEngine;
 using ZENLANIX;
 using ZENLANIX.UI;
 using ZENLANIX.State;
-using FC.Action;
-using FC.Client;
-using KMiscTools;
-using KSerialization;
 
 public class BlockItemDataLink : UIDataLink
 {

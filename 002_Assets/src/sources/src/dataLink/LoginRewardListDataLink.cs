@@ -1,12 +1,8 @@
 using UnityEngine;
 using ZENLANIX.UI;
 using ZENLANIX.State;
-using FC.Action;
-using FC.Client;
 using ZENLANIX;
 using FC.DS;
-using KMiscTools;
-using KSerialization;
 public class LoginRewardListDataLink : ZENLANIX.UI.UIDataListLink
 {
     private bool isDay_;

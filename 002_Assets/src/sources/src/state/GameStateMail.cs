@@ -3,8 +3,6 @@ using UnityEngine;
 using ZENLANIX;
 using ZENLANIX.UI;
 using ZENLANIX.State;
-using FC.Action;
-using FC.Client;
 using ZENLANIX.Net;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;

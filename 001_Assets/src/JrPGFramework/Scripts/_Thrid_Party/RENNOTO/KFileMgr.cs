@@ -9,7 +9,6 @@ using Ionic.Zlib;
 using System.IO;
 using RENNOTO;
 using UnityEngine;
-using SK;
 
 namespace RENNOTO
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using com.ootii.Helpers;
-using SK;
 using System.IO;
 using ValnoVia.Util;
 using UnityEngine;

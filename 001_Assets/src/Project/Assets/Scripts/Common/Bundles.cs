@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using ValnoVia.Util;
 using RENNOTO;
-using RENNOTO.Download;
-using BestHTTP;
 using UnityEngine;
 using KCache = System.Collections.Generic.Dictionary<string, string>;
 

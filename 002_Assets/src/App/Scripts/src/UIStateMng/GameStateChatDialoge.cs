@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ValnoVia.NewInput;
 using Newtonsoft.Json.Linq;
 using ZENLANIX;
-using FC.DB;
 using FC.DS;
 using ZENLANIX.UI;
 using ZENLANIX.Net;

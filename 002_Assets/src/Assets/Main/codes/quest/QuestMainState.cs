@@ -7,7 +7,6 @@ using ZENLANIX.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ZENLANIX.UI;
-using FC.Action;
 using ZENLANIX.State;
 
 using DataDictionary = System.Collections.Generic.Dictionary<string, object>;

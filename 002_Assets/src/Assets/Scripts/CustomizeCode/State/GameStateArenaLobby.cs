@@ -3,8 +3,6 @@ using UnityEngine;
 using Newtonsoft.Json.Linq;
 using ZENLANIX.UI;
 using Debug = FC.Debug;
-using FC.Handlers;
-using Utility;
 using ZENLANIX;
 using FC.DS;
 using ZENLANIX.Net;

@@ -5,8 +5,6 @@ using FC.DS;
 using ZENLANIX.Net;
 using ZENLANIX.State;
 using Newtonsoft.Json.Linq;
-using FC.Handlers;
-using Utility;
 
 class GameStatePVPRankingDialog : GameState
 {

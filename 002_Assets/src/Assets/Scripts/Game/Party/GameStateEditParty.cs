@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using FC.Data;
 using ZENLANIX.State;
 using ZENLANIX.UI;
 using UnityEngine;

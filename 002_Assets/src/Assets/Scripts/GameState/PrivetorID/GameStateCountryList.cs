@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using ZENLANIX.UI;
-using FC.Action;
 using ZENLANIX.State;
 using ZENLANIX.Net;
 using ZENLANIX;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
 using ZENLANIX;
-using FC.Action;
 using ZENLANIX.Net;
 using ZENLANIX.UI;
 using ZENLANIX.State;
-using KidExt;
 
 public class GameStateGameCenterDialog : GameState
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ZENLANIX.UI;
-using FC.Action;
 using ZENLANIX.State;
 using ZENLANIX.Net;
 using ZENLANIX;

@@ -4,7 +4,6 @@ using ZENLANIX.Net;
 using JsonFx.Json;
 using ZENLANIX;
 using ZENLANIX.UI;
-using Holoville.HOTween;
 using Newtonsoft.Json.Linq;
 
 public class FTEConfig

@@ -1,6 +1,5 @@
 using System;
 using ZENLANIX;
-using FC.Common;
 using ZENLANIX.UI;
 using Newtonsoft.Json.Linq;
 

@@ -1,7 +1,6 @@
 using System;
 using ZENLANIX;
 using ZENLANIX.UI;
-using FC.Common;
 
 /// <summary>
 /// menu state menu item datalink.

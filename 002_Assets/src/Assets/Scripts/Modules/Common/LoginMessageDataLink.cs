@@ -5,7 +5,6 @@ using ZENLANIX;
 using UnityEngine;
 using ZENLANIX.UI;
 using FC.DS;
-using FC.Common;
 using ZENLANIX.Net;
 using Newtonsoft.Json.Linq;
 

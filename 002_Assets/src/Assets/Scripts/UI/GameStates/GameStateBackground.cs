@@ -1,4 +1,3 @@
-using FC.Action;
 using ZENLANIX.State;
 using ZENLANIX.UI;
 

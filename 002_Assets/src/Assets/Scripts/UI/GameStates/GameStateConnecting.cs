@@ -1,5 +1,4 @@
 using UnityEngine;
-using FC.Action;
 using ZENLANIX.State;
 using ZENLANIX.UI;
 

@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 using ZENLANIX.UI;
-using FC.Action;
 using ZENLANIX.State;
 
 public class GameStateLevelup : ZENLANIX.State.GameState {

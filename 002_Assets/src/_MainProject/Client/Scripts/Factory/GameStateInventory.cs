@@ -6,9 +6,7 @@ using FC.DS;
 using ZENLANIX.Net;
 using ZENLANIX.State;
 using ZENLANIX.UI;
-using FC.GUI;
 using Newtonsoft.Json;
-using FC.Event;
 using UnityEngine;
 
 public class GameInventoryState : GameState

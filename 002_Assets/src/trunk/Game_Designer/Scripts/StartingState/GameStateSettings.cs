@@ -9,9 +9,7 @@ using Newtonsoft.Json.Linq;
 
 using UnityEngine;
 
-using KBGameServices;
 
-using GameSupport;
 
 internal class GameStateSettings : GameState {
 	

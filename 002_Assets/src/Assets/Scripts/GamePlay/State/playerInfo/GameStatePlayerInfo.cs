@@ -3,7 +3,6 @@ using FC.DS;
 using ZENLANIX.Net;
 using UnityEngine;
 using ZENLANIX.UI;
-using FC.Animator;
 using Newtonsoft.Json.Linq;
 using ValnoVia.Util;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System;
 using ZENLANIX;
 using ZENLANIX.UI;
 using FC.DS;
-using FC.WGDR;
 using ZENLANIX.State;
 using Newtonsoft.Json.Linq;
  

@@ -2,7 +2,6 @@ using UnityEngine;
 using ZENLANIX;
 using ZENLANIX.UI; 
 using FC.DS;
-using FC.WGDR;
 using ZENLANIX.State;
 using Newtonsoft.Json.Linq;
 

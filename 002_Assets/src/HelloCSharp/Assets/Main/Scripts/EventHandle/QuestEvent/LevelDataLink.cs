@@ -6,7 +6,6 @@ using ITEM = FC.ITEM;
 
 using ZENLANIX; 
 using ZENLANIX.UI; 
-using FC.Frame;
 using FC.DS; 
 using ZENLANIX.State; 
 using Newtonsoft.Json.Linq;

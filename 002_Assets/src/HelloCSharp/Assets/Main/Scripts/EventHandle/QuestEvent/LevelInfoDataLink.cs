@@ -4,7 +4,6 @@ using System;
 using ZENLANIX; 
 using ZENLANIX.UI; 
 using FC.DS;
-using FC.Frame;
 using Newtonsoft.Json.Linq;
 
 public class LevelInfoDataLink : UIDataLink

@@ -1,4 +1,3 @@
-using FC.Mobile;
 using ZENLANIX.UI;
 using ValnoVia.Net;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using BindDataType;
 using System;
 using System.Collections.Generic;
 using System.Text;
