@@ -1,3 +1,4 @@
+using ZENLANIX;
 using ZENLANIX.Net;
 using ZENLANIX.UI;
 using ZENLANIX.State;

@@ -301,7 +301,7 @@ namespace ZENLANIX.UI
 			
 			delta /= UIScreen.PixelDensity;
 			
-			if (direction_ == UIScrollList.ScrollDirection.Horizal)
+			if (direction_ == UIScrollList.ScrollDirection.Horizon)
 			{
 				focus_ -= delta.x / itemSize.x;
 			}
@@ -387,7 +387,7 @@ namespace ZENLANIX.UI
 		{
 		    Vector2 pos = pivot_;
             pos.Scale(frameSize_);
-			if (direction_ == UIScrollList.ScrollDirection.Horizal)
+			if (direction_ == UIScrollList.ScrollDirection.Horizon)
 			{
 				window_.x = focus_ - (pos.x / itemSize.x);
 				window_.y = focus_ + (frameSize_.x - pos.x) / itemSize.x;
@@ -466,7 +466,7 @@ namespace ZENLANIX.UI
 				Vector2 position = itemPivot;
 				// Position and size the object
 				float focus = ((int)(i / column_)) - focus_;
-				if (direction_ == UIScrollList.ScrollDirection.Horizal)
+				if (direction_ == UIScrollList.ScrollDirection.Horizon)
 				{
                     iS.y = (i % column_) * itemSize.y;
 					if( snap_ == false ){

@@ -15,7 +15,9 @@ namespace ZENLANIX.UI
         public enum TimerFormat {
             TF_H_M_S,
             TF_M_S,
-            TF_S
+            TF_S,
+            ShortTime,
+            Auto
         }
 
         private float mTime;
@@ -169,6 +171,12 @@ namespace ZENLANIX.UI
 
                 case TimerFormat.TF_S:
                     t = String.Format("{0}", tm);
+                    break;
+                case TimerFormat.ShortTime:
+                    t = tm < 3600 ? String.Format("{0}:{1:d2}", tm / 60, tm % 60) : String.Format("{0}:{1:d2}:{2:d2}", tm / 3600, tm / 60 % 60, tm % 60);
+                    break;
+                case TimerFormat.Auto:
+                    t = tm < 60 ? String.Format("{0}", tm) : tm < 3600 ? String.Format("{0:d2}:{1:d2}", tm / 60, tm % 60) : String.Format("{0}:{1:d2}:{2:d2}", tm / 3600, tm / 60 % 60, tm % 60);
                     break;
             }
             text = t;

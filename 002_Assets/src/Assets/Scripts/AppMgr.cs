@@ -1,6 +1,7 @@
 using ZENLANIX;
 using FC.DS;
 using ZENLANIX.Net;
+using ZENLANIX.State;
 using ValnoVia.ADS;
 using ValnoVia.Adx;
 using ValnoVia.Core;

@@ -109,7 +109,7 @@ public class GameStateSellCard : GameStateUpgradeBaseState
         UIEventListener.Get(sell.gameObject).onClick = Sell;
 
         UINode rewardNode = uiScreen.GetUINode("SellCard_RewardGold");
-        UIGeneralNodeLink.Link(rewardNode, DataStore_RewardGold);
+        UIGeneralNodeLink.Link(rewardNode, DataStore_RewardGold, string.Empty);
         InitScreen(uiScreen);
         SetButtonEnable(sell, false);
         PushScreen(uiScreen, 10);

@@ -4,8 +4,10 @@ using ZENLANIX;
 using ZENLANIX.State;
 using ZENLANIX.UI;
 using ZENLANIX.Net;
+using ZENLANIX.Scene;
 using FC.DS;
 using UnityEngine;
+using Time = UnityEngine.Time;
 using Newtonsoft.Json.Linq;
 
 class GameStateChrome : GameState {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using FC = FullSerializer;
 
 namespace RENNOTO {
 	public class KFileTime{

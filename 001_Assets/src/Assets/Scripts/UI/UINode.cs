@@ -111,6 +111,8 @@ namespace ZENLANIX.UI
         {
             get { return frameLayer_;}
         }
+        public static class Group { public const int screen = UIManager.ScreenGroup_GamePlay; public const int any = UIManager.ScreenGroup_Popup; }
+        public GameObject cachedGameObject { get { return gameObject; } }
         protected void SetChanged(params uint[] args)
         {
             foreach (uint flag in args)

@@ -60,7 +60,7 @@ public class GameStateParty : GameStateBaseParty
 		DeleteDataStore (DataStore_DeckTopInfo);
 	}
 	
-	void InitDataStore(bool resetData,DeckProxy.PartyType type = DeckProxy.PartyType.MAIN)
+	void InitDataStore(bool resetData,DeckProxy.PartyType type = DeckProxy.PartyType.QUEST)
 	{
 		//初始化数据结构, resetData为是否刷新
 		if (resetData) {

@@ -42,10 +42,10 @@ public class DataLinkSummonItem : UIDataLink
         }
 
 
-        UISpriteAtlas icon = Root.GetUINode("ID_ICON") as UISpriteAtlas;
-        if (null != icon)
+        UISpriteAtlas iconNode = Root.GetUINode("ID_ICON") as UISpriteAtlas;
+        if (null != iconNode)
         {
-            icon.spriteName = "Gacha_" + gacha;
+            iconNode.spriteName = "Gacha_" + gacha;
         }
 
 

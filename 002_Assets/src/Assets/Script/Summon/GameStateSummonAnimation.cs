@@ -9,6 +9,7 @@ using ZENLANIX;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using Time = UnityEngine.Time;
 using Object = System.Object;
 using System.Collections;
 

@@ -6,7 +6,7 @@ using ZENLANIX;
 using ZENLANIX.UI;
 using ZENLANIX.State;
 
-using MessageHandler = FC.Action<ZENLANIX.Net.Response>;
+using MessageHandler = ZENLANIX.Action<ZENLANIX.Net.Response>;
 
 public class GameStateFaction : GameState {
 	public const string StateName = "FactionSelect";

@@ -5,7 +5,7 @@ using ZENLANIX;
 using ZENLANIX.UI;
 using ZENLANIX.State;
 
-using MessageHandler = FC.Action<ZENLANIX.Net.Response>;
+using MessageHandler = ZENLANIX.Action<ZENLANIX.Net.Response>;
 
 internal class GameStateGuildCreate : GameState {
 	

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZENLANIX;
+using Net = ZENLANIX.Net;
 using ZENLANIX.State;
 using ZENLANIX.UI;
 using ValnoVia.KPay;

@@ -162,9 +162,9 @@ public class StoreKitListener : MonoBehaviour, IKPayObserver
 
 	public const string PAY_TYPE_GETLIST_ERROR = "10";
 
-	public static Action<List<PayoutVO.Payout>> payoutListCallback;
+	public static System.Action<List<PayoutVO.Payout>> payoutListCallback;
 
-	public static Action payoutListFailedCallback;
+	public static System.Action payoutListFailedCallback;
 
 	public static bool firstLoad;
 

@@ -1,4 +1,5 @@
 using System;
+using ZENLANIX;
 using ZENLANIX.Net;
 using ZENLANIX.UI;
 using ZENLANIX.State;

@@ -95,7 +95,7 @@ namespace RENNOTO
 		private static Dictionary<string, KFileMgr> _instanceDic = new Dictionary<string, KFileMgr>();
 
 		static KFileMgr() {
-			s_buildInDataPath = "jar:file://" + Application.dataPath + "!/assets/";
+			s_buildInDataPath = Application.platform == RuntimePlatform.Android ? "jar:file://" + Application.dataPath + "!/assets/" : Application.streamingAssetsPath;
 			s_localCacheDataPath = Application.persistentDataPath;
 			if (Application.platform == RuntimePlatform.IPhonePlayer) {
 				s_localCacheDataPath = Path.Combine(s_localCacheDataPath, "../");

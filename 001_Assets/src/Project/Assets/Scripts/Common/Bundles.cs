@@ -40,7 +40,7 @@ public static class Bundles
     public WWWInfo()
     {
       www_ = null;
-      cbs_ = new List<Action<string, bool>>();
+      cbs_ = new List<System.Action<string, bool>>();
     }
     public void CallBack(string id, bool succ)
     {

@@ -168,7 +168,7 @@ public class GameStateMenu : GameState
                 GotoState(GameStateSummon.StateName);
                 break;
             case "GotoQuest":
-                GotoState(GameStateQuestMain.StateName);
+                GotoState(QuestMainState.StateName);
                 break;
             case "GotoUpgrade":
                 GotoState(GameStateEnhanceCard.StateName);
@@ -189,10 +189,10 @@ public class GameStateMenu : GameState
                 PushState(GameStateLanguage.StateName);
                 break;
             case "GotoPoints":
-                PushState(GameStatePlayerAddPoint.StateName);
+                PushState(PointApplyState.StateName);
                 break;
             case "GotoParty":
-                PushState(GameStateMainParty.StateName, new GameStateBaseParty.PartyParam(DeckProxy.PartyType.QUEST));
+                PushState(GameStateParty.StateName, new GameStateBaseParty.PartyParam(DeckProxy.PartyType.QUEST));
                 break;
             case "GotoPartyEdit":
                 GotoState(GameStateEditParty.StateName);
@@ -206,7 +206,7 @@ public class GameStateMenu : GameState
                 PushState(GameStateHelp.StateName);
                 break;
             case "GotoInventory":
-                GotoState(GameStateInventory.StateName,"fromShop");
+                GotoState(GameInventoryState.StateName,"fromShop");
                 break;
             case "PopState":
                 this.PopState();
@@ -233,7 +233,7 @@ public class GameStateMenu : GameState
     private void OnBuyGems(GameObject obj)
     {
         if (QuestEventMgr.Instance.HasCommand() 
-            && GetTopStateName() == GameStateQuestExplore.StateName)
+            && GetTopStateName() == QuestExplore.StateName)
         {
             return;
         }

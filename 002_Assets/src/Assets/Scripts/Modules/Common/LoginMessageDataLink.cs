@@ -7,6 +7,7 @@ using ZENLANIX.UI;
 using FC.DS;
 using ZENLANIX.Net;
 using Newtonsoft.Json.Linq;
+using Time = UnityEngine.Time;
 
 public class LoginMessageDataLink : UIDataLink 
 {

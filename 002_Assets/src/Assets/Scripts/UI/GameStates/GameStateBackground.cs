@@ -21,11 +21,11 @@ public class GameStateBackground : ZENLANIX.State.GameState {
 		UIScreen screen = CreateScreen("background");
 		UINode bg = screen.GetUINode("ID_BackGround");
 		bg.SetData(data.ToString());
-		PushScreen(screen);
+		PushScreen(screen, UIManager.ScreenGroup_Background);
 	}
 	
 	protected override void OnLeave()
     {
-		ClearScreenGroup();
+		ClearScreenGroup(UIManager.ScreenGroup_Background);
 	}
 }

@@ -113,7 +113,7 @@ public class QuestExplore : GameState
         mInfoDataLink = QuestInfoPanelDataLink.Link(tmpInfo, "playerinfo", string.Empty);
 
         UINode tmpRoot = screen.GetUINode("ql_explore_panel");
-        QuestExploreDataLink exploerLink = QuestExploreDataLink.Link(tmpRoot, DataStore_QuestMove);
+        QuestExploreDataLink exploerLink = QuestExploreDataLink.Link(tmpRoot, DataStore_QuestMove, string.Empty);
 
         tmpInfo = screen.GetUINode("ql_exploer_progress");
         UIGeneralNodeLink.Link(tmpInfo, DataStore_QuestEnter, "progress");

@@ -769,7 +769,7 @@ public class GameInventoryState : GameState
                 sfxPath = "UI/Inventory/Other/Select";
             }
         }
-        SoundHelper.PlaySFX(sfxPath, 1.0f);
+        SoundHelper.PlaySFX(sfxPath, 1);
     }
 }
 public class InventoryDataListLink : UIGeneralListLink

@@ -4,6 +4,7 @@ namespace ZENLANIX.UI {
     using System;
     using System.Collections.Generic;
     using ZENLANIX;
+    using Debug = UnityEngine.Debug;
 
     public static class UITools
     {

@@ -4,6 +4,7 @@ namespace ZENLANIX.UI {
     using System;
     using System.Xml.Serialization;
     using ZENLANIX;    
+    using Debug = UnityEngine.Debug;
 
     public class UIManager : Manager
     {

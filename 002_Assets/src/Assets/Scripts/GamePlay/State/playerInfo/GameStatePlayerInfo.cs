@@ -424,7 +424,7 @@ class GameStatePlayerInfo : ZENLANIX.State.GameState
     
     void InitDataStore(DeckItemVO item)
     {
-        var ds = this.GetDataStore(DataStore_PlayerInfoCard);
+        var ds = GetDataStore(DataStore_PlayerInfoCard);
         ds.SetValue(string.Empty, item);
     }
 }

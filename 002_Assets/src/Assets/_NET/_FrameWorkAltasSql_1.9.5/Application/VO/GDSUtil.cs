@@ -117,6 +117,18 @@ public static class GDSUtil {
 		return 0;
 	}
 
+	// saving parties unlocks with the last squad (the level from which maxSquad is highest)
+	public static int gds_CanSavePartyLevel()
+	{
+		int[] levels = gds_GetUnlockLevel();
+		return levels.Length > 0 ? levels[levels.Length - 1] : 0;
+	}
+
+	public static bool gds_CanSaveParty()
+	{
+		return PlayerInfoUtil.level >= gds_CanSavePartyLevel();
+	}
+
 	public static Dictionary<string,SkillVO> gds_GetSkill()
 	{
 		if (gdsVO != null) {

@@ -158,4 +158,14 @@ public class GuildEvent
 	public string[] actor;
 	public int type;
 	public int create; // 事件发生的时间，精度到秒
+
+	public class GuildEventType
+	{
+		public const int CREATE = global::GuildEventType.GUILD_CREATE, JOIN = global::GuildEventType.GUILD_JOIN, LEFT = global::GuildEventType.GUILD_LEFT,
+			KICK = global::GuildEventType.GUILD_KICK, PROMOTE = global::GuildEventType.GUILD_PROMOTE, DEMOTE = global::GuildEventType.GUILD_DEMOTE,
+			JOIN_RULE_CHANGE = global::GuildEventType.GUILD_JOIN_RULE_CHANGE, FOUND = global::GuildEventType.GUILD_EDIT_ANNOUNCE,
+			SUMMON = global::GuildEventType.CARD_SUMMON, FIND = global::GuildEventType.CARD_FIND, DISBAND = global::GuildEventType.GUILD_DISBAND,
+			UNDISBAND = global::GuildEventType.GUILD_UNDISBAND, SCROLL_FOUND = global::GuildEventType.ITEM_FOUND,
+			BOSS_START = global::GuildEventType.BOSS_UNLEASH, BOSS_END = global::GuildEventType.BOSS_END, DESCRIPTION_CHANGE = global::GuildEventType.GUILD_EDIT_DESCR;
+	}
 }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 
-using ITEM = FC.ITEM;
 
 using ZENLANIX; 
 using ZENLANIX.UI; 

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 using ZENLANIX;
+using Net = ZENLANIX.Net;
 using ZENLANIX.UI;
 using ZENLANIX.State;
 using FC.DS;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 using ZENLANIX;
+using Net = ZENLANIX.Net;
 using ZENLANIX.UI;
 using ZENLANIX.State;
 using FC.DS;

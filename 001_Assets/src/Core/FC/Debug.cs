@@ -1,0 +1,6 @@
+namespace FC
+{
+    public class Debug : ZENLANIX.Debug
+    {
+    }
+}

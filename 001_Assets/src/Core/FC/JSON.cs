@@ -1,0 +1,6 @@
+namespace FC
+{
+    public class JSON : ZENLANIX.JSON
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZENLANIX
+{
+    public interface IBundleIdGetter
+    {
+        string GetBundleID(string path);
+    }
+}

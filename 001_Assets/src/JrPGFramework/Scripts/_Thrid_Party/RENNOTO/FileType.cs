@@ -1,0 +1,9 @@
+namespace RENNOTO
+{
+	public enum FileType
+	{
+		BuildIn,
+		LocalCache,
+		Remote
+	}
+}

@@ -1,0 +1,7 @@
+namespace ZENLANIX.Net
+{
+    public class EndPointOptions
+    {
+        public float timeout = 20f;
+    }
+}

@@ -1,0 +1,4 @@
+namespace ValnoVia.Core
+{
+	public delegate void Func_Ptr();
+}

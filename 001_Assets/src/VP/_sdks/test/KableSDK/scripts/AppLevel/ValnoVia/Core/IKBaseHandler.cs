@@ -1,0 +1,6 @@
+namespace ValnoVia.Core
+{
+	public interface IKBaseHandler
+	{
+	}
+}

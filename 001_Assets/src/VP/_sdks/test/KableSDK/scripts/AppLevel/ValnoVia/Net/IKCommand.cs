@@ -1,0 +1,7 @@
+namespace ValnoVia.Net
+{
+	public interface IKCommand
+	{
+		byte[] EncodeToSend();
+	}
+}

@@ -1,0 +1,7 @@
+namespace ValnoVia.Net
+{
+	public interface IKPack
+	{
+		void DecodeByte(byte[] buffer, int offset, int length);
+	}
+}

@@ -1,0 +1,10 @@
+namespace ValnoVia.Net
+{
+	public enum KForWardStatus
+	{
+		None,
+		WillForward,
+		BeginForward,
+		EndForward
+	}
+}

@@ -1,0 +1,7 @@
+namespace ValnoVia.NewInput
+{
+	public interface IKInputTarget
+	{
+		void handleResut(KInputResult result);
+	}
+}

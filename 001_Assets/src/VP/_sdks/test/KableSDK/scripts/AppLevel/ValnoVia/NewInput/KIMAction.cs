@@ -1,0 +1,7 @@
+namespace ValnoVia.NewInput
+{
+	public enum KIMAction
+	{
+		KIMActionDone
+	}
+}

@@ -1,0 +1,9 @@
+namespace ValnoVia.NewInput
+{
+	public enum KInputResultAction
+	{
+		KInputResultActionSend,
+		KInputResultActionInputCancel,
+		KInputResultActionKeyBoardChanged
+	}
+}

@@ -1,0 +1,8 @@
+namespace ValnoVia.Util
+{
+	public enum Endian
+	{
+		LITTLE_ENDIAN,
+		BIG_ENDIAN
+	}
+}

@@ -1,0 +1,4 @@
+namespace ZENLANIX.UI
+{
+    public delegate void OnTimerEnd_();
+}

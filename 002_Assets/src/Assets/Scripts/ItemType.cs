@@ -1,0 +1,5 @@
+public enum ItemType
+{
+	Ticket = 3,
+	ArenaOneDay = 9,
+}

@@ -1,0 +1,7 @@
+public class ArenaReqVO
+{
+	public string type;
+	public int min;
+	public int max;
+	public bool locked;
+}

@@ -1,0 +1,32 @@
+// Stand-in for the host (Unity's player): the console loop. Commands come from standard input, one a line.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using UnityEngine;
+
+namespace Player
+{
+    static class Program
+    {
+        static int Main()
+        {
+            var lines = new BlockingCollection<string>();
+            new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+            var host = new Host();
+            host.Boot();
+            while (!host.quit)
+            {
+                string line;
+                if (lines.TryTake(out line))
+                {
+                    Console.WriteLine("> " + line);
+                    var output = host.Execute(line);
+                    if (output.Length > 0) Console.WriteLine(output);
+                }
+                else if (lines.IsCompleted) break;
+                else host.Wait(1f / 30);
+            }
+            return 0;
+        }
+    }
+}
