@@ -56,18 +56,18 @@ public sealed partial class World
 	void Arena()
 	{
 		H["getBigArena"] = c => {
-			if (c.p.arenaLock == 0) { c.Fail(10110); return; }
+			if (c.p.arenaLock == 0) { c.Fail(4); return; }
 			c.Ev("getBigArena", new JObject { ["bigArenaId"] = data["arena"]["bigArenaId"], ["children"] = new JArray(data["arena"]["children"].Select(x => Small(c.p, (JObject)x))) });
 		};
 		H["enterSmallArena"] = c => {
 			var ch = Child(c);
-			if (ch == null || c.p.arenaLock == 0) { c.Fail(10111); return; }
+			if (ch == null || c.p.arenaLock == 0) { c.Fail(4); return; }
 			c.Ev("enterSmallArena", Room(c.p, ch));
 		};
 		H["refreshSmallArena"] = c => {
 			var p = c.p; var ch = Child(c); var a = ArenaOf(p);
-			if (ch == null) { c.Fail(10111); return; }
-			if (Now - (int)a["timestamp"] < 600) { if (p.gems < 5) { c.Fail(10001); return; } p.gems -= 5; }
+			if (ch == null || p.arenaLock == 0) { c.Fail(4); return; }
+			if (Now - (int)a["timestamp"] < 600) { if (p.gems < 5) { c.Fail(2); return; } p.gems -= 5; }
 			a["timestamp"] = Now; a["status"] = new JObject();
 			p.SendState(c, "playerinfo");
 			c.Ev("refreshSmallArena", Room(p, ch));
@@ -82,8 +82,8 @@ public sealed partial class World
 		H["arenaBattle"] = c => {
 			var p = c.p; var a = ArenaOf(p); var st = (JObject)a["status"]; string uid = c.S("player");
 			var rs = RivalSquads(uid, out _, out _);
-			if (rs == null || uid == p.uid || ((int?)st[uid] ?? 0) != 0) { c.Fail(10112); return; }
-			if (!p.Spend(3)) { c.Fail(10001); return; }
+			if (rs == null || uid == p.uid || p.arenaLock == 0 || ((int?)st[uid] ?? 0) != 0) { c.Fail(4); return; }
+			if (!p.Spend(3)) { c.Fail(2); return; }
 			var battle = Fight(SquadsOf(p, p.arenaDeck), rs, null, out _, out var win);
 			int basePt = win == 1 ? 10 * ((int?)data["rivals"].FirstOrDefault(x => (string)x["uid"] == uid)?["difficulty"] ?? 2) : 0;
 			var self = battle["selfSquads"]; int hpLeft = 0, hpMax = 0;

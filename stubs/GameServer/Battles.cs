@@ -70,12 +70,12 @@ public sealed partial class World
 			string ev = c.id;
 			if (c.S("player") != null) {
 				var rs = RivalSquads(c.S("player"), out var name, out var rank);
-				if (rs == null) { c.Fail(10100); return; }
+				if (rs == null) { c.Fail(4); return; }
 				r["player"] = new JObject { ["uid"] = c.S("player"), ["name"] = name, ["deckRank"] = rank, ["hero"] = Hero(rs, rs[0].FirstOrDefault()) };
 				r["costLimit"] = 0;
 			} else {
 				var id = c.S("battleId") ?? "4"; var b = Battle(id);
-				if (b == null) { c.Fail(10101); return; }
+				if (b == null) { c.Fail(4); return; }
 				var boss = BossCard(b); var sq = new List<List<JObject>> { new List<JObject> { boss } };
 				if ((string)b["type"] == "npc")
 					r["npcBoss"] = new JObject { ["deckRank"] = "d", ["battleId"] = int.Parse(id), ["hero"] = Hero(sq, boss) };
@@ -90,10 +90,10 @@ public sealed partial class World
 		};
 		H["bossBattle"] = H["battle"] = H["FTEBattle"] = c => {
 			var p = c.p; var id = c.S("battleId") ?? "4"; var b = Battle(id);
-			if (b == null) { c.Fail(10101); return; }
+			if (b == null) { c.Fail(4); return; }
 			int bid = int.Parse(id), cost = Math.Min((int)b["bp"], p.Sum(p.deck, "cost"));
-			if (c.S("battleId") != null && p.curBP < cost) { c.Fail(10004); return; }
-			if (BossHP(p, bid) <= 0) { c.Fail(10102); return; }
+			if (c.S("battleId") != null && p.curBP < cost) { c.Fail(4); return; }
+			if (BossHP(p, bid) <= 0) { c.Fail(4); return; }
 			if (c.S("battleId") != null) { if (p.curBP >= p.maxBP) p.bptime = Now; p.curBP -= cost; }
 			var battle = Fight(SquadsOf(p, p.deck), new List<List<JObject>> { new List<JObject> { BossCard(b) } }, new[] { BossHP(p, bid), 0, 0 }, out var left, out var win);
 			if ((bool?)b["boss"] == true) p.progress["bosshp:" + id] = left[0];

@@ -43,8 +43,8 @@ public sealed partial class World
 		};
 		H["GuildService.createGuild"] = c => {
 			var p = c.p; var name = (c.S("name") ?? "").Trim();
-			if (p.guild != null || name.Length < 3 || name.Length > 16 || !name.All(ch => char.IsLetterOrDigit(ch) || ch == '_') || guilds.Any(g => (string)g["name"] == name)) { c.Fail(10170); return; }
-			if (p.level < GuildLevel || p.gold < GuildGold) { c.Fail(10171); return; }
+			if (p.guild != null || name.Length < 3 || name.Length > 16 || !name.All(ch => char.IsLetterOrDigit(ch) || ch == '_') || guilds.Any(g => (string)g["name"] == name)) { c.Fail(4); return; }
+			if (p.level < GuildLevel || p.gold < GuildGold) { c.Fail(4); return; }
 			p.gold -= GuildGold;
 			var g = new JObject { ["id"] = (guilds.Count + 1).ToString(), ["name"] = name, ["desc"] = c.S("description") ?? "", ["joinType"] = 1, ["level"] = 1, ["leader"] = p.uid,
 				["members"] = new JObject { [p.uid] = 1 }, ["events"] = new JArray() };
@@ -54,16 +54,16 @@ public sealed partial class World
 		};
 		H["GuildService.join"] = H["GuildService.request"] = c => {
 			var p = c.p; var g = guilds.FirstOrDefault(x => (string)x["id"] == c.S("guildId"));
-			if (g == null || p.guild != null || g["disband"] != null || ((JObject)g["members"]).Count >= 20) { c.Fail(10172); return; }
+			if (g == null || p.guild != null || g["disband"] != null || ((JObject)g["members"]).Count >= 20) { c.Fail(4); return; }
 			if (c.id == "GuildService.request" && (int)g["joinType"] == 2) { ((JObject)(g["requests"] ??= new JObject()))[p.uid] = Now; c.Ev(c.id, new JObject { ["status"] = 1 }); return; }
-			if ((int)g["joinType"] != 1) { c.Fail(10173); return; }
+			if ((int)g["joinType"] != 1) { c.Fail(4); return; }
 			((JObject)g["members"])[p.uid] = 3; p.guild = (string)g["id"]; Event(g, 2, p.name);
 			p.SendState(c, "playerinfo");
 			c.Ev("GuildService.join", GuildVO(p));
 		};
 		H["GuildService.getMembers"] = c => {
 			var g = GuildOf(c.p);
-			if (g == null) { c.Fail(10174); return; }
+			if (g == null) { c.Fail(4); return; }
 			int page = c.I("page"), count = Math.Max(1, c.I("count", 8));
 			var mem = ((JObject)g["members"]).Properties().ToList();
 			c.Ev("GuildService.getMembers", new JObject { ["status"] = 1, ["guildInfo"] = GuildInfo(g, c.p), ["nextPage"] = (page + 1) * count < mem.Count ? page + 1 : 0,
@@ -72,26 +72,26 @@ public sealed partial class World
 		};
 		H["GuildService.leave"] = c => {
 			var p = c.p; var g = GuildOf(p);
-			if (g == null || (string)g["leader"] == p.uid) { c.Fail(10175); return; }
+			if (g == null || (string)g["leader"] == p.uid) { c.Fail(4); return; }
 			((JObject)g["members"]).Remove(p.uid); p.guild = null; Event(g, 3, p.name);
 			p.SendState(c, "playerinfo");
 			c.Ev("GuildService.leave", new JObject { ["status"] = 1 });
 		};
 		H["GuildService.disband"] = H["GuildService.undisband"] = c => {
 			var p = c.p; var g = GuildOf(p);
-			if (g == null || (string)g["leader"] != p.uid) { c.Fail(10176); return; }
+			if (g == null || (string)g["leader"] != p.uid) { c.Fail(4); return; }
 			if (c.id == "GuildService.disband") { g["disband"] = Now + 86400; Event(g, 11, p.name); } else g.Remove("disband");
 			c.Ev(c.id, GuildVO(p));
 		};
 		H["GuildService.saveOption"] = c => {
 			var g = GuildOf(c.p);
-			if (g == null || (string)g["leader"] != c.p.uid) { c.Fail(10176); return; }
+			if (g == null || (string)g["leader"] != c.p.uid) { c.Fail(4); return; }
 			g["joinType"] = Math.Clamp(c.I("joinType", 1), 1, 3); Event(g, 7, c.p.name);
 			c.Ev("GuildService.saveOption", GuildVO(c.p));
 		};
 		H["GuildService.editDesc"] = c => {
 			var g = GuildOf(c.p);
-			if (g == null || (int)g["members"][c.p.uid] > 2) { c.Fail(10176); return; }
+			if (g == null || (int)g["members"][c.p.uid] > 2) { c.Fail(4); return; }
 			g["desc"] = c.S("desc") ?? "";
 			c.Ev("GuildService.editDesc", new JObject { ["status"] = 1 });
 		};

@@ -23,15 +23,15 @@ public sealed partial class World
 	{
 		H["itemUse"] = H["inventoryUse"] = c => {
 			var p = c.p; int id = c.I("itemId"), bid = c.I("battleId"); var def = ItemDef(id);
-			if (def == null) { c.Fail(10120); return; }
+			if (def == null) { c.Fail(4); return; }
 			bool usable = id is 1 or 2 or 9 or 11;
-			if (p.Item(id) > 0 && usable) { if (!Use(p, id, bid)) { c.Fail(10121); return; } p.items[id]--; }
+			if (p.Item(id) > 0 && usable) { if (!Use(p, id, bid)) { c.Fail(4); return; } p.items[id]--; }
 			else if (c.id == "itemUse") {
 				int cost = int.Parse((string)def["gem"]);
-				if (p.gems < cost) { c.Fail(10001); return; }
-				if (usable && !Use(p, id, bid)) { c.Fail(10121); return; }
+				if (p.gems < cost) { c.Fail(2); return; }
+				if (usable && !Use(p, id, bid)) { c.Fail(4); return; }
 				p.gems -= cost; if (!usable) p.items[id] = p.Item(id) + 1;
-			} else { c.Fail(10121); return; }
+			} else { c.Fail(4); return; }
 			p.SendState(c, "playerinfo", "inventory", "item");
 			c.Ev(c.id, new JObject { ["itemId"] = id, ["itemCount"] = p.Item(id) });
 			if (c.id == "inventoryUse") c.Ev("getPrivateInventory", p.Inventory());
@@ -39,7 +39,7 @@ public sealed partial class World
 		H["getPrivateInventory"] = c => { c.p.SendState(c, "inventory"); c.Ev("getPrivateInventory", c.p.Inventory()); };
 		H["unLockInventorySlots"] = c => {
 			var p = c.p;
-			if (p.gems < 20) { c.Fail(10001); return; }
+			if (p.gems < 20) { c.Fail(2); return; }
 			p.gems -= 20; p.slots += 5;
 			p.SendState(c, "playerinfo", "inventory");
 			c.Ev("unLockInventorySlots", new JObject { ["slotNum"] = p.slots });
@@ -48,8 +48,8 @@ public sealed partial class World
 		H["receiveGift"] = H["receiveAllGifts"] = c => {
 			var p = c.p;
 			var list = c.id == "receiveAllGifts" ? p.gifts.ToList() : p.gifts.Where(g => (string)g["giftGid"] == c.S("giftGid")).ToList();
-			if (list.Count == 0) { c.Fail(10130); return; }
-			if (p.cards.Count + list.Count(g => (int)g["type"] == 2) > 40 + 5 * p.level) { c.Fail(10131); return; }
+			if (list.Count == 0) { c.Fail(4); return; }
+			if (p.cards.Count + list.Count(g => (int)g["type"] == 2) > 40 + 5 * p.level) { c.Fail(4); return; }
 			var got = new JArray(list.Select(g => { p.gifts.Remove(g); return p.Give(g); }));
 			p.SendState(c, "playerinfo", "card", "inventory", "item", "giftbox");
 			c.Ev(c.id, new JObject { ["assets"] = got });
@@ -66,7 +66,7 @@ public sealed partial class World
 		H["renewPlayerCertificate"] = c => c.Ev("renewPlayerCertificate", new JObject { ["playerCertificate"] = null });
 		H["getWBReward"] = c => {
 			var p = c.p;
-			if (!p.claimed.Add("wb")) { c.Fail(10140); return; }
+			if (!p.claimed.Add("wb")) { c.Fail(4); return; }
 			p.AddGift(3, 6, 20);
 			p.SendState(c, "giftbox");
 			c.Ev("getWBReward", new JObject { ["reward"] = new JArray(Asset(3, 6, 20)) });
@@ -75,7 +75,7 @@ public sealed partial class World
 		H["getAchieveReward"] = c => {
 			var p = c.p; int id = c.I("id");
 			var a = data["achievements"].FirstOrDefault(x => (int)x["ID"] == id);
-			if (a == null || p.achieved.Contains(id) || Step(p, a) < (int)a["total"]) { c.Fail(10150); return; }
+			if (a == null || p.achieved.Contains(id) || Step(p, a) < (int)a["total"]) { c.Fail(4); return; }
 			p.achieved.Add(id);
 			var got = new JArray(a["reward"].Select(p.Give));
 			p.SendState(c, "playerinfo", "card", "inventory", "item");

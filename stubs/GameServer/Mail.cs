@@ -30,7 +30,7 @@ public sealed partial class World
 		};
 		H["LootAttachment"] = c => {
 			var p = c.p; var m = p.inbox.FirstOrDefault(x => (int)x["mailId"] == c.I("mailId") && HasAttach(x));
-			if (m == null || (int)m["status"] == 2) { c.Fail(10160); return; }
+			if (m == null || (int)m["status"] == 2) { c.Fail(4); return; }
 			m["status"] = 2;
 			var got = new JArray(m["attachments"].Select(p.Give));
 			p.SendState(c, "playerinfo", "card", "inventory", "item");
@@ -39,9 +39,9 @@ public sealed partial class World
 		H["sendMail"] = c => {
 			var p = c.p; var to = Other(c.S("to")) ?? byUid.Values.FirstOrDefault(x => x.name == c.S("to"));
 			string title = c.S("title") ?? "", content = c.S("content") ?? "";
-			if (to == null || to == p) { c.Fail(10161); return; }
-			if (title.Length == 0 || content.Length == 0 || content.Length > 500) { c.Fail(10162); return; }
-			if (to.blacklist.Contains(p.uid)) { c.Fail(10163); return; }
+			if (to == null || to == p) { c.Fail(4); return; }
+			if (title.Length == 0 || content.Length == 0 || content.Length > 500) { c.Fail(4); return; }
+			if (to.blacklist.Contains(p.uid)) { c.Fail(4); return; }
 			var m = global::GameServer.Mail.Make(to.inbox.Select(x => (int)x["mailId"]).DefaultIfEmpty(0).Max() + 1, p.uid, p.name, title, content, null, 0);
 			m["leader"] = (int?)p.Leader()?["id"] ?? 0; m["receiverName"] = to.name;
 			to.inbox.Add(m);
@@ -53,7 +53,7 @@ public sealed partial class World
 		})) });
 		H["block"] = c => {
 			var ids = Ids(c.S("uids")).Select(x => x.ToString()).Where(u => Other(u) != null && u != c.p.uid).ToList();
-			if (ids.Count == 0) { c.Fail(10164); return; }
+			if (ids.Count == 0) { c.Fail(4); return; }
 			foreach (var u in ids) if (!c.p.blacklist.Contains(u)) c.p.blacklist.Add(u);
 			c.Ev("block", new JObject { ["uids"] = new JArray(ids) });
 		};

@@ -62,21 +62,21 @@ public sealed partial class World
 		H["getBossList"] = c => c.Ev("bossList", BossList(c.p));
 		H["areaUpdate"] = c => {
 			var m = Maps.FirstOrDefault(x => (string)x["id"] == c.S("id"));
-			if (m == null || Locked(c.p, m)) { c.Fail(10090); return; }
+			if (m == null || Locked(c.p, m)) { c.Fail(4); return; }
 			c.Ev("areaUpdate", Area(c.p, m));
 		};
 		H["questEnter"] = c => {
 			var l = Level(c.S("id"));
-			if (l == null || Locked(c.p, MapOf((string)l["id"]))) { c.Fail(10091); return; }
+			if (l == null || Locked(c.p, MapOf((string)l["id"]))) { c.Fail(4); return; }
 			var ls = MapOf((string)l["id"])["levels"].ToList(); int i = ls.IndexOf(l);
-			if (i > 0 && Prog(c.p, (string)ls[i - 1]["id"]) < 100) { c.Fail(10092); return; }
+			if (i > 0 && Prog(c.p, (string)ls[i - 1]["id"]) < 100) { c.Fail(4); return; }
 			c.Ev("questEnter", Enter(c.p, l));
 		};
 		H["questMove"] = c => {
 			var p = c.p; var l = Level(c.S("id"));
-			if (l == null || l["boss"] != null) { c.Fail(10091); return; }
+			if (l == null || l["boss"] != null) { c.Fail(4); return; }
 			string id = (string)l["id"]; int cost = (int)l["costAP"];
-			if (p.curAP < cost) { c.Fail(10003); return; }
+			if (p.curAP < cost) { c.Fail(4); return; }
 			if (p.curAP >= p.maxAP) p.aptime = Now;
 			p.curAP -= cost;
 			int before = p.level, prog = Prog(p, id);
@@ -105,7 +105,7 @@ public sealed partial class World
 		};
 		H["claimFullReward"] = c => {
 			var p = c.p; var m = Maps.FirstOrDefault(x => (string)x["id"] == c.S("id"));
-			if (m == null || MapStep(p, m) < 100 || p.claimed.Contains("map:" + m["id"])) { c.Fail(10093); return; }
+			if (m == null || MapStep(p, m) < 100 || p.claimed.Contains("map:" + m["id"])) { c.Fail(4); return; }
 			p.claimed.Add("map:" + m["id"]);
 			var got = new JArray(m["reward"].Select(p.Give));
 			p.SendState(c, "playerinfo", "card", "inventory", "item");
@@ -113,7 +113,7 @@ public sealed partial class World
 		};
 		H["allocatePoints"] = c => {
 			var p = c.p; int ap = c.I("AP"), bp = c.I("BP");
-			if (ap < 0 || bp < 0 || ap + bp == 0 || ap + bp > p.points) { c.Fail(10094); return; }
+			if (ap < 0 || bp < 0 || ap + bp == 0 || ap + bp > p.points) { c.Fail(4); return; }
 			p.points -= ap + bp; p.maxAP += ap; p.maxBP += bp; p.curAP += ap; p.curBP += bp;
 			p.SendState(c, "playerinfo");
 			c.Ev("allocatePoints", new JObject { ["AP"] = ap, ["BP"] = bp });

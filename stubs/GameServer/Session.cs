@@ -37,12 +37,12 @@ public sealed partial class World
 			if (c.S("race") != null) c.p.race = Math.Clamp(c.I("race", 1), 1, 4);
 			if (c.p.race == 0) c.p.race = 1;
 			c.p.fteDone.Add(c.I("fteId", 1));
-			c.p.SendState(c, "playerinfo");
+			c.p.SendState(c, "playerinfo", "deck", "card", "item", "inventory", "giftbox");
 		};
 		H["changeName"] = c => {
 			var n = (c.S("name") ?? "").Trim();
-			if (n.Length < 2 || n.Length > 16) { c.Fail(10020); return; }
-			if (!c.p.Spend(5)) { c.Fail(10001); return; }
+			if (n.Length < 2 || n.Length > 16) { c.Fail(4); return; }
+			if (!c.p.Spend(5)) { c.Fail(2); return; }
 			c.p.name = n;
 			c.p.SendState(c, "playerinfo", "inventory", "item");
 			c.Ev("changeName", new JObject { ["name"] = n });
@@ -50,7 +50,7 @@ public sealed partial class World
 		H["getOtherInfo"] = c => {
 			var o = Other(c.S("other"));
 			var info = o != null ? o.Info() : RivalInfo(c.S("other"));
-			if (info == null) { c.Fail(10030); return; }
+			if (info == null) { c.Fail(4); return; }
 			c.Ev("getOtherInfo", new JObject { ["info"] = info, ["guild"] = null, ["isOtherPlayer"] = true });
 		};
 		H["getGameCenterInfo"] = c => c.Ev("getGameCenterInfo", new JObject { ["achievments"] = new JObject(), ["leaderboard"] = new JObject() });
@@ -59,7 +59,7 @@ public sealed partial class World
 		foreach (var id in new[] { "loginPrivetor", "signupPrivetor" }) {
 			var ev = id;
 			H[id] = c => {
-				if (string.IsNullOrEmpty(c.S("email")) || (c.S("password") ?? "").Length < 7) { c.Fail(10040); return; }
+				if (string.IsNullOrEmpty(c.S("email")) || (c.S("password") ?? "").Length < 7) { c.Fail(4); return; }
 				c.Ev(ev, new JObject { ["access_token"] = Guid.NewGuid().ToString("N"), ["naid"] = "na" + c.p.uid });
 			};
 		}

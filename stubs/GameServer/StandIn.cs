@@ -51,8 +51,7 @@ public sealed class StandIn : IDisposable
 		var q = new Dictionary<string, string>();
 		foreach (var kv in ctx.Request.Query) q[kv.Key] = kv.Value.ToString();
 		using (var r = new StreamReader(ctx.Request.Body, Encoding.UTF8)) Form(await r.ReadToEndAsync(), q);
-		var baseUrl = $"{ctx.Request.Scheme}://{ctx.Request.Host}{path.Substring(0, path.Length - id.Length)}";
-		var reply = world.Serve(id, q, $"{ctx.Request.Scheme}://{ctx.Request.Host}", baseUrl);
+		var reply = world.Serve(id, q, $"{ctx.Request.Scheme}://{ctx.Request.Host}", $"{ctx.Request.Scheme}://{ctx.Request.Host}{path.TrimEnd('/')}");
 		ctx.Response.ContentType = "application/json";
 		await ctx.Response.WriteAsync(reply.ToString(Formatting.None));
 	}

@@ -1,13 +1,12 @@
 // The game server stand-in: request dispatch, seed data, players kept in memory, and the data stores built from them.
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer;
 
 public sealed class Ctx
 {
-	public World w; public Player p; public string id; public Dictionary<string, string> q; public string host, baseUrl;
-	public JArray ev = new JArray(); public string error;
+	public Player p; public string id, host, baseUrl; public Dictionary<string, string> q;
+	public JArray ev = new JArray();
 	public string S(string k) => q.TryGetValue(k, out var v) ? v : null;
 	public int I(string k, int d = 0) => int.TryParse(S(k), out var v) ? v : d;
 	public void Ev(string id, JToken data) => ev.Add(new JObject { ["id"] = id, ["data"] = data ?? new JObject() });
@@ -39,20 +38,24 @@ public sealed partial class World
 
 	static JToken Load(string f) => JToken.Parse(File.ReadAllText(Path.Combine(StandIn.DataDir, f)));
 
-	public JObject Serve(string id, Dictionary<string, string> q, string host, string baseUrl)
+	public JObject Serve(string id, Dictionary<string, string> q, string host, string url)
 	{
 		lock (this) {
-			var c = new Ctx { w = this, id = id, q = q, host = host, baseUrl = baseUrl };
+			var c = new Ctx { id = id, q = q, host = host };
+			// a base url without its closing '/' glues the id to the last folder (e.g. ".../publicgetUrl")
+			if (!H.ContainsKey(id)) id = H.Keys.Where(id.EndsWith).OrderByDescending(k => k.Length).FirstOrDefault() ?? id;
+			c.id = id; c.baseUrl = url.Substring(0, url.Length - id.Length).TrimEnd('/') + "/";
 			if (!H.TryGetValue(id, out var h))
 				return new JObject { ["ts"] = Now, ["events"] = new JArray(), ["error"] = "unknown request " + id, ["retry"] = false };
 			c.p = Find(q);
 			c.p.Regen();
-			h(c);
+			try { h(c); } catch (Exception e) {
+				Console.Error.WriteLine($"[GameServer] {id}: {e}");
+				return new JObject { ["ts"] = Now, ["events"] = new JArray(), ["error"] = id + " failed: " + e.Message, ["retry"] = false };
+			}
 			if (c.S("fteStep") != null && string.Equals(c.S("fteStepCommit"), "true", StringComparison.OrdinalIgnoreCase) && !c.ev.Any(e => (string)e["id"] == "serverLogicError"))
 				c.Ev("fteStepFinish", new JObject { ["fteId"] = c.I("fteId", 1), ["fteStep"] = c.I("fteStep") });
-			var r = new JObject { ["ts"] = Now, ["events"] = c.ev };
-			if (c.error != null) { r["error"] = c.error; r["retry"] = false; }
-			return r;
+			return new JObject { ["ts"] = Now, ["events"] = c.ev };
 		}
 	}
 

@@ -2,3 +2,4 @@
 global using DataStore = ZENLANIX.DS.DataStore;
 global using DataStoreConfig = ZENLANIX.DS.DataStoreConfig;
 global using Facade = ZENLANIX.Facade;
+global using Coroutines = ZENLANIX.Coroutines;

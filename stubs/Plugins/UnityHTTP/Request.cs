@@ -18,7 +18,6 @@ namespace HTTP
 		public bool useCache = false;
 		public Exception exception;
 		public Response response;
-		public bool isDone;
 
 		public Request(string method, string uri)
 		{
@@ -35,7 +34,6 @@ namespace HTTP
 			} else {
 				response = new Response(task.Result);
 			}
-			isDone = true;
 		}
 
 		async Task<byte[]> Fetch()
