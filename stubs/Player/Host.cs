@@ -40,8 +40,8 @@ namespace Player
                         var d = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         return Drag(d[1], float.Parse(d[2]), float.Parse(d[3]));
                     case "key": Input.SimulateKey(a[1] == "escape" ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); Wait(0.1f); return "";
-                    case "pause": SendToAll("OnApplicationPause", true); Wait(0.1f); return "paused";
-                    case "resume": SendToAll("OnApplicationPause", false); Wait(0.1f); return "resumed";
+                    case "pause": EngineLoop.SendApplicationPause(true); Wait(0.1f); return "paused";
+                    case "resume": EngineLoop.SendApplicationPause(false); Wait(0.1f); return "resumed";
                     case "wait": Wait(float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture)); return "";
                     case "quit": EngineLoop.quitRequested = true; return "";
                     default: return "unknown command: " + a[0];
@@ -57,12 +57,6 @@ namespace Player
         static object Field(object o, string name)
         {
             return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-        }
-
-        static void SendToAll(string msg, object arg)
-        {
-            foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)))
-                mb.SendMessage(msg, arg, SendMessageOptions.DontRequireReceiver);
         }
 
         // Active screens, top first (highest group, top of each group's stack first).

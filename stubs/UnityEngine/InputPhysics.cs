@@ -88,8 +88,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width = 640;
-		public static int height = 960;
+		public static int width = 960;
+		public static int height = 640;
 		public static float dpi = 160f;
 		public static bool fullScreen;
 		public static int sleepTimeout;
