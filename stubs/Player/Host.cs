@@ -100,7 +100,7 @@ namespace Player
         static string Shows(UINode node)
         {
             var input = node.GetComponent<UIInput>();
-            if (input != null) return " input=\"" + input.value + "\"";
+            if (input != null) return (node is UILabel ? " \"" + ((UILabel)node).text + "\"" : "") + " input=\"" + input.value + "\"";
             var label = node as UILabel;
             if (label != null) return " \"" + label.text + "\"";
             var sprite = node as UISprite;

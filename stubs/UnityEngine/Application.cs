@@ -66,11 +66,16 @@ namespace UnityEngine
 		public static void LoadLevel(string name) { LoadLevel(0); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
 		{
-			new GameObject(levelName);
+			LoadLevelAdditive(levelName);
 			return new AsyncOperation();
 		}
 		public static AsyncOperation LoadLevelAsync(string levelName) { return LoadLevelAdditiveAsync(levelName); }
-		public static void LoadLevelAdditive(string levelName) { new GameObject(levelName); }
+		// a scene of a loaded scene bundle (AssetBundle) is instantiated under a root named after it; any other is an empty root
+		public static void LoadLevelAdditive(string levelName)
+		{
+			GameObject scene = AssetBundle.Scene(levelName);
+			if (scene != null) Object.Instantiate(scene).name = levelName; else new GameObject(levelName);
+		}
 		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
 		public static void RegisterLogCallbackThreaded(LogCallback handler) { logCallback = handler; }
 		public static void CaptureScreenshot(string filename) { }

@@ -68,6 +68,7 @@ namespace UnityEngine
 				if (!any) break;
 			}
 			foreach (MonoBehaviour b in Behaviours()) if (b.started && b.enabledCalled && !b.destroyed) Messages.Call(b, "Update");
+			foreach (GameObject g in objects.ToArray()) if (!g.destroyed) foreach (Component c in g.components.ToArray()) if (c is Animation) ((Animation)c).Tick(Time.deltaTime);
 			StepCoroutines();
 			RunInvokes();
 			foreach (MonoBehaviour b in Behaviours()) if (b.started && b.enabledCalled && !b.destroyed) Messages.Call(b, "LateUpdate");

@@ -104,14 +104,31 @@ namespace UnityEngine
 		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
 	}
 
-	// A zip whose entries are assets laid out as under Resources (config/x.txt, ui/y.prefab ...), plus an "index" text asset.
+	// A zip (or a folder laid out the same way) whose entries are assets laid out as under Resources (config/x.txt,
+	// ui/y.prefab ...), plus an "index" text asset. A scene bundle holds scene/<name>.prefab: Application.LoadLevel* of <name>
+	// instantiates it while the bundle is loaded.
 	public class AssetBundle : Object
 	{
 		Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+		static readonly List<AssetBundle> loaded = new List<AssetBundle>();
 		public static AssetBundle CreateFromFile(string path)
 		{
+			if (Directory.Exists(path))
+			{
+				var d = new AssetBundle();
+				foreach (string f in Directory.GetFiles(path, "*", SearchOption.AllDirectories))
+					d.entries[Path.GetRelativePath(path, f).Replace('\\', '/')] = File.ReadAllBytes(f);
+				loaded.Add(d);
+				return d;
+			}
 			if (!File.Exists(path)) { Debug.LogError("AssetBundle.CreateFromFile: no file " + path); return null; }
 			return CreateFromMemoryImmediate(File.ReadAllBytes(path));
+		}
+		internal static GameObject Scene(string name)
+		{
+			for (int i = loaded.Count - 1; i >= 0; i--)
+				if (loaded[i].entries.ContainsKey("scene/" + name + ".prefab")) return loaded[i].Load("scene/" + name, typeof(GameObject)) as GameObject;
+			return null;
 		}
 		public static AssetBundle CreateFromMemoryImmediate(byte[] data)
 		{
@@ -128,6 +145,7 @@ namespace UnityEngine
 					}
 			}
 			catch (InvalidDataException) { Debug.LogError("AssetBundle: not a bundle"); return null; }
+			loaded.Add(b);
 			return b;
 		}
 		public Object mainAsset { get { return Load("index", typeof(TextAsset)); } }
@@ -139,6 +157,6 @@ namespace UnityEngine
 			byte[] d;
 			return Resources.LoadFrom(p => entries.TryGetValue(p, out d) ? d : null, name, type);
 		}
-		public void Unload(bool unloadAllLoadedObjects) { entries.Clear(); destroyed = true; }
+		public void Unload(bool unloadAllLoadedObjects) { entries.Clear(); destroyed = true; loaded.Remove(this); }
 	}
 }

@@ -301,7 +301,15 @@ namespace UnityEngine
 		public bool isPlaying { get { return playing != null; } }
 		public bool IsPlaying(string name) { return playing == name; }
 		public bool Play() { return clip != null && Play(clip.name); }
-		public bool Play(string name) { this[name].enabled = true; this[name].time = 0; playing = name; return true; }
+		// a stopped state starts from its time (0 once a clip has ended, or what the caller set); Tick runs it each frame
+		public bool Play(string name) { AnimationState s = this[name]; s.enabled = true; if (s.time >= s.length) s.time = 0; playing = name; return true; }
+		internal void Tick(float dt)
+		{
+			if (playing == null || !isActiveAndEnabled) return;
+			AnimationState s = this[playing];
+			s.time += dt * s.speed;
+			if (s.time >= s.length && (s.wrapMode != WrapMode.Loop && wrapMode != WrapMode.Loop)) { s.time = 0; playing = null; }
+		}
 		public bool Play(string name, PlayMode mode) { return Play(name); }
 		public void CrossFade(string name) { Play(name); }
 		public void Stop() { playing = null; }

@@ -35,8 +35,11 @@ namespace ZENLANIX.UI
             get { return GetComponentInChildren<UILabel>(); }
         }
 
+        // as NGUI: the label's text at start is the default text shown while the value is empty
         void Start()
         {
+            UILabel l = label;
+            if (defaultText_.Length == 0 && l != null && l.text != null) defaultText_ = l.text;
             UpdateLabel();
         }
 

@@ -1,0 +1,47 @@
+// Boots the real game (start) in the engine stand-in the way the player does, against the server stand-in started in
+// this process on a free loopback port; the game's own server addresses reach it through http_proxy.
+using System;
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+public sealed class GameSession : IDisposable
+{
+	public readonly GameServer.StandIn server;
+	public readonly Player.Host host = new Player.Host();
+
+	// mobileId null: stop at the server choice; else choose a server and log in as that device account.
+	public GameSession(string mobileId = null)
+	{
+		EngineLoop.Reset();
+		var dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+		server = GameServer.StandIn.Start("http://127.0.0.1:0", 0);
+		Environment.SetEnvironmentVariable("http_proxy", server.Url);
+		host.Boot();
+		Do("wait 2");
+		if (mobileId != null) Login(mobileId);
+	}
+
+	public void Login(string mobileId)
+	{
+		Do("click select_url2", "click select_ok", "wait 1", "type Login_mobileId " + mobileId, "click Login_submit", "wait 4");
+	}
+
+	// Runs player commands; answers what they printed.
+	public string Do(params string[] commands)
+	{
+		var sb = new StringBuilder();
+		foreach (var c in commands) sb.AppendLine(host.Execute(c));
+		return sb.ToString();
+	}
+
+	public string Screens { get { return host.Screens(); } }
+	public string States { get { return host.States(); } }
+
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		server.Dispose();
+	}
+}
