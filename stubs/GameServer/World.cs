@@ -94,6 +94,13 @@ public sealed partial class World
 		return Player.Refresh(c);
 	}
 
+	// help topics by section (a section key and each topic's texts are string keys); buttonId 99 opens support, 100 UserVoice
+	static JObject Help()
+	{
+		JObject T(int id, int b) => new JObject { ["label"] = "", ["button"] = "help.button." + b, ["title"] = "help.title." + b, ["content"] = "help.content." + b, ["buttonId"] = id };
+		return new JObject { ["help.label.1"] = new JArray(T(1, 1), T(2, 2), T(3, 3)), ["help.label.2"] = new JArray(T(99, 99), T(100, 100)) };
+	}
+
 	public JObject CardDef(int id) => cardDefs.TryGetValue(id, out var d) ? d : null;
 
 	public JObject Gds()
@@ -121,7 +128,7 @@ public sealed partial class World
 		return new JObject {
 			["skill"] = data["skills"], ["skillEffect"] = new JObject(), ["rare"] = rare, ["grow"] = grow, ["card"] = card,
 			["evolveLevel"] = new JObject { ["0"] = new JObject { ["level"] = 0, ["BaseExp"] = 1, ["sellPrice"] = 1 }, ["1"] = new JObject { ["level"] = 1, ["BaseExp"] = 1.5, ["sellPrice"] = 1.5 } },
-			["specialEnhance"] = new JObject(), ["help"] = new JObject { ["main"] = new JArray(new JObject { ["label"] = "help.label.1", ["button"] = "help.button.1", ["title"] = "help.title.1", ["content"] = "help.content.1", ["buttonId"] = 1 }) },
+			["specialEnhance"] = new JObject(), ["help"] = Help(),
 			["CrestStyle"] = new JArray(), ["CrestColor"] = new JArray(), ["CrestEmblem"] = new JArray(), ["CrestShape"] = new JArray(),
 			["imgBoss"] = new JArray(), ["imgQuest"] = new JArray(), ["playerLevel"] = pl, ["ota"] = new JArray(), ["item"] = items };
 	}

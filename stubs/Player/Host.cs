@@ -125,7 +125,9 @@ namespace Player
         {
             var cam = Facade.Instance.screensManager.camera.camera;
             var col = node.GetComponent<BoxCollider2D>();
-            return cam.WorldToScreenPoint(col != null ? col.bounds.center : node.transform.position);
+            if (col != null) return cam.WorldToScreenPoint(col.bounds.center);
+            Vector2 c = UIMath.PixelToUnit(node.frameSize); c.Scale(UIMath.Center - node.pivot); c.y *= -1f;
+            return cam.WorldToScreenPoint(node.transform.TransformPoint(c));
         }
 
         public string Click(string id, int n)

@@ -152,7 +152,7 @@ class GameStateChatDialoge : GameState, IKInputTarget , IActionHandler
         DefaultStr = StringUtil.GetString("chat.Input.Limit_Tip");
         DisconnectedTipStr = StringUtil.GetString("chat.Input.Connect_Tip");
 
-		if (!Application.isEditor) {
+		if (Application.isMobilePlatform) {
 			barSize = (int)ContainerNotAd.size.x;
 			KChatBarMgr.DefaultToggle = true;
 			KChatBarMgr.setChatType ("chatbar_toggle");
@@ -325,7 +325,7 @@ class GameStateChatDialoge : GameState, IKInputTarget , IActionHandler
     private void OnClickSendBtn(GameObject obj)
 	{
         
-		if (!Application.isEditor)
+		if (Application.isMobilePlatform)
 		{ 
 			Coroutines.NextFrame(() => 
 			{
@@ -365,7 +365,7 @@ class GameStateChatDialoge : GameState, IKInputTarget , IActionHandler
 			lastChatTime = ZENLANIX.Time.Now;
 			chatContentLable.text = DefaultStr;
 			chatContentLable.color = Color.grey;
-			if(!Application.isEditor)
+			if(Application.isMobilePlatform)
 			{
 				realChatStr = string.Empty;
 			}
