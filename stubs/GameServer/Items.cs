@@ -1,10 +1,14 @@
 // The game server stand-in: items, inventory, gift box, shop (payouts, receipts), achievements and other rewards.
+using System.Security.Cryptography;
+using System.Text;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer;
 
 public sealed partial class World
 {
+	const string StoreKey = "store stand-in key"; // the store stand-in's signing key (KPayMgr.STORE_KEY)
+
 	JObject ItemDef(int id) => data["items"].FirstOrDefault(i => (int)i["id"] == id) as JObject;
 
 	// the effect of using an item; false when it has none here
@@ -55,13 +59,24 @@ public sealed partial class World
 			c.Ev(c.id, new JObject { ["assets"] = got });
 			c.Ev("giftUpdate", p.GiftBox());
 		};
-		H["payouts"] = c => c.Ev("payouts", new JObject { ["result"] = new JObject { ["startTime"] = Now - 3600, ["endTime"] = Now + 86400, ["externalTrkid"] = Guid.NewGuid().ToString("N"),
+		H["payouts"] = c => c.Ev("payouts", new JObject { ["result"] = new JObject { ["startTime"] = Now - 3600, ["endTime"] = Now + 86400, ["externalTrkid"] = c.p.payTrk = Guid.NewGuid().ToString("N"),
 			["packages"] = new JArray(data["payouts"].Select(x => new JObject { ["payoutid"] = x["payoutid"], ["currency"] = x["gems"], ["price"] = x["price"],
 				["description"] = "payment.item.desc." + x["gems"], ["itunes_productid"] = x["itunes_productid"], ["card"] = null, ["guildGiftPoint"] = 0,
 				["items"] = new JArray(new JObject { ["type"] = 3, ["subtype"] = 6, ["count"] = x["gems"], ["fix_icon"] = "", ["fix_name"] = "", ["fix_desc"] = "" }),
-				["special"] = "0", ["showOffer"] = false, ["offerTitle"] = "", ["bonus_description"] = "" })) } });
-		// no store can vouch for a purchase here: a receipt is never accepted, nothing is granted
-		H["verifyreceipt"] = c => c.Ev("verifyreceipt", new JObject { ["result"] = new JObject { ["success"] = "false" }, ["gems"] = c.p.gems, ["card"] = new JArray() });
+				["special"] = "", ["showOffer"] = false, ["offerTitle"] = "", ["bonus_description"] = "" })) } });
+		// gems only for a receipt the store stand-in signed (it signs paid purchases only), for a package of this player's open
+		// shop, carrying the player's payload; the same order twice is "alreadyactivated"
+		H["verifyreceipt"] = c => {
+			var p = c.p; string rd = c.S("response-data") ?? "", ok = "false";
+			var pay = data["payouts"].FirstOrDefault(x => (string)x["payoutid"] == c.S("payoutid"));
+			JObject r = null; try { r = JObject.Parse(rd); } catch (Newtonsoft.Json.JsonException) { }
+			if (pay != null && r != null && c.S("response-signature") == Convert.ToBase64String(HMACSHA256.HashData(Encoding.UTF8.GetBytes(StoreKey), Encoding.UTF8.GetBytes(rd)))
+				&& (string)r["productId"] == (string)pay["itunes_productid"] && c.S("externalTrkid") == p.payTrk
+				&& (string)r["developerPayload"] == Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("na" + p.uid))).ToLowerInvariant())
+				ok = p.orders.Add((string)r["orderId"]) ? "true" : "alreadyactivated";
+			if (ok == "true") { p.gems += (int)pay["gems"]; p.SendState(c, "playerinfo"); }
+			c.Ev("verifyreceipt", new JObject { ["result"] = new JObject { ["success"] = ok }, ["gems"] = p.gems, ["card"] = new JArray() });
+		};
 		H["redeem"] = c => c.Ev("redeem", new JObject { ["result"] = "false" });
 		H["renewPlayerCertificate"] = c => c.Ev("renewPlayerCertificate", new JObject { ["playerCertificate"] = null });
 		H["getWBReward"] = c => {

@@ -23,6 +23,8 @@ public sealed class Player
 	public int loginDay, lastReward, offerEnd;
 	public JObject arena;
 	public int nextGid = 1, nextGift = 1, slots = 20;
+	public string payTrk;
+	public readonly HashSet<string> orders = new HashSet<string>();
 
 	public Player(World w, string mobileId, string uid, JObject seed)
 	{
@@ -32,11 +34,11 @@ public sealed class Player
 		name = (string)t["name"]; if (string.IsNullOrEmpty(name)) name = "Player" + uid;
 		race = (int)t["race"]; exp = Math.Max((int?)t["exp"] ?? 0, w.levels[Math.Min((int?)t["level"] ?? 1, w.levels.Length) - 1]);
 		gold = (int)t["gold"]; gems = (int)t["gems"]; fp = (int)t["friendPoint"]; points = (int?)t["points"] ?? 0;
-		maxAP = (int)t["maxAP"] + 2 * (level - 1); maxBP = (int)t["maxBP"] + (level - 1); curAP = maxAP; curBP = maxBP;
+		maxAP = (int)t["maxAP"] + 2 * (level - 1); maxBP = (int)t["maxBP"] + (level - 1); curAP = Math.Min(maxAP, (int?)t["curAP"] ?? maxAP); curBP = Math.Min(maxBP, (int?)t["curBP"] ?? maxBP);
 		arenaLock = (int?)t["arenaLock"] ?? (level >= 5 ? 1 : 0);
 		created = aptime = bptime = World.Now;
 		if (race != 0) for (int i = 1; i <= 5; i++) fteDone.Add(i);
-		else offerEnd = created + 3 * 86400;
+		offerEnd = created + ((int?)t["offerDays"] ?? (race == 0 ? 3 : 0)) * 86400;
 		foreach (var id in t["cards"]) AddCard((int)id);
 		for (int i = 0; i < 3 && i < cards.Count; i++) deck[i] = arenaDeck[i] = (int)cards[i]["gid"];
 		foreach (var kv in (JObject)t["items"]) items[int.Parse(kv.Key)] = (int)kv.Value;

@@ -21,12 +21,11 @@ public sealed partial class World
 			p.SendState(c, "inventory", "giftbox");
 			c.Ev("fteStepData", new JArray(Enumerable.Range(1, 5).Select(i => new JObject { ["fteId"] = i, ["fteStep"] = p.fteDone.Contains(i) ? 99999 : 0, ["fteStatus"] = p.fteDone.Contains(i) ? 1 : 0 })));
 			c.Ev("loginTest", new JObject { ["world"] = "1", ["uid"] = p.uid, ["naid"] = "na" + p.uid, ["access_token"] = Guid.NewGuid().ToString("N"),
-				["loginToken"] = Guid.NewGuid().ToString("N"), ["upgrade"] = false, ["cdnUrl"] = c.host + "/cdn/", ["playerCertificate"] = null });
+				["loginToken"] = NewSession(p), ["upgrade"] = false, ["cdnUrl"] = c.host + "/cdn/", ["playerCertificate"] = null });
 		};
 		H["updateSeed"] = c => {
 			c.p.SendState(c, "playerinfo");
-			c.Ev("getMsg", new JObject { ["msg"] = new JArray(new JObject { ["id"] = 1, ["read"] = 0, ["title"] = "notice.title.1", ["body"] = "notice.body.1",
-				["type"] = "1", ["link"] = "", ["important"] = 0, ["priorit"] = 1, ["targetType"] = "button", ["targetDetail"] = "summon", ["leftTime"] = 86400 }) });
+			c.Ev("getMsg", new JObject { ["msg"] = Notices() });
 			LoginReward(c);
 		};
 		H["custom"] = c => { };
@@ -65,6 +64,12 @@ public sealed partial class World
 		}
 	}
 
+	// the system notices of world.json that are still running (each lasts its hours from the server's start)
+	readonly int opened = Now;
+	JArray Notices() => new JArray(data["notices"].Select(n => new JObject { ["id"] = n["id"], ["read"] = 0, ["title"] = n["title"], ["body"] = n["body"],
+		["type"] = "1", ["link"] = "", ["important"] = n["important"], ["priorit"] = n["priorit"], ["targetType"] = n["targetType"],
+		["targetDetail"] = n["targetDetail"], ["leftTime"] = opened + 3600 * (int)n["hours"] - Now }).Where(n => (int)n["leftTime"] > 0));
+
 	// the daily login reward: the first updateSeed of a day gives the next day's reward of the 7-day row and pushes getLoginReward
 	void LoginReward(Ctx c)
 	{
@@ -88,7 +93,7 @@ public sealed partial class World
 	}
 
 	JObject GlobalInfo(Player p) => new JObject {
-		["beginoffer"] = new JObject { ["endTime"] = p.offerEnd, ["reward"] = new JArray(World.Asset(3, 1, 10), World.Asset(3, 2, 5), World.Asset(1, 3, 2),
+		["beginoffer"] = p.offerEnd <= Now ? new JArray() : new JObject { ["endTime"] = p.offerEnd, ["reward"] = new JArray(World.Asset(3, 1, 10), World.Asset(3, 2, 5), World.Asset(1, 3, 2),
 			World.Asset(2, 14004, 1, p.NewCard(14004)), World.Asset(3, 6, 50)) },
 		["facebookId"] = "", ["lifeTimeSpent"] = 0, ["dateJoined"] = DateTimeOffset.FromUnixTimeSeconds(p.created).ToString("yyyy-MM-dd"), ["lastPurchase"] = "",
 		["lastLogin"] = DateTime.UtcNow.ToString("yyyy-MM-dd"), ["countryCode"] = "US", ["wbStatus"] = 0, ["wbReward"] = new JArray(World.Asset(3, 6, 20)) };

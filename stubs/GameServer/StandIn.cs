@@ -50,6 +50,7 @@ public sealed class StandIn : IDisposable
 		var id = path.TrimEnd('/'); id = id.Substring(id.LastIndexOf('/') + 1);
 		var q = new Dictionary<string, string>();
 		foreach (var kv in ctx.Request.Query) q[kv.Key] = kv.Value.ToString();
+		if (path.StartsWith("/gm/") && world.Gm(id, q) is string done) { await ctx.Response.WriteAsync(done + "\n"); return; }
 		using (var r = new StreamReader(ctx.Request.Body, Encoding.UTF8)) Form(await r.ReadToEndAsync(), q);
 		var reply = world.Serve(id, q, $"{ctx.Request.Scheme}://{ctx.Request.Host}", $"{ctx.Request.Scheme}://{ctx.Request.Host}{path.TrimEnd('/')}");
 		ctx.Response.ContentType = "application/json";

@@ -49,6 +49,7 @@ public sealed partial class World
 				return new JObject { ["ts"] = Now, ["events"] = new JArray(), ["error"] = "unknown request " + id, ["retry"] = false };
 			c.p = Find(q);
 			c.p.Regen();
+			if (Gate(c) is JObject stop) return new JObject { ["ts"] = Now, ["events"] = new JArray(stop) };
 			try { h(c); } catch (Exception e) {
 				Console.Error.WriteLine($"[GameServer] {id}: {e}");
 				return new JObject { ["ts"] = Now, ["events"] = new JArray(), ["error"] = id + " failed: " + e.Message, ["retry"] = false };

@@ -105,6 +105,8 @@ namespace Player
             if (label != null) return " \"" + label.text + "\"";
             var sprite = node as UISprite;
             if (sprite != null) return " sprite=" + (sprite.sprite != null ? sprite.sprite.name : "");
+            var tex = node as UITexture;
+            if (tex != null) return " texture=" + (tex.texture != null ? tex.texture.name : "");
             var check = node as UICheckBox;
             if (check != null) return " checked=" + check.isChecked;
             var bar = node as UIProgressBar;

@@ -26,6 +26,9 @@ namespace Player
                 else if (lines.IsCompleted) break;
                 else host.Wait(1f / 30);
             }
+            // as Unity's player: quitting ends the process, whatever threads the scripts still run (chat socket, file writer)
+            Console.Out.Flush();
+            Environment.Exit(0);
             return 0;
         }
     }

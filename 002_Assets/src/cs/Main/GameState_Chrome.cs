@@ -276,6 +276,7 @@ class GameStateChrome : GameState {
         buttons.AddMenuItem("party", "sidebar.chrome.party", "GotoParty", null);
         buttons.AddMenuItem("arena", "sidebar.chrome.arena", null, GotoArena);
         buttons.AddMenuItem("shop", "sidebar.chrome.shop", "GotoShop", null);
+        buttons.AddMenuItem("guild", "sidebar.chrome.guild", null, GotoGuild);
         buttons.bShowBuyGems = true;
         GameState.ActiveState("menu", buttons);
         GameState.DisableState("Background");

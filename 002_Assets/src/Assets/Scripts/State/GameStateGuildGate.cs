@@ -121,7 +121,7 @@ internal class GameStateGuildGate : GameState {
 	private void OnClickCreateBtn(GameObject obj)
 	{
 		PopState();
-		PushState("GuildCreate", null);
+		PushState("GuildCreate", guildData);
 	}
 	
 	private void OnClickJoinBtn(GameObject obj)

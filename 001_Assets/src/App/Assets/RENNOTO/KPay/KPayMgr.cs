@@ -1,14 +1,18 @@
 // Stand-in for the ValnoVia store plugin (StoreKit / Google Play billing bridge), answering as a desktop build:
-// the product list is made from the requested ids (prices unknown) and every purchase ends unpaid.
-// Only a test's own call (testPays = true) makes a purchase report a transaction awaiting confirmation.
+// the product list is made from the requested ids (prices unknown) and every purchase ends unpaid (billing unavailable).
+// Only a test's own call (testPays = true) makes a purchase report a transaction awaiting confirmation, its receipt
+// signed with the store's key (the server stand-in grants only for receipts carrying that signature).
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using UnityEngine;
 
 namespace ValnoVia.KPay
 {
 	public class KPayMgr : MonoBehaviour
 	{
-		public const string STORE_NOT_AVAILABLE = "store not available";
+		public const string STORE_KEY = "store stand-in key";
+		const int BILLING_UNAVAILABLE = 3;
 
 		public static bool testPays;
 
@@ -52,23 +56,36 @@ namespace ValnoVia.KPay
 				products[i].price = string.Empty;
 				products[i].formattedPrice = string.Empty;
 			}
-			if (observer != null) observer.productListReceived(products);
+			Later(() => observer.productListReceived(products));
 		}
 
 		public static void AddPayment(string productId, int quantity, string externalTrkid, string payoutid, string developerPayload)
 		{
-			if (!testPays) {
-				getInstance().productPurchaseFailedError(STORE_NOT_AVAILABLE);
-				return;
-			}
 			KPayTransaction t = new KPayTransaction();
 			t.productIdentifier = productId;
-			t.transactionIdentifier = Guid.NewGuid().ToString("N");
 			t.externalTrkid = externalTrkid;
 			t.payoutid = payoutid;
+			if (!testPays) {
+				t.error_code = BILLING_UNAVAILABLE;
+				Later(() => observer.purchaseFailed(t));
+				return;
+			}
+			t.transactionIdentifier = Guid.NewGuid().ToString("N");
 			t.purchaseData = Newtonsoft.Json.JsonConvert.SerializeObject(new { orderId = t.transactionIdentifier, productId = productId, developerPayload = developerPayload });
-			t.dataSignature = string.Empty;
-			if (observer != null) observer.productPurchaseAwaitingConfirmation(t);
+			t.dataSignature = Convert.ToBase64String(HMACSHA256.HashData(Encoding.UTF8.GetBytes(STORE_KEY), Encoding.UTF8.GetBytes(t.purchaseData)));
+			Later(() => observer.productPurchaseAwaitingConfirmation(t));
+		}
+
+		// the native store answers in a later frame
+		static void Later(Action answer)
+		{
+			getInstance().StartCoroutine(Answer(answer));
+		}
+
+		static System.Collections.IEnumerator Answer(Action answer)
+		{
+			yield return null;
+			if (observer != null) answer();
 		}
 
 		public static void FinishTransaction(string transactionId)

@@ -43,5 +43,10 @@ public abstract class DataLinkFigureBase : UIDataLink
 			baseObj.transform.parent = figureObj_.transform;
 			baseObj.transform.localPosition = Vector3.zero;
 		}
+
+		// a figure of a list (a UINode) is tapped like a card: the listener's parameter is the item's data
+		if (fl == null) return;
+		UIEventListener.Get(fl.gameObject).parameter = data;
+		UIEventListener.Get(fl.gameObject).onClick = go => actions.Emit<GameObject>("Event_OnClickCard", go);
 	}
 }

@@ -797,7 +797,7 @@ public class InventoryDataListLink : UIGeneralListLink
     public override void OnDataChanged(DataStore ds)
     {
         if (mUseDataStoreCount)
-            base.OnDataChanged(ds);
+            base.OnDataChanged(ds: ds);
         else
             SetDataCount(mItemCount);
     }
