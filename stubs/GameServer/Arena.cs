@@ -90,7 +90,7 @@ public sealed partial class World
 			int dom = 0, bonus = 0;
 			if (win == 1) {
 				a["streak"] = (int)a["streak"] + 1; a["win"] = (int)a["win"] + 1; a["longest"] = Math.Max((int)a["longest"], (int)a["streak"]); p.pvpwin++;
-				foreach (var r in battle["rounds"].Where(r => (string)r["defendTeam"] == "self")) hpLeft += (int)r["skills"][0]["effects"][0]["effectNum"];
+				hpLeft = battle["rounds"].SelectMany(r => r["skills"]).SelectMany(k => k["effects"]).Where(e => (string)e["effectType"] == "normalAttack" && (string)e["effectTeam"] == "self").Sum(e => (int)e["effectNum"]);
 				hpMax = Enumerable.Range(1, 3).Sum(i => (int)self["squad_" + i]["maxHP"]);
 				dom = hpMax > 0 ? 5 * Math.Max(0, hpMax - hpLeft) / hpMax : 0; bonus = 5 * ((int)a["streak"] - 1);
 			} else { a["streak"] = 0; a["fail"] = (int)a["fail"] + 1; p.pvplose++; }

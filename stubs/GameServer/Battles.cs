@@ -28,32 +28,58 @@ public sealed partial class World
 			var cards = i < sq.Count ? sq[i] : new List<JObject>();
 			int max = cards.Sum(c => (int)c["HP"]);
 			var cs = new JArray(cards.Select(c => { var x = (JObject)c.DeepClone(); x["cellCount"] = 1; return x; }));
-			o["squad_" + (i + 1)] = new JObject { ["squadId"] = "squad_" + (i + 1), ["cards"] = cs, ["HP"] = hp?[i] ?? max, ["maxHP"] = max, ["buff"] = new JObject(), ["buffList"] = new JArray() };
+			o["squad_" + (i + 1)] = new JObject { ["squadId"] = "squad_" + (i + 1), ["cards"] = cs, ["HP"] = hp?[i] ?? max, ["maxHP"] = max, ["ATK"] = cards.Sum(c => (int)c["ATK"]),
+				["buff"] = new JObject(), ["buffList"] = new JArray() };
 		}
 		return o;
 	}
 
-	// plays the fight: the first living squad of each side attacks the other's first living squad in turn; answers the battle object and the HP left
+	// the gds skill of a squad's first card and its percentage ("atk+10%" is 10)
+	JObject Skill(JObject card) => card == null ? null : data["skills"][(string)card["skillId"] ?? ""] as JObject;
+	static int Pct(JObject sk) => int.Parse(new string(((string)sk["effects"]).Where(char.IsDigit).ToArray()));
+	static JObject Effect(string side, IEnumerable<int> squads, string type, int n, int effectId) =>
+		new JObject { ["effectTeam"] = side, ["effectSquads"] = new JArray(squads.Select(i => "squad_" + (i + 1))), ["effectType"] = type, ["effectNum"] = n, ["effectId"] = effectId };
+
+	// plays the fight: the first living squad of each side attacks the other's first living squad in turn. A squad casts the
+	// skill of its first card once: ATK raises its ATK, Teambuff the ATK of every living squad of its side (by the caster's
+	// ATK), HP heals it (when hurt). Answers the battle object and the rival's HP left.
 	JObject Fight(List<List<JObject>> self, List<List<JObject>> rival, int[] rivalHP, out int[] left, out int winner)
 	{
-		var sJson = SquadJson(self); var rJson = SquadJson(rival, rivalHP);
-		int[][] hp = { Enumerable.Range(0, 3).Select(i => (int)sJson["squad_" + (i + 1)]["HP"]).ToArray(), Enumerable.Range(0, 3).Select(i => (int)rJson["squad_" + (i + 1)]["HP"]).ToArray() };
-		var atk = new[] { self, rival }.Select(sd => Enumerable.Range(0, 3).Select(i => i < sd.Count ? sd[i].Sum(c => (int)c["ATK"]) : 0).ToArray()).ToArray();
+		var sides = new[] { self, rival };
+		var js = new[] { SquadJson(self), SquadJson(rival, rivalHP) };
+		int[][] Col(string k) => js.Select(j => Enumerable.Range(1, 3).Select(i => (int)j["squad_" + i][k]).ToArray()).ToArray();
+		int[][] hp = Col("HP"), max = Col("maxHP"), atk = Col("ATK");
+		var cast = new HashSet<(int, int)>();
 		string[] team = { "self", "rival" };
 		var rounds = new JArray();
 		for (int turn = 0; rounds.Count < 60; turn ^= 1) {
 			int a = Array.FindIndex(hp[turn], h => h > 0), d = Array.FindIndex(hp[turn ^ 1], h => h > 0);
 			if (a < 0 || d < 0) break;
+			string sa = "squad_" + (a + 1), sd = "squad_" + (d + 1);
+			var skills = new JArray();
+			var sk = Skill(a < sides[turn].Count ? sides[turn][a].FirstOrDefault() : null);
+			string type = (string)sk?["skillType"];
+			if (sk != null && !cast.Contains((turn, a)) && (type != "HP" || hp[turn][a] < max[turn][a])) {
+				cast.Add((turn, a));
+				JObject eff;
+				if (type == "HP") { int n = Math.Min(max[turn][a] - hp[turn][a], max[turn][a] * Pct(sk) / 100); hp[turn][a] += n; eff = Effect(team[turn], new[] { a }, "HP", n, 3); }
+				else {
+					var on = type == "Teambuff" ? Enumerable.Range(0, 3).Where(i => hp[turn][i] > 0).ToArray() : new[] { a };
+					int n = Math.Max(1, atk[turn][a] * Pct(sk) / 100);
+					foreach (int i in on) atk[turn][i] += n;
+					eff = Effect(team[turn], on, "addBuff", n, 2);
+					eff["buff"] = new JObject { ["buffId"] = sk["skillId"], ["buffNum"] = n, ["buffType"] = "ATK", ["effectId"] = 2 };
+				}
+				skills.Add(new JObject { ["type"] = "skill", ["triggerTeam"] = team[turn], ["triggerSquad"] = sa, ["triggerSkillId"] = sk["skillId"], ["effects"] = new JArray(eff) });
+			}
 			int dmg = Math.Max(1, atk[turn][a]);
 			hp[turn ^ 1][d] = Math.Max(0, hp[turn ^ 1][d] - dmg);
-			string sa = "squad_" + (a + 1), sd = "squad_" + (d + 1);
-			rounds.Add(new JObject { ["attackTeam"] = team[turn], ["attackSquad"] = sa, ["defendTeam"] = team[turn ^ 1], ["defendSquad"] = sd,
-				["skills"] = new JArray(new JObject { ["type"] = "normal", ["triggerTeam"] = team[turn], ["triggerSquad"] = sa, ["triggerSkillId"] = 0,
-					["effects"] = new JArray(new JObject { ["effectTeam"] = team[turn ^ 1], ["effectSquads"] = new JArray(sd), ["effectType"] = "normalAttack", ["effectNum"] = dmg, ["effectId"] = 0 }) }) });
+			skills.Add(new JObject { ["type"] = "normal", ["triggerTeam"] = team[turn], ["triggerSquad"] = sa, ["effects"] = new JArray(Effect(team[turn ^ 1], new[] { d }, "normalAttack", dmg, 1)) });
+			rounds.Add(new JObject { ["attackTeam"] = team[turn], ["attackSquad"] = sa, ["defendTeam"] = team[turn ^ 1], ["defendSquad"] = sd, ["skills"] = skills });
 		}
 		winner = hp[1].All(h => h <= 0) ? 1 : 2;
 		left = hp[1];
-		return new JObject { ["winner"] = winner, ["selfSquads"] = sJson, ["rivalSquads"] = rJson, ["rounds"] = rounds };
+		return new JObject { ["winner"] = winner, ["selfSquads"] = js[0], ["rivalSquads"] = js[1], ["rounds"] = rounds };
 	}
 
 	JObject Hero(List<List<JObject>> sq, JObject leader, int? hp = null)

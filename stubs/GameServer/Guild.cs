@@ -18,8 +18,8 @@ public sealed partial class World
 			["guildStatus"] = g["disband"] != null ? 2 : 1, ["name"] = g["name"], ["desc"] = g["desc"], ["announcement"] = g["desc"], ["leader"] = MemberName((string)g["leader"]),
 			["rank"] = guilds.IndexOf(g) + 1, ["members"] = mem.Count, ["maxMember"] = 20, ["officers"] = mem.Properties().Count(m => (int)m.Value == 2), ["maxOfficer"] = 3, ["crest"] = 0,
 			["memberType"] = (int?)mem[p.uid] ?? 0, ["guildEvents"] = g["events"], ["disbandLeftSecs"] = g["disband"] != null ? Math.Max(0, (int)g["disband"] - Now) : 0,
-			["leaderAlias"] = "guild.leader", ["officerAlias"] = "guild.officer", ["memberAlias"] = "guild.member", ["level"] = g["level"], ["curMights"] = 0, ["maxMights"] = 1000,
-			["maxLevel"] = 10, ["giftLevel"] = 1, ["disbandExpireTime"] = g["disband"] ?? 0 };
+			["leaderAlias"] = g["leaderAlias"] ?? "", ["officerAlias"] = g["officerAlias"] ?? "", ["memberAlias"] = g["memberAlias"] ?? "", ["level"] = g["level"], ["curMights"] = 0, ["maxMights"] = 1000,
+			["maxLevel"] = 10, ["giftLevel"] = 1, ["disbandExpireTime"] = 24 };
 	}
 
 	JObject GuildVO(Player p) { var g = GuildOf(p); return new JObject { ["status"] = g == null ? 0 : 1, ["needGold"] = GuildGold, ["needLevel"] = GuildLevel, ["guildInfo"] = g == null ? null : GuildInfo(g, p) }; }
@@ -43,8 +43,9 @@ public sealed partial class World
 		};
 		H["GuildService.createGuild"] = c => {
 			var p = c.p; var name = (c.S("name") ?? "").Trim();
-			if (p.guild != null || name.Length < 3 || name.Length > 16 || !name.All(ch => char.IsLetterOrDigit(ch) || ch == '_') || guilds.Any(g => (string)g["name"] == name)) { c.Fail(4); return; }
-			if (p.level < GuildLevel || p.gold < GuildGold) { c.Fail(4); return; }
+			if (p.guild != null || name.Length < 3 || name.Length > 16 || !name.All(ch => char.IsLetterOrDigit(ch) || ch == '_') || p.level < GuildLevel) { c.Fail(4); return; }
+			if (guilds.Any(g => string.Equals((string)g["name"], name, StringComparison.OrdinalIgnoreCase))) { c.Fail(20001); return; }
+			if (p.gold < GuildGold) { c.Fail(3); return; }
 			p.gold -= GuildGold;
 			var g = new JObject { ["id"] = (guilds.Count + 1).ToString(), ["name"] = name, ["desc"] = c.S("description") ?? "", ["joinType"] = 1, ["level"] = 1, ["leader"] = p.uid,
 				["members"] = new JObject { [p.uid] = 1 }, ["events"] = new JArray() };
@@ -80,19 +81,20 @@ public sealed partial class World
 		H["GuildService.disband"] = H["GuildService.undisband"] = c => {
 			var p = c.p; var g = GuildOf(p);
 			if (g == null || (string)g["leader"] != p.uid) { c.Fail(4); return; }
-			if (c.id == "GuildService.disband") { g["disband"] = Now + 86400; Event(g, 11, p.name); } else g.Remove("disband");
+			if (c.id == "GuildService.disband") { g["disband"] = Now + 86400; Event(g, 11, p.name); } else { g.Remove("disband"); Event(g, 12, p.name); }
 			c.Ev(c.id, GuildVO(p));
 		};
 		H["GuildService.saveOption"] = c => {
 			var g = GuildOf(c.p);
 			if (g == null || (string)g["leader"] != c.p.uid) { c.Fail(4); return; }
-			g["joinType"] = Math.Clamp(c.I("joinType", 1), 1, 3); Event(g, 7, c.p.name);
+			foreach (var k in new[] { "leaderAlias", "officerAlias", "memberAlias" }) g[k] = c.S(k) ?? "";
+			g["joinType"] = Math.Clamp(c.I("joinType", 1), 1, 3); Event(g, 7, c.p.name, g["joinType"].ToString());
 			c.Ev("GuildService.saveOption", GuildVO(c.p));
 		};
 		H["GuildService.editDesc"] = c => {
 			var g = GuildOf(c.p);
 			if (g == null || (int)g["members"][c.p.uid] > 2) { c.Fail(4); return; }
-			g["desc"] = c.S("desc") ?? "";
+			g["desc"] = c.S("desc") ?? ""; Event(g, 16, c.p.name);
 			c.Ev("GuildService.editDesc", new JObject { ["status"] = 1 });
 		};
 		H["editCrest"] = c => c.Ev("editCrest", new JObject { ["status"] = GuildOf(c.p) == null ? 1 : 0 });

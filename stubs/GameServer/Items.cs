@@ -81,7 +81,7 @@ public sealed partial class World
 		H["renewPlayerCertificate"] = c => c.Ev("renewPlayerCertificate", new JObject { ["playerCertificate"] = null });
 		H["getWBReward"] = c => {
 			var p = c.p;
-			if (!p.claimed.Add("wb")) { c.Fail(4); return; }
+			if (!p.claimed.Add("wb")) { c.Fail(30004); return; }
 			p.AddGift(3, 6, 20);
 			p.SendState(c, "giftbox");
 			c.Ev("getWBReward", new JObject { ["reward"] = new JArray(Asset(3, 6, 20)) });

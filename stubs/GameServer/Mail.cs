@@ -14,6 +14,10 @@ public static class Mail
 public sealed partial class World
 {
 	static List<int> Ids(string s) => (s ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(x => int.TryParse(x, out var v) ? v : -1).ToList();
+	// a player by name: one who has logged in, or a seed player not yet met (made as on a first login)
+	Player ByName(string name) => byUid.Values.FirstOrDefault(x => string.Equals(x.name, name, StringComparison.OrdinalIgnoreCase))
+		?? (((JObject)seeds["seed"]).Properties().FirstOrDefault(s => string.Equals((string)s.Value["name"], name, StringComparison.OrdinalIgnoreCase)) is JProperty sp
+			? Find(new Dictionary<string, string> { ["mobileId"] = sp.Name }) : null);
 	static bool HasAttach(JObject m) => ((JArray)m["attachments"]).Count > 0;
 	static JObject List(IEnumerable<JObject> mails) => new JObject { ["mails"] = new JArray(mails.OrderByDescending(m => (int)m["mailId"])) };
 
@@ -24,35 +28,35 @@ public sealed partial class World
 		H["getSentList"] = c => c.Ev("getSentList", List(c.p.sent));
 		H["delMail"] = c => {
 			var ids = Ids(c.S("mailIds"));
-			int n = c.p.inbox.RemoveAll(m => ids.Contains((int)m["mailId"]) && !((int)m["status"] < 2 && HasAttach(m)));
-			c.p.sent.RemoveAll(m => ids.Contains((int)m["mailId"]));
+			int n = c.p.inbox.RemoveAll(m => ids.Contains((int)m["mailId"]) && !HasAttach(m));
 			c.Ev("delMail", new JObject { ["mailIds"] = new JArray(ids), ["deleted"] = n });
 		};
 		H["LootAttachment"] = c => {
 			var p = c.p; var m = p.inbox.FirstOrDefault(x => (int)x["mailId"] == c.I("mailId") && HasAttach(x));
-			if (m == null || (int)m["status"] == 2) { c.Fail(4); return; }
-			m["status"] = 2;
+			if (m == null) { c.Fail(4); return; }
+			p.inbox.Remove(m);
 			var got = new JArray(m["attachments"].Select(p.Give));
 			p.SendState(c, "playerinfo", "card", "inventory", "item");
 			c.Ev("LootAttachment", new JObject { ["mailId"] = m["mailId"], ["assets"] = got });
 		};
 		H["sendMail"] = c => {
-			var p = c.p; var to = Other(c.S("to")) ?? byUid.Values.FirstOrDefault(x => x.name == c.S("to"));
+			var p = c.p; var to = Other(c.S("to")) ?? ByName(c.S("to"));
 			string title = c.S("title") ?? "", content = c.S("content") ?? "";
 			if (to == null || to == p) { c.Fail(4); return; }
-			if (title.Length == 0 || content.Length == 0 || content.Length > 500) { c.Fail(4); return; }
+			if (content.Trim().Length == 0 || content.Length > 500) { c.Fail(4); return; }
 			if (to.blacklist.Contains(p.uid)) { c.Fail(4); return; }
-			var m = global::GameServer.Mail.Make(to.inbox.Select(x => (int)x["mailId"]).DefaultIfEmpty(0).Max() + 1, p.uid, p.name, title, content, null, 0);
+			var m = global::GameServer.Mail.Make(to.nextMail++, p.uid, p.name, title, content, null, 0);
 			m["leader"] = (int?)p.Leader()?["id"] ?? 0; m["receiverName"] = to.name;
 			to.inbox.Add(m);
-			var s = (JObject)m.DeepClone(); s["mailId"] = p.sent.Count + 1; s["status"] = 1; p.sent.Add(s);
+			var s = (JObject)m.DeepClone(); s["mailId"] = p.sent.Select(x => (int)x["mailId"]).DefaultIfEmpty(0).Max() + 1; s["status"] = 1; p.sent.Add(s);
 			c.Ev("sendMail", new JObject { ["mail"] = s });
 		};
 		H["getBlackList"] = c => c.Ev("getBlackList", new JObject { ["blackList"] = new JArray(c.p.blacklist.Select(u => {
 			var o = Other(u); return new JObject { ["uid"] = int.Parse(u), ["name"] = o?.name ?? u, ["leader"] = ((int?)o?.Leader()?["id"] ?? 0).ToString(), ["timestamp"] = Now, ["select"] = false };
 		})) });
 		H["block"] = c => {
-			var ids = Ids(c.S("uids")).Select(x => x.ToString()).Where(u => Other(u) != null && u != c.p.uid).ToList();
+			// the inbox tab sends the selected mails' ids: their senders are blocked
+			var ids = Ids(c.S("uids")).Select(i => (string)c.p.inbox.FirstOrDefault(m => (int)m["mailId"] == i)?["senderId"] ?? i.ToString()).Distinct().Where(u => Other(u) != null && u != c.p.uid).ToList();
 			if (ids.Count == 0) { c.Fail(4); return; }
 			foreach (var u in ids) if (!c.p.blacklist.Contains(u)) c.p.blacklist.Add(u);
 			c.Ev("block", new JObject { ["uids"] = new JArray(ids) });
@@ -62,7 +66,15 @@ public sealed partial class World
 			c.p.blacklist.RemoveAll(ids.Contains);
 			c.Ev("unblock", new JObject { ["uids"] = new JArray(ids) });
 		};
-		H["getNotification"] = c => c.Ev("getNotification", new JObject { ["notifications"] = new JArray() });
-		H["delNotice"] = c => c.Ev("delNotice", new JObject { ["noticeIds"] = new JArray(Ids(c.S("noticeIds"))) });
+		H["getNotification"] = c => {
+			var ids = Ids(c.S("updateIds"));
+			foreach (var m in c.p.notices.Where(m => ids.Contains((int)m["mailId"]))) m["status"] = 1;
+			c.Ev("getNotification", List(c.p.notices));
+		};
+		H["delNotice"] = c => {
+			var ids = Ids(c.S("noticeIds"));
+			c.p.notices.RemoveAll(m => ids.Contains((int)m["mailId"]));
+			c.Ev("delNotice", new JObject { ["noticeIds"] = new JArray(ids) });
+		};
 	}
 }

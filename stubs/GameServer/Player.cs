@@ -17,12 +17,12 @@ public sealed class Player
 	public readonly List<JObject> gifts = new List<JObject>();
 	public readonly Dictionary<string, int> progress = new Dictionary<string, int>();
 	public readonly HashSet<string> claimed = new HashSet<string>();
-	public readonly List<JObject> inbox = new List<JObject>(), sent = new List<JObject>();
+	public readonly List<JObject> inbox = new List<JObject>(), sent = new List<JObject>(), notices = new List<JObject>();
 	public readonly List<string> blacklist = new List<string>();
 	public readonly HashSet<int> achieved = new HashSet<int>(), fteDone = new HashSet<int>();
 	public int loginDay, lastReward, offerEnd;
 	public JObject arena;
-	public int nextGid = 1, nextGift = 1, slots = 20;
+	public int nextGid = 1, nextGift = 1, slots = 20, nextMail = 1;
 	public string payTrk;
 	public readonly HashSet<string> orders = new HashSet<string>();
 
@@ -43,7 +43,8 @@ public sealed class Player
 		for (int i = 0; i < 3 && i < cards.Count; i++) deck[i] = arenaDeck[i] = (int)cards[i]["gid"];
 		foreach (var kv in (JObject)t["items"]) items[int.Parse(kv.Key)] = (int)kv.Value;
 		foreach (JObject g in t["gifts"]) AddGift((int)g["type"], (int)g["subType"], (int)g["count"]);
-		foreach (JObject m in w.data["mails"]) inbox.Add(Mail.Make(inbox.Count + 1, (string)m["from"], (string)m["senderName"], (string)m["title"], (string)m["content"], m["attach"] as JArray, 0));
+		foreach (JObject m in w.data["mails"]) inbox.Add(Mail.Make(nextMail++, (string)m["from"], (string)m["senderName"], (string)m["title"], (string)m["content"], m["attach"] as JArray, 0));
+		foreach (JObject m in w.data["notifications"] ?? new JArray()) notices.Add(Mail.Make(nextMail++, "", (string)m["senderName"], (string)m["title"], (string)m["content"], null, 0));
 	}
 
 	public void Regen()
@@ -93,7 +94,7 @@ public sealed class Player
 	public void AddGift(int type, int sub, int count)
 	{
 		int id = nextGift++;
-		gifts.Add(new JObject { ["id"] = id, ["giftGid"] = id, ["getTime"] = World.Now, ["leftTime"] = 604800, ["type"] = type, ["subType"] = sub, ["count"] = count,
+		gifts.Add(new JObject { ["id"] = sub, ["giftGid"] = id, ["getTime"] = World.Now, ["leftTime"] = 604800, ["type"] = type, ["subtype"] = sub, ["count"] = count,
 			["extra"] = type == 2 ? NewCard(sub) : null });
 	}
 

@@ -14,13 +14,14 @@ public sealed partial class World
 			c.Ev("login", LoginStore(p));
 			p.SendState(c, "item", "deck", "card");
 			c.Ev("gds", Gds());
+			if (Strings(c.S("lang")) is JObject str) c.Ev("string", str);
 			c.Ev("globalinfo", GlobalInfo(p));
 			c.Ev("gachaList", GachaList());
 			c.Ev("mapList", MapList(p));
 			c.Ev("bossList", BossList(p));
 			p.SendState(c, "inventory", "giftbox");
 			c.Ev("fteStepData", new JArray(Enumerable.Range(1, 5).Select(i => new JObject { ["fteId"] = i, ["fteStep"] = p.fteDone.Contains(i) ? 99999 : 0, ["fteStatus"] = p.fteDone.Contains(i) ? 1 : 0 })));
-			c.Ev("loginTest", new JObject { ["world"] = "1", ["uid"] = p.uid, ["naid"] = "na" + p.uid, ["access_token"] = Guid.NewGuid().ToString("N"),
+			c.Ev("loginTest", new JObject { ["world"] = "1", ["uid"] = p.uid, ["naid"] = "na" + p.uid, ["access_token"] = Token(p),
 				["loginToken"] = NewSession(p), ["upgrade"] = false, ["cdnUrl"] = c.host + "/cdn/", ["playerCertificate"] = null });
 		};
 		H["updateSeed"] = c => {
@@ -28,7 +29,7 @@ public sealed partial class World
 			c.Ev("getMsg", new JObject { ["msg"] = Notices() });
 			LoginReward(c);
 		};
-		H["custom"] = c => { };
+		H["custom"] = c => Console.Error.WriteLine($"[GameServer] custom {c.S("type")} {string.Join(" ", c.q.Where(kv => kv.Key == "path" || kv.Key == "selection").Select(kv => kv.Key + "=" + kv.Value))}".TrimEnd());
 		H["clientError"] = c => Console.Error.WriteLine($"[GameServer] clientError {c.S("type")}: {c.S("msg")}");
 		H["fteStep"] = c => { };
 		H["FTESetRace"] = c => { c.p.race = Math.Clamp(c.I("race", 1), 1, 4); c.p.SendState(c, "playerinfo"); c.Ev("FTESetRace", new JObject { ["race"] = c.p.race }); };
@@ -52,16 +53,6 @@ public sealed partial class World
 			if (info == null) { c.Fail(4); return; }
 			c.Ev("getOtherInfo", new JObject { ["info"] = info, ["guild"] = null, ["isOtherPlayer"] = true });
 		};
-		H["getGameCenterInfo"] = c => c.Ev("getGameCenterInfo", new JObject { ["achievments"] = new JObject(), ["leaderboard"] = new JObject() });
-		H["getOpenIdInfo"] = c => c.Ev("getOpenIdInfo", new JObject { ["player_openid"] = null, ["openid"] = c.S("openid"), ["type"] = c.S("type"), ["naid"] = "na" + c.p.uid });
-		H["signupOpenId"] = c => c.Ev("signupOpenId", new JObject { ["openid"] = c.S("openid"), ["type"] = c.S("type"), ["naid"] = "na" + c.p.uid });
-		foreach (var id in new[] { "loginPrivetor", "signupPrivetor" }) {
-			var ev = id;
-			H[id] = c => {
-				if (string.IsNullOrEmpty(c.S("email")) || (c.S("password") ?? "").Length < 7) { c.Fail(4); return; }
-				c.Ev(ev, new JObject { ["access_token"] = Guid.NewGuid().ToString("N"), ["naid"] = "na" + c.p.uid });
-			};
-		}
 	}
 
 	// the system notices of world.json that are still running (each lasts its hours from the server's start)
@@ -84,6 +75,16 @@ public sealed partial class World
 		c.Ev("getLoginReward", new JObject { ["loginReward"] = new JObject { ["gds"] = gds, ["todayGot"] = 1, ["today"] = Day(p.loginDay), ["tomorrow"] = Day(p.loginDay % 7 + 1), ["TimeInSecForVIP"] = -1 } });
 	}
 
+	// the text of another language: the client's own table (strings/en.txt) with that language's translations laid over it
+	static JObject Strings(string lang)
+	{
+		var f = Path.Combine(StandIn.DataDir, "strings", (lang ?? "en") + ".json");
+		if (lang == "en" || !File.Exists(f)) return null;
+		var t = (JObject)Load("strings/en.txt");
+		t.Merge(Load("strings/" + lang + ".json"));
+		return t;
+	}
+
 	JObject LoginStore(Player p)
 	{
 		var msg = new JObject { ["token"] = Guid.NewGuid().ToString("N"), ["groups"] = "W_1", ["userInfo"] = new JObject {
@@ -95,7 +96,7 @@ public sealed partial class World
 	JObject GlobalInfo(Player p) => new JObject {
 		["beginoffer"] = p.offerEnd <= Now ? new JArray() : new JObject { ["endTime"] = p.offerEnd, ["reward"] = new JArray(World.Asset(3, 1, 10), World.Asset(3, 2, 5), World.Asset(1, 3, 2),
 			World.Asset(2, 14004, 1, p.NewCard(14004)), World.Asset(3, 6, 50)) },
-		["facebookId"] = "", ["lifeTimeSpent"] = 0, ["dateJoined"] = DateTimeOffset.FromUnixTimeSeconds(p.created).ToString("yyyy-MM-dd"), ["lastPurchase"] = "",
+		["facebookId"] = OpenId(p, "facebook"), ["lifeTimeSpent"] = 0, ["dateJoined"] = DateTimeOffset.FromUnixTimeSeconds(p.created).ToString("yyyy-MM-dd"), ["lastPurchase"] = "",
 		["lastLogin"] = DateTime.UtcNow.ToString("yyyy-MM-dd"), ["countryCode"] = "US", ["wbStatus"] = 0, ["wbReward"] = new JArray(World.Asset(3, 6, 20)) };
 
 	JObject GachaList()

@@ -27,8 +27,9 @@ public sealed class StandIn : IDisposable
 		b.Logging.ClearProviders();
 		b.Services.AddSingleton<IHostLifetime, NoLifetime>();
 		b.WebHost.UseUrls(url);
-		s.app = b.Build();
 		var world = new World(s.chat);
+		b.WebHost.ConfigureKestrel(k => k.ConfigureEndpointDefaults(l => l.Use(next => c => Tunnel.Handle(c, next, world))));
+		s.app = b.Build();
 		var cdn = new Cdn(Path.Combine(DataDir, "cdn"));
 		s.app.Run(ctx => s.Handle(ctx, world, cdn));
 		s.app.StartAsync().GetAwaiter().GetResult();
@@ -71,6 +72,7 @@ public sealed class StandIn : IDisposable
 		app?.StopAsync().GetAwaiter().GetResult();
 		(app as IAsyncDisposable)?.DisposeAsync().AsTask().GetAwaiter().GetResult();
 		chat?.Dispose();
+		app = null; chat = null;
 	}
 }
 

@@ -33,7 +33,7 @@ public sealed partial class World
 		data = (JObject)Load("world.json");
 		seeds = (JObject)Load("players.json");
 		levels = data["levels"].ToObject<int[]>();
-		Session(); Cards(); Quests(); Battles(); Items(); Mail(); Guild();
+		Session(); Accounts(); Cards(); Quests(); Battles(); Items(); Mail(); Guild();
 	}
 
 	static JToken Load(string f) => JToken.Parse(File.ReadAllText(Path.Combine(StandIn.DataDir, f)));
@@ -62,6 +62,7 @@ public sealed partial class World
 
 	Player Find(Dictionary<string, string> q)
 	{
+		if (ByToken(q) is Player pt) return pt;
 		q.TryGetValue("mobileId", out var m); q.TryGetValue("uid", out var uid);
 		if (string.IsNullOrEmpty(m) && uid != null && byUid.TryGetValue(uid, out var pu)) return pu;
 		if (string.IsNullOrEmpty(m)) m = "guest";
@@ -127,7 +128,7 @@ public sealed partial class World
 			pl[l.ToString()] = new JObject { ["level"] = l, ["exp"] = levels[l - 1], ["maxCard"] = 40 + 5 * l, ["maxSquad"] = l >= 10 ? 3 : l >= 5 ? 2 : 1, ["maxFriend"] = 20, ["maxTicket"] = 5 };
 		var items = new JArray(data["items"].Select(i => new JObject { ["itemId"] = i["id"], ["stack"] = i["stack"], ["inventoryUse"] = (int)i["use"] == 1 }));
 		return new JObject {
-			["skill"] = data["skills"], ["skillEffect"] = new JObject(), ["rare"] = rare, ["grow"] = grow, ["card"] = card,
+			["skill"] = data["skills"], ["skillEffect"] = data["skillEffects"], ["rare"] = rare, ["grow"] = grow, ["card"] = card,
 			["evolveLevel"] = new JObject { ["0"] = new JObject { ["level"] = 0, ["BaseExp"] = 1, ["sellPrice"] = 1 }, ["1"] = new JObject { ["level"] = 1, ["BaseExp"] = 1.5, ["sellPrice"] = 1.5 } },
 			["specialEnhance"] = new JObject(), ["help"] = Help(),
 			["CrestStyle"] = new JArray(), ["CrestColor"] = new JArray(), ["CrestEmblem"] = new JArray(), ["CrestShape"] = new JArray(),

@@ -5,6 +5,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -13,18 +15,33 @@ namespace UnityEngine
 	public class WWW : IDisposable
 	{
 		static HttpClient client;
-		static string clientProxy;
-		// The http_proxy setting is read for every request, so a test can point the game at its own server stand-in.
+		static string clientProxy, clientCa;
+		// The http_proxy setting is read for every request, so a test can point the game at its own server stand-in; so is
+		// SSL_CERT_FILE, the certificate authorities the device trusts besides the system's (as OpenSSL reads it).
 		static HttpClient Client()
 		{
 			string proxy = Environment.GetEnvironmentVariable("http_proxy") ?? Environment.GetEnvironmentVariable("HTTP_PROXY") ?? "";
+			string ca = Environment.GetEnvironmentVariable("SSL_CERT_FILE") ?? "";
 			lock (typeof(WWW))
 			{
-				if (client == null || proxy != clientProxy)
+				if (client == null || proxy != clientProxy || ca != clientCa)
 				{
-					clientProxy = proxy;
+					clientProxy = proxy; clientCa = ca;
 					var h = new HttpClientHandler { AutomaticDecompression = DecompressionMethods.All, UseProxy = proxy != "" };
 					if (proxy != "") h.Proxy = new WebProxy(proxy) { BypassProxyOnLocal = true };
+					if (File.Exists(ca))
+					{
+						var roots = new X509Certificate2Collection();
+						roots.ImportFromPemFile(ca);
+						h.ServerCertificateCustomValidationCallback = (m, cert, chain, errors) =>
+						{
+							if (errors != SslPolicyErrors.RemoteCertificateChainErrors) return errors == SslPolicyErrors.None;
+							chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+							chain.ChainPolicy.CustomTrustStore.AddRange(roots);
+							chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+							return chain.Build(cert);
+						};
+					}
 					client = new HttpClient(h) { Timeout = TimeSpan.FromSeconds(60) };
 				}
 				return client;

@@ -14,6 +14,13 @@ public sealed class GameSession : IDisposable
 	public GameSession(string mobileId = null)
 	{
 		EngineLoop.Reset();
+		// a new process: the game's statics that outlive a restart (server choice, updateSeed throttle, notices read)
+		Fresh("GameStateSelectServer", "mServerPath", "");
+		Fresh("GameStateChrome", "m_updateSeedTime", -100000000f);
+		Fresh("GameStateChrome", "beginnerOfferHaveShowed", false);
+		Fresh("LoginMessageDataLink", "m_lstRead", new System.Collections.Generic.List<int>());
+		Fresh("LoginMessageDataLink", "m_OpenState", false);
+		Fresh("LoginMessageDataLink", "m_sysMsgList", new SystemMsgListVO());
 		var dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
 		server = GameServer.StandIn.Start("http://127.0.0.1:0", 0);
@@ -26,6 +33,11 @@ public sealed class GameSession : IDisposable
 	public void Login(string mobileId)
 	{
 		Do("click select_url2", "click select_ok", "wait 1", "type Login_mobileId " + mobileId, "click Login_submit", "wait 4");
+	}
+
+	static void Fresh(string type, string field, object value)
+	{
+		typeof(start).Assembly.GetType(type).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, value);
 	}
 
 	// Runs player commands; answers what they printed.

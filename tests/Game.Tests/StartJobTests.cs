@@ -1,21 +1,92 @@
+using System;
+using System.IO;
+using UnityEngine;
 using Xunit;
 
+// issue 7: boot, server choice, device-account login, OTA download
 public class StartJobTests
 {
 	[Fact]
-	public void LogInWithADeviceAccountReachesHome()
+	public void BootMountsTheBuiltInBundlesAndLoginDrivesTheLoadingBar()
 	{
-		using (var game = new GameSession("veteran"))
-		{
-			Assert.Contains("stack: chrome", game.States);
-			Assert.Contains("ApValue (UILabel) \"30/30\"", game.Screens);
+		var err = new StringWriter();
+		var old = Console.Error;
+		Console.SetError(err);
+		try {
+			using (var game = new GameSession()) {
+				Assert.Contains("stack: selectserver", game.States);
+				game.Do("click select_url2", "click select_ok", "wait 1", "type Login_mobileId veteran", "click Login_submit");
+				Assert.Contains("static: loading", game.States);
+				Assert.Contains("ID_Progress (UIProgressBar)", game.Screens);
+				game.Do("wait 4");
+				Assert.DoesNotContain("loading", game.States);
+			}
+		} finally { Console.SetError(old); }
+		Assert.DoesNotContain("AssetBundle", err.ToString());
+		foreach (var id in new[] { "Buff", "Card", "UI" }) {
+			bool ok = false;
+			ZENLANIX.Bundles.Mount(id, (x, r) => ok = r);
+			Assert.True(ok, id);
 		}
 	}
 
 	[Fact]
-	public void BootingTwiceInOneProcessReachesTheServerChoiceAgain()
+	public void ChooseServerAndTransport()
 	{
-		using (var game = new GameSession()) Assert.Contains("stack: selectserver", game.States);
-		using (var game = new GameSession()) Assert.Contains("stack: selectserver", game.States);
+		using (var game = new GameSession()) {
+			game.Do("click select_ok", "wait 1");
+			Assert.Contains("stack: selectserver", game.States);
+			game.Do("click select_url5", "click use_socket");
+			Assert.Contains("select_currentPath (UILabel) \"http://alpha.game-asia.example/cardserver/public/\"", game.Screens);
+			game.Do("click select_ok", "wait 1");
+			Assert.Contains("stack: login", game.States);
+			Assert.IsType<ZENLANIX.Net.SocketEndPoint>(ZENLANIX.Facade.Instance.apiEndPoint);
+			Assert.Equal("http://alpha.game-asia.example/cardserver/public/", ZENLANIX.Facade.Instance.apiEndPoint.Url);
+			game.Do("type Login_mobileId veteran", "click Login_submit", "wait 4");
+			Assert.Contains("chrome", game.States);
+		}
+	}
+
+	[Fact]
+	public void LogInWithADeviceAccountReachesHome()
+	{
+		using (var game = new GameSession("veteran")) {
+			Assert.Contains("stack: loginrewardDetail, loginreward, chrome", game.States);
+			Assert.Contains("ApValue (UILabel) \"30/30\"", game.Screens);
+			Assert.Equal("veteran", PlayerPrefs.GetString("mobileId"));
+		}
+	}
+
+	[Fact]
+	public void ANewDeviceAccountStartsTheStory()
+	{
+		using (var game = new GameSession()) {
+			game.Do("click select_url2", "click select_ok", "wait 1");
+			Assert.Contains("Login_mobileId (UILabel) \"" + ValnoVia.Core.KPlatform.getDeviceInfo().mobileId + "\"", game.Screens);
+			game.Do("click Login_submit", "wait 4");
+			Assert.Contains("stack: StoryBoard", game.States);
+		}
+	}
+
+	[Fact]
+	public void LoginDownloadsTheHomeSceneBundleFromTheCdn()
+	{
+		var fm = RENNOTO.CoreOTA.fileMgr;
+		using (var game = new GameSession()) {
+			string cached = fm.GetFullCacheFileName("ArtOTA/Scene/homepage");
+			if (cached != null) File.Delete(cached);
+			RENNOTO.CoreOTA.GetInstance("default").Clear();
+			game.Login("veteran");
+			Assert.True(fm.remoteIndexLoaded);
+			cached = fm.GetFullCacheFileName("ArtOTA/Scene/homepage");
+			var head = File.ReadAllBytes(cached);
+			Assert.Equal((byte)'P', head[0]);
+			Assert.Equal((byte)'K', head[1]);
+			Assert.NotNull(GameObject.Find("/homepage").GetComponentInChildren<Camera>());
+			Assert.Contains("stack: loginrewardDetail, loginreward, chrome", game.States);
+		}
+		// an index entry that points outside the cache is never written
+		fm.AddAndUpdateKFile(new RENNOTO.KFile { id = "test/outside", name = "../../outside.unity3d", remote_version = "1" }, RENNOTO.FileType.Remote);
+		Assert.Null(fm.GetFullCacheFileName("test/outside"));
 	}
 }

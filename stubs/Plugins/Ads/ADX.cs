@@ -1,9 +1,11 @@
-// Stand-in for the AdX ad-tracking plugin bridge: a desktop build reports nothing.
+// Stand-in for the AdX ad-tracking plugin bridge: a desktop build sends nothing, it logs each event as "[ADX] ...".
+using UnityEngine;
+
 namespace ValnoVia.Adx
 {
 	public static class ADX
 	{
-		public static void reportAppOpen() { }
-		public static void SendAdXEvent(string name, string data, string currency) { }
+		public static void reportAppOpen() { Debug.Log("[ADX] reportAppOpen"); }
+		public static void SendAdXEvent(string name, string data, string currency) { Debug.Log("[ADX] " + name + " " + data + " " + currency); }
 	}
 }

@@ -114,6 +114,7 @@ class GameStateChrome : GameState {
                     {
                         PushState("GuildGate", vo);
                     }
+                    else PushState("GuildMain", vo);
                     return true;
                 }
         }

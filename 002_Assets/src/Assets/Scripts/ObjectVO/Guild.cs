@@ -45,6 +45,14 @@ public class GuildItemDataLink : ZENLANIX.UI.UIDataLink{
 		UINode showMargNode = node.GetUINode("Showmore");
 		listener = UIEventListener.Get(showMargNode.gameObject);
 		listener.onClick = OnClickShowMoreNode;
+
+		padNode.gameObject.SetActive(!guildItemData.showMore);
+		showMargNode.gameObject.SetActive(guildItemData.showMore);
+		if (guildItemData.showMore) return;
+		node.GetUINode("index").SetData(guildItemData.item.rank.ToString());
+		node.GetUINode("name").SetData(guildItemData.item.name);
+		node.GetUINode("members").SetData(guildItemData.item.members + "/" + guildItemData.item.maxMember);
+		node.GetUINode("might").SetData(guildItemData.item.mights.ToString());
 	}
 
 	private void OnClickNormalPadNode(GameObject obj)

@@ -107,7 +107,6 @@ internal class GameStateGuildCreate : GameState {
 	
 	private void OnClickCreateBtn(GameObject obj)
 	{
-		PopState ();
 		createInfo.joinType = joinType;
 		createInfo.name = nameInput.value.Trim();
 		createInfo.desc = descInput.value;

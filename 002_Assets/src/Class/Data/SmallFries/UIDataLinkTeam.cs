@@ -28,7 +28,7 @@ public class UIDataLinkTeam : DataLinkPortraitBase
 		if(node_ == null)
 			return;
 
-		base.OnDataChanged(ds);
+		OnDataChanged(ds.GetValue(dataPath_));
 
 		UINode _buffList = node_.GetUINode("ID_Buff");
 		UICustomListLink.Link<UIDataLinkBattleBuff>(_buffList,ds.id,dataPath_ + ".buffList");

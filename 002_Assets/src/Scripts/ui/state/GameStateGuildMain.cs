@@ -171,6 +171,7 @@ class GameStateGuildMain : GameState
         leaderItemList = new GuildItemDataList();
 
         initUIElement(screen);
+        setMainPageContent(guildData);
         PushScreen(screen, 10);
     }
 
@@ -480,6 +481,7 @@ class GameStateGuildMain : GameState
 	/// </summary>
 	void resetUIState()
 	{
+		if (curPageType == PageType.OPTIONS) saveOptionsSetting();
 		//btn switch
 		mainCheckBtn.gameObject.SetActive(false);
 		membersCheckBtn.gameObject.SetActive(false);

@@ -386,6 +386,14 @@ public class GameStateMail : GameState
 					RecvUnblock(data);
                 }
                 return true;
+            case "getnotification":
+                MailManager.Instance.AppendDataList(ECheckType.Notifications, ZENLANIX.JSON.ParseObject<MailListVO>(data.ToString()));
+                this.UpdateUnreadCount();
+                return true;
+            case "delnotice":
+                MailManager.Instance.Delete(ECheckType.Notifications, data["noticeIds"].ToObject<List<int>>());
+                this.UpdateUnreadCount();
+                return true;
             case "getattachmentlist":
                 {
                     RecvAttachments(data);
@@ -581,6 +589,9 @@ public class GameStateMail : GameState
             case ECheckType.Messages:
                 m_lstDelMessage = MailManager.Instance.GetSelectIds(ECheckType.Messages);
                 ReqDeleteMessage(m_lstDelMessage);
+                break;
+            case ECheckType.Notifications:
+                ReqDeleteNotifitions(MailManager.Instance.GetSelectIds(ECheckType.Notifications));
                 break;
             case ECheckType.Sent:
                 {

@@ -44,9 +44,9 @@ public abstract class DataLinkFigureBase : UIDataLink
 			baseObj.transform.localPosition = Vector3.zero;
 		}
 
-		// a figure of a list (a UINode) is tapped like a card: the listener's parameter is the item's data
+		// a figure of a list (a UINode) is tapped like a card: the listener's parameter is the item's data (a tap its state set stays)
 		if (fl == null) return;
 		UIEventListener.Get(fl.gameObject).parameter = data;
-		UIEventListener.Get(fl.gameObject).onClick = go => actions.Emit<GameObject>("Event_OnClickCard", go);
+		if (UIEventListener.Get(fl.gameObject).onClick == null) UIEventListener.Get(fl.gameObject).onClick = go => actions.Emit<GameObject>("Event_OnClickCard", go);
 	}
 }

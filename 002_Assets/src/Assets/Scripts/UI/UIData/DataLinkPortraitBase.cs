@@ -44,7 +44,8 @@ public abstract class DataLinkPortraitBase : UIDataLink
 	{
 		int id = GetCardImageId(data);
 		string path = "Card/" + (string.IsNullOrEmpty(type) ? string.Empty : type + "/") + (cardImageType == CardAD ? "AD/" : string.Empty) + id;
-		UITexture texture = node.GetComponentInChildren<UITexture>();
+		UITexture[] textures = node.GetComponentsInChildren<UITexture>(true); // the screen may not be shown yet
+		UITexture texture = textures.Length > 0 ? textures[0] : null;
 		if (texture != null)
 		{
 			texture.SetData(path);
