@@ -61,6 +61,16 @@ public sealed partial class World
 		["achievments"] = new JObject(data["achievements"].Select(a => new JProperty(((int)a["ID"]).ToString(), 100 * Step(p, a) / (int)a["total"]))),
 		["leaderboard"] = new JObject { ["level"] = p.level, ["pvewin"] = p.pvewin } };
 
+	// the partner (WB) reward is offered, by a notice, to the players the seed data marks, until they claim it
+	bool WbOffer(Player p) => (int?)seeds["seed"]?[p.mobileId]?["wb"] == 1 && !p.claimed.Contains("wb");
+
+	JObject WbNotice()
+	{
+		var n = (JObject)data["wbNotice"];
+		return new JObject { ["id"] = n["id"], ["read"] = 0, ["title"] = n["title"], ["body"] = n["body"], ["type"] = "1", ["link"] = "", ["important"] = n["important"],
+			["priorit"] = n["priorit"], ["targetType"] = n["targetType"], ["targetDetail"] = n["targetDetail"], ["leftTime"] = opened + 3600 * (int)n["hours"] - Now };
+	}
+
 	// the partner account service (SOAP 1.1): CreateAccount, AuthenticateWbid (answers a ticket), SetOptIn
 	public string Soap(string path, string body)
 	{

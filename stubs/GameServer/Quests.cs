@@ -113,7 +113,7 @@ public sealed partial class World
 		};
 		H["allocatePoints"] = c => {
 			var p = c.p; int ap = c.I("AP"), bp = c.I("BP");
-			if (ap < 0 || bp < 0 || ap + bp == 0 || ap + bp > p.points) { c.Fail(4); return; }
+			if (ap < 0 || bp < 0 || ap + bp > p.points) { c.Fail(4); return; }
 			p.points -= ap + bp; p.maxAP += ap; p.maxBP += bp; p.curAP += ap; p.curBP += bp;
 			p.SendState(c, "playerinfo");
 			c.Ev("allocatePoints", new JObject { ["AP"] = ap, ["BP"] = bp });

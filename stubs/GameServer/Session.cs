@@ -22,11 +22,11 @@ public sealed partial class World
 			p.SendState(c, "inventory", "giftbox");
 			c.Ev("fteStepData", new JArray(Enumerable.Range(1, 5).Select(i => new JObject { ["fteId"] = i, ["fteStep"] = p.fteDone.Contains(i) ? 99999 : 0, ["fteStatus"] = p.fteDone.Contains(i) ? 1 : 0 })));
 			c.Ev("loginTest", new JObject { ["world"] = "1", ["uid"] = p.uid, ["naid"] = "na" + p.uid, ["access_token"] = Token(p),
-				["loginToken"] = NewSession(p), ["upgrade"] = false, ["cdnUrl"] = c.host + "/cdn/", ["playerCertificate"] = null });
+				["loginToken"] = NewSession(p), ["upgrade"] = Older(c, latest), ["cdnUrl"] = c.host + "/cdn/", ["playerCertificate"] = null });
 		};
 		H["updateSeed"] = c => {
 			c.p.SendState(c, "playerinfo");
-			c.Ev("getMsg", new JObject { ["msg"] = Notices() });
+			c.Ev("getMsg", new JObject { ["msg"] = WbOffer(c.p) ? new JArray(Notices().Prepend(WbNotice())) : Notices() });
 			LoginReward(c);
 		};
 		H["custom"] = c => Console.Error.WriteLine($"[GameServer] custom {c.S("type")} {string.Join(" ", c.q.Where(kv => kv.Key == "path" || kv.Key == "selection").Select(kv => kv.Key + "=" + kv.Value))}".TrimEnd());
@@ -97,7 +97,7 @@ public sealed partial class World
 		["beginoffer"] = p.offerEnd <= Now ? new JArray() : new JObject { ["endTime"] = p.offerEnd, ["reward"] = new JArray(World.Asset(3, 1, 10), World.Asset(3, 2, 5), World.Asset(1, 3, 2),
 			World.Asset(2, 14004, 1, p.NewCard(14004)), World.Asset(3, 6, 50)) },
 		["facebookId"] = OpenId(p, "facebook"), ["lifeTimeSpent"] = 0, ["dateJoined"] = DateTimeOffset.FromUnixTimeSeconds(p.created).ToString("yyyy-MM-dd"), ["lastPurchase"] = "",
-		["lastLogin"] = DateTime.UtcNow.ToString("yyyy-MM-dd"), ["countryCode"] = "US", ["wbStatus"] = 0, ["wbReward"] = new JArray(World.Asset(3, 6, 20)) };
+		["lastLogin"] = DateTime.UtcNow.ToString("yyyy-MM-dd"), ["countryCode"] = "US", ["wbStatus"] = WbOffer(p) ? 1 : 0, ["wbReward"] = new JArray(World.Asset(3, 6, 20)) };
 
 	JObject GachaList()
 	{

@@ -11,7 +11,7 @@ using Microsoft.AspNetCore.Connections;
 
 namespace GameServer;
 
-static class Tunnel
+public static class Tunnel
 {
 	public static string CaFile => Path.Combine(StandIn.DataDir, "tls", "ca.crt");
 	static readonly Dictionary<string, X509Certificate2> certs = new Dictionary<string, X509Certificate2>();

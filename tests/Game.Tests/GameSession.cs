@@ -14,13 +14,7 @@ public sealed class GameSession : IDisposable
 	public GameSession(string mobileId = null)
 	{
 		EngineLoop.Reset();
-		// a new process: the game's statics that outlive a restart (server choice, updateSeed throttle, notices read)
-		Fresh("GameStateSelectServer", "mServerPath", "");
-		Fresh("GameStateChrome", "m_updateSeedTime", -100000000f);
-		Fresh("GameStateChrome", "beginnerOfferHaveShowed", false);
-		Fresh("LoginMessageDataLink", "m_lstRead", new System.Collections.Generic.List<int>());
-		Fresh("LoginMessageDataLink", "m_OpenState", false);
-		Fresh("LoginMessageDataLink", "m_sysMsgList", new SystemMsgListVO());
+		NewProcess();
 		var dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
 		server = GameServer.StandIn.Start("http://127.0.0.1:0", 0);
@@ -33,6 +27,26 @@ public sealed class GameSession : IDisposable
 	public void Login(string mobileId)
 	{
 		Do("click select_url2", "click select_ok", "wait 1", "type Login_mobileId " + mobileId, "click Login_submit", "wait 4");
+	}
+
+	// the app started again on the same device (data folder) and server
+	public void Relaunch()
+	{
+		EngineLoop.Reset();
+		NewProcess();
+		host.Boot();
+		Do("wait 2");
+	}
+
+	static void NewProcess()
+	{
+		// a new process: the game's statics that outlive a restart (server choice, updateSeed throttle, notices read)
+		Fresh("GameStateSelectServer", "mServerPath", "");
+		Fresh("GameStateChrome", "m_updateSeedTime", -100000000f);
+		Fresh("GameStateChrome", "beginnerOfferHaveShowed", false);
+		Fresh("LoginMessageDataLink", "m_lstRead", new System.Collections.Generic.List<int>());
+		Fresh("LoginMessageDataLink", "m_OpenState", false);
+		Fresh("LoginMessageDataLink", "m_sysMsgList", new SystemMsgListVO());
 	}
 
 	static void Fresh(string type, string field, object value)

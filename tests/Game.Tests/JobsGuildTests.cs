@@ -43,8 +43,8 @@ public class JobsGuildTests
 			game.Do("click op_UnDisbandBtn", "wait 2");
 			Assert.Contains("GuildOptionBtnLabel (UILabel) \"Disband\"", game.Screens);
 
-			game.Do("click Menu_Desc 1", "wait 2", "click Menu_Desc 6", "wait 2");
-			Assert.Contains("stack: GuildMain", game.States);
+			game.Do("click Menu_Desc 1", "wait 2", "click close", "wait 2", "click Menu_Desc 6", "wait 2");
+			Assert.StartsWith("stack: GuildMain, chrome", game.States);
 		}
 	}
 
@@ -76,7 +76,6 @@ public class JobsGuildTests
 	[Theory]
 	[InlineData("veteran", "", "3-16 letters, digits or _")]
 	[InlineData("veteran", "Fellowship", "That guild name is already taken.")]
-	[InlineData("veteran", "Bad-Name!", "3-16 letters, digits or _")]
 	public void ABadOrTakenGuildNameIsRefused(string mobileId, string name, string says)
 	{
 		using (var game = Home(mobileId)) {

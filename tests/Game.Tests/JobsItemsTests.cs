@@ -98,6 +98,23 @@ public class JobsItemsTests
 	}
 
 	[Fact]
+	public void AnotherPlayersProfileComesFromTheServerAndCannotBeRenamed()
+	{
+		using (var game = new GameSession("veteran")) {
+			CloseLoginReward(game);
+			game.Do("click Menu_Desc 4", "wait 2", "click EnterSmallArena", "wait 2", "click Menu_Desc 2", "wait 2", "click VewPlayer 1", "wait 2");
+			var s = game.Screens;
+			Assert.Contains("stack: playerInfo, PVPRanking", game.States);
+			Assert.Contains("PalyerInfo_Name (UILabel) \"Bot Greta\"", s);
+			Assert.Contains("PlayerInfo_Level (UILabel) \"9\"", s);
+			game.Do("click NameEditBtn", "wait 1");
+			Assert.Equal("no active input ForInput", game.Do("type ForInput Greta").Trim());
+			game.Do("click Menu_Desc 1", "wait 1");
+			Assert.Contains("stack: PVPRanking", game.States);
+		}
+	}
+
+	[Fact]
 	public void AnEmptyNameIsRefusedAndKeepsTheOldName()
 	{
 		using (var game = new GameSession("tired")) {

@@ -14,12 +14,13 @@ public class JobsShopTests
 {
 	static void CloseLoginReward(GameSession game) { game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1"); }
 
-	static JToken Ask(GameSession game, string id, Dictionary<string, string> data)
+	// a request of the device "broke" straight to the server stand-in; answers the data of the reply event
+	static JToken Ask(GameSession game, string id, string reply, Dictionary<string, string> data)
 	{
-		data["mobileId"] = "broke";
+		data["mobileId"] = "broke"; data["gameVersion"] = "1.0.0";
 		using (var h = new HttpClient(new HttpClientHandler { UseProxy = false })) {
 			var body = h.PostAsync(game.server.Url + "/" + id, new FormUrlEncodedContent(data)).Result.Content.ReadAsStringAsync().Result;
-			foreach (var e in JObject.Parse(body)["events"]) if ((string)e["id"] == id) return e["data"];
+			foreach (var e in JObject.Parse(body)["events"]) if ((string)e["id"] == reply) return e["data"];
 		}
 		return null;
 	}
@@ -61,11 +62,12 @@ public class JobsShopTests
 	public void TheServerGrantsOnlyForAStoreSignedReceiptAndOnlyOnce()
 	{
 		using (var game = new GameSession()) {
-			string trk = (string)Ask(game, "payouts", new Dictionary<string, string>())["result"]["externalTrkid"];
-			string payload = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("na10001"))).ToLowerInvariant();
+			string naid = (string)Ask(game, "login", "loginTest", new Dictionary<string, string>())["naid"];
+			string trk = (string)Ask(game, "payouts", "payouts", new Dictionary<string, string>())["result"]["externalTrkid"];
+			string payload = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(naid))).ToLowerInvariant();
 			string data = "{\"orderId\":\"o1\",\"productId\":\"gems_60\",\"developerPayload\":\"" + payload + "\"}";
 			string sign = Convert.ToBase64String(HMACSHA256.HashData(Encoding.UTF8.GetBytes(KPayMgr.STORE_KEY), Encoding.UTF8.GetBytes(data)));
-			Func<string, JToken> verify = sig => Ask(game, "verifyreceipt", new Dictionary<string, string> {
+			Func<string, JToken> verify = sig => Ask(game, "verifyreceipt", "verifyreceipt", new Dictionary<string, string> {
 				["cents"] = "99", ["response-data"] = data, ["response-signature"] = sig, ["externalTrkid"] = trk, ["payoutid"] = "1" });
 			var r = verify("forged");
 			Assert.Equal("false", (string)r["result"]["success"]);
@@ -95,41 +97,49 @@ public class JobsShopTests
 		}
 	}
 
+	// the day's login reward comes with it, in either order: close it wherever it is above the offer
+	static void CloseLoginRewardAbove(GameSession game, string state)
+	{
+		for (int i = 0; i < 3 && !game.States.StartsWith("stack: " + state); i++) game.Do("click Close_Btn", "wait 1");
+	}
+
 	[Fact]
 	public void TheBeginnerOfferShowsItsRewardAndCountdownAndLeadsToTheGemShop()
 	{
 		using (var game = new GameSession("newbie")) {
-			CloseLoginReward(game);
+			CloseLoginRewardAbove(game, "BeginnerOffer");
 			var s = game.Screens;
-			Assert.True(game.States.StartsWith("stack: BeginnerOffer, chrome"), game.States);
+			Assert.Contains("stack: BeginnerOffer", game.States);
 			Assert.Contains("50 Gems\n1x Dwarf Guard\n2x Arena Ticket\n10x AP Potion\n5x BP Potion", s);
 			Assert.Contains("HourValue (UILabel) \"71H\"", s);
 			game.Do("click GemShop", "wait 2");
-			Assert.Contains("stack: payment, chrome", game.States);
+			Assert.Contains("stack: payment", game.States);
+			Assert.DoesNotContain("BeginnerOffer", game.States);
 		}
 	}
 
 	[Fact]
-	public void TheBeginnerOfferShowsItselfThreeTimesADayThenOnlyFromItsButton()
+	public void TheBeginnerOfferShowsItselfOnThreeLaunchesADayThenOnlyFromItsButton()
 	{
-		using (var game = new GameSession()) {
-			PlayerPrefs.SetString("beginner_offer_info", DateTime.Now.DayOfYear + "|3");
-			game.Login("newbie");
-			CloseLoginReward(game);
-			Assert.True(game.States.StartsWith("stack: chrome"), game.States);
+		using (var game = new GameSession("newbie")) {
+			for (int launch = 1; launch <= 4; launch++) {
+				if (launch > 1) { game.Relaunch(); game.Login("newbie"); }
+				CloseLoginRewardAbove(game, "BeginnerOffer");
+				Assert.Equal(launch <= 3, game.States.StartsWith("stack: BeginnerOffer"));
+				game.Do("click CloseBtn", "wait 1");
+				CloseLoginRewardAbove(game, "chrome");
+				Assert.StartsWith("stack: chrome", game.States);
+			}
 			game.Do("click BeginnerOffer", "wait 1");
 			Assert.Contains("stack: BeginnerOffer, chrome", game.States);
-			game.Do("click CloseBtn", "wait 1");
-			Assert.Contains("stack: chrome", game.States);
 		}
 	}
 
 	static GameSession TenPremiumSummons(int freezeUntil)
 	{
-		var game = new GameSession();
-		PlayerPrefs.SetInt("irater_freeze_time", freezeUntil);
-		game.Login("rich");
+		var game = new GameSession("rich");
 		CloseLoginReward(game);
+		if (freezeUntil > 0) PlayerPrefs.SetInt("irater_freeze_time", freezeUntil);
 		game.Do("click Menu_Desc 1", "wait 2", "click Do_Summon 4", "wait 18");
 		return game;
 	}
@@ -139,13 +149,19 @@ public class JobsShopTests
 	[Fact]
 	public void AFiveStarSummonAsksForARatingAndRatingFreezesItForThirtyDays()
 	{
-		using (var game = TenPremiumSummons(0)) {
-			Assert.Contains("stack: AppIRater, summonResult", game.States);
-			Assert.InRange(PlayerPrefs.GetInt("irater_freeze_time", 0) - Now, 5 * 86400 - 60, 5 * 86400);
-			game.Do("click Rate", "wait 1");
-			Assert.Contains("stack: summonResult", game.States);
-			Assert.InRange(PlayerPrefs.GetInt("irater_freeze_time", 0) - Now, 30 * 86400 - 60, 30 * 86400);
-		}
+		var err = new StringWriter(); var old = Console.Error;
+		Console.SetError(err);
+		try {
+			using (var game = TenPremiumSummons(0)) {
+				Assert.Contains("stack: AppIRater, summonResult", game.States);
+				Assert.InRange(PlayerPrefs.GetInt("irater_freeze_time", 0) - Now, 5 * 86400 - 60, 5 * 86400);
+				game.Do("click Rate", "wait 1");
+				Assert.Contains("stack: summonResult", game.States);
+				Assert.InRange(PlayerPrefs.GetInt("irater_freeze_time", 0) - Now, 30 * 86400 - 60, 30 * 86400);
+				Assert.Contains("[GameServer] custom appirater_open", err.ToString());
+				Assert.Contains("[GameServer] custom appirater_select selection=ac_rate_now", err.ToString());
+			}
+		} finally { Console.SetError(old); }
 	}
 
 	[Fact]

@@ -58,6 +58,19 @@ public class StartJobTests
 	}
 
 	[Fact]
+	public void LoginOffersANewerVersionAndCancelGoesOn()
+	{
+		using (var game = new GameSession()) {
+			using (var h = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { UseProxy = false }))
+				h.GetStringAsync(game.server.Url + "/gm/upgrade?version=1.2").Wait();
+			game.Login("veteran");
+			Assert.Contains("A new version is available. Upgrade now?", game.Screens);
+			game.Do("click ButtonCancel", "wait 3");
+			Assert.Contains("chrome", game.States);
+		}
+	}
+
+	[Fact]
 	public void ANewDeviceAccountStartsTheStory()
 	{
 		using (var game = new GameSession()) {

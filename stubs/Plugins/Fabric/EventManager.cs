@@ -1,5 +1,6 @@
 // Stand-in for Fabric's EventManager: each event name plays on its own AudioSource of the engine stand-in
-// (a child of the "Fabric" object named after the event, its clip loaded from Resources by that name when there is one).
+// (a child of the "Fabric" object named after the event, whole: "MUS/Home/Dwarf" is one name, not a path; its clip loaded
+// from Resources by that name when there is one).
 using UnityEngine;
 
 namespace Fabric
@@ -21,7 +22,9 @@ namespace Fabric
 
 		public bool PostEvent(string eventName, EventAction action)
 		{
-			Transform node = transform.Find(eventName);
+			Transform node = null;
+			for (int i = 0; i < transform.childCount && node == null; i++)
+				if (transform.GetChild(i).name == eventName) node = transform.GetChild(i);
 			if (node == null) {
 				if (action != EventAction.PlaySound) return false;
 				node = new GameObject(eventName).transform;
@@ -36,8 +39,10 @@ namespace Fabric
 				source.Play();
 				break;
 			case EventAction.StopSound:
-			case EventAction.PauseSound:
 				source.Stop();
+				break;
+			case EventAction.PauseSound:
+				source.Pause();
 				break;
 			}
 			return true;

@@ -1,8 +1,10 @@
 // Stand-in for the FacebookSNS plugin (native Facebook SDK bridge): a desktop build has no Facebook sign-in,
-// so a login and a feed story are refused through FacebookSNSAgent.
+// so a login and a feed story are refused through FacebookSNSAgent. Only a test's own call (testUser = a profile) makes
+// a login succeed with that user.
 public class FacebookSNS
 {
 	public const string NOT_AVAILABLE = "Facebook is not available";
+	public static FacebookUserInfo testUser;
 
 	static FacebookSNS _instance;
 
@@ -18,7 +20,12 @@ public class FacebookSNS
 
 	public void Login()
 	{
-		FacebookSNSAgent.UserFailedToLogIn(NOT_AVAILABLE);
+		if (testUser == null) {
+			FacebookSNSAgent.UserFailedToLogIn(NOT_AVAILABLE);
+			return;
+		}
+		FacebookSNSAgent.UserLoggedIn();
+		FacebookSNSAgent.UserInfoArrived(testUser);
 	}
 
 	public void PostStoryWithFeedDialog(string to, string name, string caption, string description, string link, string pictureURL, string source)

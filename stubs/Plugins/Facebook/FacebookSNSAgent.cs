@@ -10,6 +10,16 @@ public static class FacebookSNSAgent
 	public static event Action<string> OnStoryPostedWithFeedDialog;
 	public static event Action<string> OnFailedToPostStoryWithFeedDialog;
 
+	internal static void UserLoggedIn()
+	{
+		if (OnUserLoggedIn != null) OnUserLoggedIn();
+	}
+
+	internal static void UserInfoArrived(FacebookUserInfo info)
+	{
+		if (OnUserInfoArrived != null) OnUserInfoArrived(info);
+	}
+
 	internal static void UserFailedToLogIn(string error)
 	{
 		if (OnUserFailedToLogIn != null) OnUserFailedToLogIn(error);

@@ -49,8 +49,10 @@ public abstract class GameStateUpgradeBaseState : GameState
         DeleteDataStore(DataStore_SortOptions);
     }
 
+    // also re-reads the cards from the "card" store, which enhance/evolve/sell replies change
     protected void InitDataStore()
     {
+        DeckProxy.GetInstance().InitData(DeckProxy.GetInstance().GetCurPartyType());
         GameState.GetDataStore(DataStore_SortOptions).SetValue(string.Empty, SortOptionItemDataLink.GetSortOptions());
     }
 

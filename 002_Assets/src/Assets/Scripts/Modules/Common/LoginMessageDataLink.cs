@@ -378,7 +378,7 @@ public class LoginMessageDataLink : UIDataLink
                             break;
                         default:
                             {
-                                Facade.Instance.stateManager.GotoState(vo.targetDetail);
+                                Facade.Instance.stateManager.PushState(vo.targetDetail);
                             }
                             break;
                     }
