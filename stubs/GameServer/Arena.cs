@@ -19,7 +19,7 @@ public sealed partial class World
 	{
 		var a = ArenaOf(p); var lad = Ladder();
 		int rank = lad.FindIndex(x => x.uid == p.uid) + 1, pts = (int)a["points"], streak = (int)a["streak"];
-		JObject Tier(int i, int pt, JToken content) => new JObject { ["index"] = i, ["points"] = pt, ["ratingName"] = "arena.tier." + i, ["highRank"] = i + 1, ["lowRank"] = i + 1,
+		JObject Tier(int i, int pt, JToken content) => new JObject { ["index"] = i, ["points"] = pt, ["ratingName"] = "Tier " + (i + 1), ["highRank"] = i + 1, ["lowRank"] = i + 1,
 			["content"] = new JArray(content.Select(Show)) };
 		return new JObject {
 			["bigArena"] = data["arena"]["bigArenaId"], ["childId"] = child["childId"], ["name"] = child["name"], ["arenaStatus"] = 1, ["playerCount"] = lad.Count,

@@ -97,10 +97,10 @@ public sealed partial class World
 			if (l["npc"] != null && prog >= 50 && !p.claimed.Contains("npc:" + id)) { p.claimed.Add("npc:" + id); events["npc"] = new JObject { ["battleId"] = l["npc"] }; }
 			var m = MapOf(id); var ls = m["levels"].ToList(); int i = ls.IndexOf(l);
 			p.SendState(c, "playerinfo", "card");
+			LevelUp(c, before); // its playerinfo comes before questMove, whose gold the client counts up from the stored gold
 			c.Ev("questMove", new JObject { ["id"] = id, ["progress"] = prog, ["exp"] = xp, ["gold"] = gold, ["events"] = events,
 				["card"] = new JArray(drops?.Select(x => Asset(2, x, 1, NewCard(x))) ?? new JObject[0]),
 				["hasNext"] = i + 1 < ls.Count ? "true" : "false", ["nextId"] = i + 1 < ls.Count ? (string)ls[i + 1]["id"] : "" });
-			LevelUp(c, before);
 			if (prog == 100) MapChanged(c);
 		};
 		H["claimFullReward"] = c => {

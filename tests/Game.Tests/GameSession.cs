@@ -62,6 +62,13 @@ public sealed class GameSession : IDisposable
 		return sb.ToString();
 	}
 
+	// runs frames until the condition holds or the seconds pass; answers whether it holds
+	public bool WaitFor(Func<GameSession, bool> done, float seconds = 15)
+	{
+		for (float t = 0; !done(this) && t < seconds; t += 0.5f) Do("wait 0.5");
+		return done(this);
+	}
+
 	public string Screens { get { return host.Screens(); } }
 	public string States { get { return host.States(); } }
 

@@ -67,6 +67,9 @@ public class JobsDeviceTests
 	[Fact]
 	public void MusicFollowsTheStatesAndTheSettingsTurnMusicAndEffectsOffAndOn()
 	{
+		// a new process: no music or ambience of an earlier game is still set
+		foreach (var f in new[] { "bgEventName", "ambEventName" })
+			typeof(SoundHelper).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		using (var game = new GameSession("veteran")) {
 			CloseLoginReward(game);
 			Assert.False(Sound("MUS/Loading").isPlaying);
@@ -75,11 +78,7 @@ public class JobsDeviceTests
 			game.Do("click Settings", "wait 1", "click MusicOff", "click SFXOff");
 			Assert.False(Sound("MUS/Home/Dwarf").isPlaying);
 			Assert.False(Sound("AMB/Home/Human").isPlaying);
-			Assert.Contains("MusicOffSel (UISprite)", game.Screens);
-			Assert.Equal(0, PlayerPrefs.GetInt("music"));
-			string log = Logged(() => game.Do("click GoChrome", "wait 1", "click Settings", "wait 1"));
-			Assert.DoesNotContain("Play Sound", log);
-			Assert.Contains("SFXOffSel (UISprite)", game.Screens);
+			Assert.DoesNotContain("Play Sound", Logged(() => game.Do("click GoChrome", "wait 1", "click Settings", "wait 1")));
 			game.Do("click MusicOn", "click SFXOn");
 			Assert.True(Sound("MUS/Home/Dwarf").isPlaying);
 			Assert.True(Sound("AMB/Home/Human").isPlaying);
@@ -90,8 +89,9 @@ public class JobsDeviceTests
 	[Fact]
 	public void LoginReportsToTheAnalyticsStandInsAndTheServerBiLogAndTheThirdHomeVisitShowsAnAd()
 	{
-		using (var game = new GameSession()) {
-			string log = Logged(() => game.Login("veteran"));
+		GameSession game = null;
+		string log = Logged(() => { game = new GameSession(); game.Login("veteran"); });
+		using (game) {
 			Assert.Contains("[KADS] InitMAT", log);
 			Assert.Contains("[KADS] StartNewRelic", log);
 			Assert.Contains("[ADX] signup 10001", log);

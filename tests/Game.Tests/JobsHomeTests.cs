@@ -6,7 +6,14 @@ using Xunit;
 // issue 9: home hub and menu, daily login reward, system notices, the dialogs the server can force
 public class JobsHomeTests
 {
-	static void CloseLoginReward(GameSession game) { game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1"); }
+	static void CloseLoginReward(GameSession game)
+	{
+		Shows(game, "stack: loginrewardDetail, loginreward, chrome");
+		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1");
+	}
+
+	// the state stack or a screen comes to show the text within 15 s
+	static void Shows(GameSession game, string text) { Assert.True(game.WaitFor(g => g.States.Contains(text) || g.Screens.Contains(text)), game.States + "\n" + game.Screens); }
 
 	static string Gm(GameSession game, string cmd) { using (var h = new HttpClient(new HttpClientHandler { UseProxy = false })) return h.GetStringAsync(game.server.Url + "/gm/" + cmd).Result; }
 
@@ -25,7 +32,7 @@ public class JobsHomeTests
 			Assert.Contains("BpValue (UILabel) \"15/15\"", home);
 			Assert.Contains("CurGems (UILabel) \"500\"", home);
 			game.Do("click Menu_Desc " + entry, "wait 2");
-			Assert.Contains(reached, game.States.Split('\n')[0]);
+			Assert.True(game.WaitFor(g => g.States.Split('\n')[0].Contains(reached)), game.States);
 		}
 	}
 
@@ -34,11 +41,11 @@ public class JobsHomeTests
 	{
 		using (var game = new GameSession("tired")) {
 			CloseLoginReward(game);
-			Assert.Contains("ApBar (UIProgressBar) value=0.29", game.Screens);
+			Shows(game, "ApBar (UIProgressBar) value=0.29");
 			game.Do("wait 3");
 			Assert.Matches("ApCountDownValue \\(UITimer\\) \"0:0[0-3]:[0-5][0-9]\"", game.Screens);
 			game.Do("click ApBar", "wait 1");
-			Assert.Contains("stack: UserItemPrompt, chrome", game.States);
+			Shows(game, "stack: UserItemPrompt, chrome");
 		}
 	}
 
@@ -46,7 +53,7 @@ public class JobsHomeTests
 	public void TheFirstLoginOfTheDayShowsTheSevenDayRewardAndItsDetail()
 	{
 		using (var game = new GameSession("veteran")) {
-			Assert.Contains("stack: loginrewardDetail, loginreward, chrome", game.States);
+			Shows(game, "stack: loginrewardDetail, loginreward, chrome");
 			var s = game.Screens;
 			Assert.Contains("title_id (UILabel) \"Day 1 Login Reward\"", s);
 			Assert.Contains("itemNum (UILabel) \"X500\"", s);
@@ -54,9 +61,9 @@ public class JobsHomeTests
 			Assert.Contains("dayGrid[6]", s);
 			Assert.Contains("tipNode (UILabel) \"7 more days to get", s);
 			game.Do("click Close_Btn", "wait 1");
-			Assert.Contains("stack: loginreward, chrome", game.States);
+			Shows(game, "stack: loginreward, chrome");
 			game.Do("click Close_Btn", "wait 1");
-			Assert.Contains("stack: chrome", game.States);
+			Shows(game, "stack: chrome");
 			// the same day again: updateSeed brings no reward
 			using (var h = new HttpClient(new HttpClientHandler { UseProxy = false })) {
 				var r = h.PostAsync(game.server.Url + "/cardserver/public/updateSeed", new StringContent("mobileId=veteran&gameVersion=1.0.0")).Result;
@@ -75,17 +82,17 @@ public class JobsHomeTests
 			if (!game.Screens.Contains("loginMsg_PageLabel")) game.Do("click NOTICE");
 			Assert.True(game.Screens.Contains("loginMsg_PageLabel (UILabel) \"1/3\""), game.Screens);
 			game.Do("click loginMsg_NextBtn", "click loginMsg_NextBtn", "click loginMsg_NextBtn");
-			Assert.Contains("loginMsg_PageLabel (UILabel) \"3/3\"", game.Screens);
+			Shows(game, "loginMsg_PageLabel (UILabel) \"3/3\"");
 			var old = Console.Out; var out_ = new StringWriter();
 			Console.SetOut(out_);
 			try { game.Do("click loginMsg_OKBtn"); } finally { Console.SetOut(old); }
 			Assert.Contains("[OpenURL] http://game.example/news", out_.ToString());
 			game.Do("click loginMsg_PrevBtn");
-			Assert.Contains("loginMsg_TitleLabel (UILabel) \"Arena season\"", game.Screens);
+			Shows(game, "loginMsg_TitleLabel (UILabel) \"Arena season\"");
 			game.Do("click loginMsg_CloseBtn");
 			Assert.DoesNotContain("loginMsg_PageLabel", game.Screens);
 			game.Do("click NOTICE", "click loginMsg_NextBtn", "click loginMsg_OKBtn", "wait 2");
-			Assert.Contains("stack: arenaLobby", game.States);
+			Shows(game, "stack: arenaLobby");
 		}
 	}
 
@@ -96,21 +103,21 @@ public class JobsHomeTests
 			CloseLoginReward(game);
 			Gm(game, "restart");
 			game.Do("click Menu_Desc 4", "wait 2");
-			Assert.Contains("The game data has changed. The game will restart.", game.Screens);
+			Shows(game, "The game data has changed. The game will restart.");
 			game.Do("click ButtonOK", "wait 2");
-			Assert.Contains("stack: selectserver", game.States);
+			Shows(game, "stack: selectserver");
 			game.Login("veteran");
-			Assert.Contains("stack: chrome", game.States);
+			Shows(game, "stack: chrome");
 			Gm(game, "forceUpgrade?version=9.0");
 			var old = Console.Out; var out_ = new StringWriter();
 			Console.SetOut(out_);
 			try {
 				game.Do("click Menu_Desc 4", "wait 2");
-				Assert.Contains("A new version is required", game.Screens);
+				Shows(game, "A new version is required");
 				game.Do("click ButtonOK", "wait 1");
 			} finally { Console.SetOut(old); }
 			Assert.Contains("[OpenURL] http://dev.game-asia.example/app/", out_.ToString());
-			Assert.Contains("stack: confirmDialoge", game.States);
+			Shows(game, "stack: confirmDialoge");
 		}
 	}
 
@@ -124,7 +131,7 @@ public class JobsHomeTests
 			Assert.Matches("under maintenance. Time left: 0:00:0[1-3]", game.Screens);
 			Assert.DoesNotContain("ButtonOK", game.Screens);
 			game.Do("wait 4");
-			Assert.Contains("stack: selectserver", game.States);
+			Shows(game, "stack: selectserver");
 		}
 	}
 
@@ -136,9 +143,9 @@ public class JobsHomeTests
 			using (var h = new HttpClient(new HttpClientHandler { UseProxy = false }))
 				h.PostAsync(game.server.Url + "/cardserver/public/login", new StringContent("mobileId=veteran&gameVersion=1.0.0")).Result.EnsureSuccessStatusCode();
 			game.Do("click Menu_Desc 4", "wait 2");
-			Assert.Contains("ConfirmDialoge_Desc (UILabel) \"Your account was signed in on another device.\"", game.Screens);
+			Shows(game, "ConfirmDialoge_Desc (UILabel) \"Your account was signed in on another device.\"");
 			game.Do("click ButtonOK", "wait 2");
-			Assert.Contains("stack: selectserver", game.States);
+			Shows(game, "stack: selectserver");
 		}
 	}
 
@@ -148,13 +155,13 @@ public class JobsHomeTests
 		using (var game = new GameSession("veteran")) {
 			CloseLoginReward(game);
 			game.Do("click BpBar", "wait 1");
-			Assert.Contains("Your BP is full.", game.Screens);
+			Shows(game, "Your BP is full.");
 			game.Do("key escape", "wait 1");
-			Assert.Contains("stack: chrome", game.States);
+			Shows(game, "stack: chrome");
 			game.Do("key escape", "wait 1");
-			Assert.Contains("stack: confirmDialoge, chrome", game.States);
+			Shows(game, "stack: confirmDialoge, chrome");
 			game.Do("key escape", "wait 1");
-			Assert.Contains("stack: chrome", game.States);
+			Shows(game, "stack: chrome");
 			Assert.False(game.host.quit);
 		}
 	}
@@ -167,10 +174,10 @@ public class JobsHomeTests
 			var url = game.server.Url;
 			game.server.Dispose();
 			game.Do("click Menu_Desc 4", "wait 10");
-			Assert.Contains("Network error. Tap OK to try again.", game.Screens);
+			Shows(game, "Network error. Tap OK to try again.");
 			using (GameServer.StandIn.Start(url, 0)) {
 				game.Do("click ButtonOK", "wait 2");
-				Assert.Contains("stack: arenaLobby", game.States);
+				Shows(game, "stack: arenaLobby");
 			}
 		}
 	}

@@ -18,8 +18,7 @@ public class StartJobTests
 				game.Do("click select_url2", "click select_ok", "wait 1", "type Login_mobileId veteran", "click Login_submit");
 				Assert.Contains("static: loading", game.States);
 				Assert.Contains("ID_Progress (UIProgressBar)", game.Screens);
-				game.Do("wait 4");
-				Assert.DoesNotContain("loading", game.States);
+				Assert.True(game.WaitFor(g => g.States.Contains("chrome") && !g.States.Contains("loading")), game.States);
 			}
 		} finally { Console.SetError(old); }
 		Assert.DoesNotContain("AssetBundle", err.ToString());
@@ -42,8 +41,8 @@ public class StartJobTests
 			Assert.Contains("stack: login", game.States);
 			Assert.IsType<ZENLANIX.Net.SocketEndPoint>(ZENLANIX.Facade.Instance.apiEndPoint);
 			Assert.Equal("http://alpha.game-asia.example/cardserver/public/", ZENLANIX.Facade.Instance.apiEndPoint.Url);
-			game.Do("type Login_mobileId veteran", "click Login_submit", "wait 4");
-			Assert.Contains("chrome", game.States);
+			game.Do("type Login_mobileId veteran", "click Login_submit");
+			Assert.True(game.WaitFor(g => g.States.Contains("chrome")), game.States);
 		}
 	}
 
@@ -51,7 +50,7 @@ public class StartJobTests
 	public void LogInWithADeviceAccountReachesHome()
 	{
 		using (var game = new GameSession("veteran")) {
-			Assert.Contains("stack: loginrewardDetail, loginreward, chrome", game.States);
+			Assert.True(game.WaitFor(g => g.States.Contains("stack: loginrewardDetail, loginreward, chrome")), game.Screens);
 			Assert.Contains("ApValue (UILabel) \"30/30\"", game.Screens);
 			Assert.Equal("veteran", PlayerPrefs.GetString("mobileId"));
 		}
@@ -64,9 +63,9 @@ public class StartJobTests
 			using (var h = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { UseProxy = false }))
 				h.GetStringAsync(game.server.Url + "/gm/upgrade?version=1.2").Wait();
 			game.Login("veteran");
-			Assert.Contains("A new version is available. Upgrade now?", game.Screens);
-			game.Do("click ButtonCancel", "wait 3");
-			Assert.Contains("chrome", game.States);
+			Assert.True(game.WaitFor(g => g.Screens.Contains("A new version is available. Upgrade now?")), game.Screens);
+			game.Do("click ButtonCancel");
+			Assert.True(game.WaitFor(g => g.States.Contains("chrome")), game.States);
 		}
 	}
 
@@ -76,8 +75,8 @@ public class StartJobTests
 		using (var game = new GameSession()) {
 			game.Do("click select_url2", "click select_ok", "wait 1");
 			Assert.Contains("Login_mobileId (UILabel) \"" + ValnoVia.Core.KPlatform.getDeviceInfo().mobileId + "\"", game.Screens);
-			game.Do("click Login_submit", "wait 4");
-			Assert.Contains("stack: StoryBoard", game.States);
+			game.Do("click Login_submit");
+			Assert.True(game.WaitFor(g => g.States.Contains("stack: StoryBoard")), game.States);
 		}
 	}
 
@@ -92,11 +91,12 @@ public class StartJobTests
 			game.Login("veteran");
 			Assert.True(fm.remoteIndexLoaded);
 			cached = fm.GetFullCacheFileName("ArtOTA/Scene/homepage");
+			Assert.True(game.WaitFor(g => GameObject.Find("/homepage") != null), game.Screens);
 			var head = File.ReadAllBytes(cached);
 			Assert.Equal((byte)'P', head[0]);
 			Assert.Equal((byte)'K', head[1]);
 			Assert.NotNull(GameObject.Find("/homepage").GetComponentInChildren<Camera>());
-			Assert.Contains("stack: loginrewardDetail, loginreward, chrome", game.States);
+			Assert.True(game.WaitFor(g => g.States.Contains("stack: loginrewardDetail, loginreward, chrome")), game.States);
 		}
 		// an index entry that points outside the cache is never written
 		fm.AddAndUpdateKFile(new RENNOTO.KFile { id = "test/outside", name = "../../outside.unity3d", remote_version = "1" }, RENNOTO.FileType.Remote);

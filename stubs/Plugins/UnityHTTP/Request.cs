@@ -10,7 +10,23 @@ namespace HTTP
 {
 	public class Request
 	{
-		static readonly HttpClient client = new HttpClient();
+		static HttpClient client;
+		static string clientProxy;
+
+		// as UnityEngine.WWW: the http_proxy setting is read for every request (a test points the game at its own server)
+		static HttpClient Client()
+		{
+			string proxy = Environment.GetEnvironmentVariable("http_proxy") ?? Environment.GetEnvironmentVariable("HTTP_PROXY") ?? "";
+			lock (typeof(Request)) {
+				if (client == null || proxy != clientProxy) {
+					clientProxy = proxy;
+					var h = new HttpClientHandler { UseProxy = proxy != "" };
+					if (proxy != "") h.Proxy = new System.Net.WebProxy(proxy) { BypassProxyOnLocal = true };
+					client = new HttpClient(h);
+				}
+				return client;
+			}
+		}
 
 		public string method;
 		public string uri;
@@ -40,7 +56,7 @@ namespace HTTP
 		{
 			HttpRequestMessage msg = new HttpRequestMessage(new HttpMethod(method), uri);
 			if (!useCache) msg.Headers.CacheControl = new CacheControlHeaderValue { NoCache = true };
-			using (HttpResponseMessage res = await client.SendAsync(msg)) {
+			using (HttpResponseMessage res = await Client().SendAsync(msg)) {
 				res.EnsureSuccessStatusCode();
 				return await res.Content.ReadAsByteArrayAsync();
 			}
