@@ -36,6 +36,7 @@ public sealed partial class World
 		H["completeFTE"] = c => {
 			if (c.S("race") != null) c.p.race = Math.Clamp(c.I("race", 1), 1, 4);
 			if (c.p.race == 0) c.p.race = 1;
+			if (c.S("race") != null && c.I("fteId", 1) == 1 && !c.p.fteDone.Contains(1)) FteGrant(c.p);
 			c.p.fteDone.Add(c.I("fteId", 1));
 			c.p.SendState(c, "playerinfo", "deck", "card", "item", "inventory", "giftbox");
 		};
@@ -83,6 +84,17 @@ public sealed partial class World
 		var t = (JObject)Load("strings/en.txt");
 		t.Merge(Load("strings/" + lang + ".json"));
 		return t;
+	}
+
+	// the offline first-time experience ran on canned events; its end state (level 2, cards, the gift summon in the party) becomes the player's
+	void FteGrant(Player p)
+	{
+		var f = data["fte"];
+		p.exp += (int)f["exp"]; p.gold += (int)f["gold"]; p.gems += (int)f["gems"]; p.fp += (int)f["friendPoint"]; p.points += (int)f["points"];
+		p.maxBP += (int)f["maxBP"]; p.curBP = p.maxBP;
+		foreach (var id in f["cards"]) p.AddCard((int)id);
+		p.cards.Remove(p.cards.FirstOrDefault(x => (int)x["id"] == (int)f["fodder"] && !p.InDeck((int)x["gid"])));
+		p.deck[1] = (int)p.AddCard((int)f["summon"][p.race.ToString()])["gid"];
 	}
 
 	JObject LoginStore(Player p)

@@ -154,7 +154,7 @@ public class PlatformTests
 		public void productListRequestFailed(string error) { }
 		public void purchaseFailedError(string error) { failed = error; }
 		public void purchaseCanceled(KPayTransaction transaction) { }
-		public void purchaseFailed(KPayTransaction transaction) { }
+		public void purchaseFailed(KPayTransaction transaction) { failed = "error " + transaction.error_code; }
 		public void productPurchaseAwaitingConfirmation(KPayTransaction transaction) { paid = transaction; }
 	}
 
@@ -164,8 +164,10 @@ public class PlatformTests
 		var obs = new Observer();
 		KPayMgr.InitWithObserver(obs, false);
 		KPayMgr.RequestProducts(new[] { "gems.tier5" });
+		EngineLoop.RunFrame(); EngineLoop.RunFrame();
 		Assert.Equal("gems.tier5", obs.products[0].productIdentifier);
 		KPayMgr.AddPayment("gems.tier5", 1, "trk", "7", KUtil.getMD5Hash("naid"));
+		EngineLoop.RunFrame(); EngineLoop.RunFrame();
 		Assert.NotNull(obs.failed);
 		Assert.Null(obs.paid);
 
