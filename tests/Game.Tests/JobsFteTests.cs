@@ -45,7 +45,10 @@ public class JobsFteTests
 			game.Do("click ID_ClickArea", "wait 3");
 			Assert.False(GameStateFTE.IsInFte);
 			Assert.DoesNotContain("FTEGuide", game.Screens);
-			Assert.Equal(4, PlayerInfoUtil.race); // completeFTE{race} stored on the server, sent back in playerinfo
+			// completeFTE{race}: the server keeps the race and what the replayed steps gave (level 2, 7 cards), and sends them back
+			Assert.Equal(4, PlayerInfoUtil.race);
+			Assert.Equal(2, PlayerInfoUtil.level);
+			Assert.Equal(7, PlayerInfoUtil.currCardCount);
 		}
 	}
 
