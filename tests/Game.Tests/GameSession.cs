@@ -54,6 +54,9 @@ public sealed class GameSession : IDisposable
 		typeof(start).Assembly.GetType(type).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, value);
 	}
 
+	// Closes the daily login reward popups (its detail, then the grid) that a first login of the day opens.
+	public void CloseLoginReward() { Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1"); }
+
 	// Runs player commands; answers what they printed.
 	public string Do(params string[] commands)
 	{

@@ -10,7 +10,6 @@ using Xunit;
 // issue 21: Privetor ID, Facebook, Google Play / Game Center, the partner (WB) account reward
 public class JobsAccountTests
 {
-	static void CloseLoginReward(GameSession game) { game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1"); }
 
 	// the game's restart (the confirm dialog's OK), then the server choice and a login as that device
 	static void Relogin(GameSession game, string mobileId) { game.Do("click ButtonOK", "wait 2"); game.Login(mobileId); }
@@ -40,14 +39,14 @@ public class JobsAccountTests
 	public void APrivetorIdMadeOnOneDeviceLogsAnotherDeviceIntoThatAccount()
 	{
 		using (var game = new GameSession("veteran")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("click Settings", "wait 1", "click Menu_Desc 1", "wait 1", "click SignUp", "wait 1");
 			Assert.Contains("stack: PrivetorIDSignUp, Settings", game.States);
 			Assert.DoesNotContain("TipPasswd ", game.Screens);
 			game.Do("type EmailPanelBg vet@mail.example", "type PasswordPanelBg secret77", "type ConfirmPanelBg secret77", "click Create", "wait 2");
 			Assert.Contains("\"Account created. The game will restart.\"", game.Screens);
 			Relogin(game, "veteran");
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("click Settings", "wait 1", "click Menu_Desc 1", "wait 1");
 			Assert.Contains("UserName (UILabel) \"vet@mail.example\"", game.Screens);
 			Assert.DoesNotContain("SignUp", game.Screens);
@@ -56,7 +55,7 @@ public class JobsAccountTests
 			AppMgr.RestartGame(true);
 			game.Do("wait 2");
 			game.Login("rich");
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			Assert.Contains("Level (UILabel) \"1\"", game.Screens);
 			game.Do("click Settings", "wait 1", "click Menu_Desc 1", "wait 1", "type UseNamePanel vet@mail.example", "type PasswdPanel wrongpass", "click Login", "wait 2");
 			Assert.Contains("\"Wrong email or password.\"", game.Screens);
@@ -72,7 +71,7 @@ public class JobsAccountTests
 	public void APrivetorSignUpNeedsAnEmailALongEnoughMatchingPasswordAndAFreeValidAddress()
 	{
 		using (var game = new GameSession("veteran")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			Assert.Contains("serverLogicError", Post(game, "signupPrivetor", "mobileId=rich&email=taken@mail.example&password=secret77") + Post(game, "signupPrivetor", "mobileId=rich&email=taken@mail.example&password=secret77"));
 			game.Do("click Settings", "wait 1", "click Menu_Desc 1", "wait 1", "click SignUp", "wait 1", "click Create", "wait 1");
 			Assert.Contains("TipEmail (UILabel) \"Please enter your email.\"", game.Screens);
@@ -96,7 +95,7 @@ public class JobsAccountTests
 		try {
 			using (var game = new GameSession("veteran")) {
 				NewDevice();
-				CloseLoginReward(game);
+				game.CloseLoginReward();
 				game.Do("click Settings", "wait 1", "click Menu_Desc 2", "wait 2", "click Menu_Desc 2", "wait 1");
 				Assert.Contains("\"You are already signed in to Facebook.\"", game.Screens);
 				Assert.Contains("\"naid\":\"na10001\"", Post(game, "getOpenIdInfo", "mobileId=rich&type=facebook&openid=fb-7"));
@@ -106,7 +105,7 @@ public class JobsAccountTests
 				AppMgr.RestartGame(true);
 				game.Do("wait 2");
 				game.Login("rich");
-				CloseLoginReward(game);
+				game.CloseLoginReward();
 				game.Do("click Settings", "wait 1", "click Menu_Desc 2", "wait 2");
 				Assert.Contains("\"This account is linked to another game. Switch to it?\"", game.Screens);
 				game.Do("click ButtonOK", "wait 1");
@@ -122,7 +121,7 @@ public class JobsAccountTests
 	{
 		using (var game = new GameSession("rich")) {
 			NewDevice();
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			var log = Logged(() => game.Do("click Settings", "wait 1", "click Menu_Desc 2", "wait 1"));
 			Assert.Contains("facebook login failed!!", log);
 			Assert.Contains("stack: Settings", game.States);
@@ -156,7 +155,7 @@ public class JobsAccountTests
 				Assert.Contains("[GooglePlay] SubmitScore level 6", log);
 				Assert.DoesNotContain("UnlockAchievement 1002", log);
 				Assert.Contains("\"player_openid\":\"ann@play.example\"", Post(game, "getOpenIdInfo", "mobileId=rich&type=googleplay&openid=ann@play.example"));
-				CloseLoginReward(game);
+				game.CloseLoginReward();
 				game.Do("click Settings", "wait 1", "click Menu_Desc 3", "wait 1");
 				Assert.Contains("stack: gamecenter_dialog, Settings", game.States);
 				Assert.Contains("gamecenterTitle (UILabel) \"Google Play\"", game.Screens);
@@ -179,7 +178,7 @@ public class JobsAccountTests
 			game.Do("wait 2");
 			log = Logged(() => { game.Login("veteran"); game.Do("wait 1"); });
 			Assert.DoesNotContain("[GooglePlay] sign-in", log);
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			log = Logged(() => game.Do("click Settings", "wait 1", "click Menu_Desc 3", "wait 1"));
 			Assert.Contains("[GooglePlay] sign-in not available", log);
 			Assert.Contains("stack: Settings", game.States);
@@ -192,7 +191,7 @@ public class JobsAccountTests
 		Environment.SetEnvironmentVariable("SSL_CERT_FILE", GameServer.Tunnel.CaFile);
 		try {
 			using (var game = new GameSession("partner")) {
-				CloseLoginReward(game);
+				game.CloseLoginReward();
 				game.Do("click loginMsg_OKBtn", "wait 1");
 				Assert.Contains("stack: WBPlay, chrome", game.States);
 				Assert.Contains("itemNum (UILabel) \"X20\"", game.Screens);
@@ -218,7 +217,7 @@ public class JobsAccountTests
 		Environment.SetEnvironmentVariable("SSL_CERT_FILE", GameServer.Tunnel.CaFile);
 		try {
 			using (var game = new GameSession("partner")) {
-				CloseLoginReward(game);
+				game.CloseLoginReward();
 				game.Do("click loginMsg_OKBtn", "wait 1", "click ID_Button_Sign", "wait 1", "click ID_Button", "wait 1");
 				Assert.DoesNotContain("confirmDialoge", game.States);
 				game.Do("click ID_CheckBox", "type ID_Email ann.mail.example", "type ID_Password secret7", "click ID_Button", "wait 1");

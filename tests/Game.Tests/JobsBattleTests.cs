@@ -6,7 +6,7 @@ public class JobsBattleTests
 	static GameSession AtHome(string mobileId)
 	{
 		var game = new GameSession(mobileId);
-		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1");
+		game.CloseLoginReward();
 		return game;
 	}
 

@@ -62,7 +62,7 @@ public class JobsChatTests
 	static GameSession Home(string mobileId = "veteran")
 	{
 		var game = new GameSession(mobileId);
-		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1");
+		game.CloseLoginReward();
 		return game;
 	}
 

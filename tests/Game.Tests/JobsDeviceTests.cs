@@ -8,7 +8,6 @@ using Xunit;
 // issue 22: local push reminders, sound and music, analytics and ads, client error reports
 public class JobsDeviceTests
 {
-	static void CloseLoginReward(GameSession game) { game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1"); }
 
 	static string Logged(Action run)
 	{
@@ -24,7 +23,7 @@ public class JobsDeviceTests
 	public void PausingSchedulesTheFullBarsThe24HourAndThreeMorningReminders()
 	{
 		using (var game = new GameSession("tired")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			DateTime paused = DateTime.Now;
 			game.Do("pause", "resume");
 			var morning = Pushes("Your daily login reward is waiting.");
@@ -44,7 +43,7 @@ public class JobsDeviceTests
 	public void FullBarsOrAPlayerStillInTheFirstTimeExperienceGetNoFullBarsReminder()
 	{
 		using (var game = new GameSession("veteran")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("pause", "resume");
 			Assert.Empty(Pushes("Your AP and BP are full!"));
 			Assert.Equal(4, PushMgr.localPushes.Count);
@@ -71,7 +70,7 @@ public class JobsDeviceTests
 		foreach (var f in new[] { "bgEventName", "ambEventName" })
 			typeof(SoundHelper).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		using (var game = new GameSession("veteran")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			Assert.False(Sound("MUS/Loading").isPlaying);
 			Assert.True(Sound("MUS/Home/Dwarf").isPlaying);
 			Assert.True(Sound("AMB/Home/Human").isPlaying);
@@ -98,7 +97,7 @@ public class JobsDeviceTests
 			Assert.Contains("[KADS] Nanigans na10001 install main", log);
 			Assert.Contains("[OL] LinkDevice na10001-192", log);
 			Assert.Contains("[GameServer] custom Login Successfully", log);
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			log = Logged(() => game.Do("click Settings", "wait 1", "click GoChrome", "wait 1", "click Settings", "wait 1", "click GoChrome", "wait 1"));
 			Assert.Contains("[KADS] Chartboost", log);
 			log = Logged(() => { AppMgr.RestartGame(true); game.Do("wait 2"); game.Login("veteran"); });
@@ -116,7 +115,7 @@ public class JobsDeviceTests
 	public void AnUnhandledExceptionIsReportedWithClientErrorAndLeadsToTheRestartDialog()
 	{
 		using (var game = new GameSession("veteran")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			string log = Logged(() => { new GameObject("faulty").AddComponent<Faulty>(); game.Do("wait 2"); });
 			Assert.Contains("[GameServer] clientError 100: InvalidOperationException: faulty script", log);
 			Assert.Contains("stack: confirmDialoge", game.States);

@@ -6,7 +6,7 @@ public class JobsGuildTests
 	static GameSession Home(string mobileId)
 	{
 		var game = new GameSession(mobileId);
-		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1", "click Menu_Desc 6", "wait 2");
+		game.CloseLoginReward(); game.Do("click Menu_Desc 6", "wait 2");
 		return game;
 	}
 

@@ -9,7 +9,7 @@ public class JobsHomeTests
 	static void CloseLoginReward(GameSession game)
 	{
 		Shows(game, "stack: loginrewardDetail, loginreward, chrome");
-		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1");
+		game.CloseLoginReward();
 	}
 
 	// the state stack or a screen comes to show the text within 15 s

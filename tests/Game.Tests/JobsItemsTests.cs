@@ -3,13 +3,12 @@ using Xunit;
 // issue 16: inventory and gift box, using or buying a consumable, the player profile and rename
 public class JobsItemsTests
 {
-	static void CloseLoginReward(GameSession game) { game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1"); }
 
 	[Fact]
 	public void InventoryUsesAnItemAndTheGiftBoxCountsDownAndCollectsAll()
 	{
 		using (var game = new GameSession("tired")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("click Chrome_Inventory", "wait 2", "click iv_item_root[1]", "wait 1");
 			var s = game.Screens;
 			Assert.Contains("stack: inventory", game.States);
@@ -34,7 +33,7 @@ public class JobsItemsTests
 	public void ACardGiftIsRefusedWhileTheCardStorageIsFull()
 	{
 		using (var game = new GameSession("broke")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("click Chrome_Inventory", "wait 2", "click card_tab_btn", "wait 1", "click iv_item_root[1]", "wait 1", "click iv_use_button", "wait 1");
 			Assert.Contains("stack: confirmDialoge, inventory", game.States);
 			Assert.Contains("\"Your card storage is full.\"", game.Screens);
@@ -47,7 +46,7 @@ public class JobsItemsTests
 	public void TheApBarPromptUsesAPotionAndAFullBarOnlyTellsSo()
 	{
 		using (var game = new GameSession("tired")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("click ApBar", "wait 1");
 			var s = game.Screens;
 			Assert.Contains("stack: UserItemPrompt, chrome", game.States);
@@ -66,7 +65,7 @@ public class JobsItemsTests
 	public void BuyingAPotionWithoutTheGemsOpensTheGemShop()
 	{
 		using (var game = new GameSession("broke")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("click BpBar", "wait 1");
 			var s = game.Screens;
 			Assert.Contains("BuyButtonText (UILabel) \"Buy and Use\"", s);
@@ -81,7 +80,7 @@ public class JobsItemsTests
 	public void TheProfileShowsOwnStatsAndARenameScrollChangesTheName()
 	{
 		using (var game = new GameSession("tired")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("click ProfilePart", "wait 2");
 			var s = game.Screens;
 			Assert.Contains("stack: playerInfo", game.States);
@@ -101,7 +100,7 @@ public class JobsItemsTests
 	public void AnotherPlayersProfileComesFromTheServerAndCannotBeRenamed()
 	{
 		using (var game = new GameSession("veteran")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("click Menu_Desc 4", "wait 2", "click EnterSmallArena", "wait 2", "click Menu_Desc 2", "wait 2", "click VewPlayer 1", "wait 2");
 			var s = game.Screens;
 			Assert.Contains("stack: playerInfo, PVPRanking", game.States);
@@ -118,7 +117,7 @@ public class JobsItemsTests
 	public void AnEmptyNameIsRefusedAndKeepsTheOldName()
 	{
 		using (var game = new GameSession("tired")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("click ProfilePart", "wait 2", "click NameEditBtn", "type ForInput  ", "wait 1", "click BuyOrUseBtn", "wait 2");
 			var s = game.Screens;
 			Assert.Contains("\"Invalid request.\"", s);

@@ -17,7 +17,7 @@ public class JobsMailTests
 		var game = new GameSession();
 		foreach (var title in mailsFromVeteran) Post(game, "sendMail", "mobileId=veteran&to=Rich&title=" + title + "&content=Arena+tonight%3F");
 		game.Login(mobileId);
-		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1", "click MAIL", "wait 2");
+		game.CloseLoginReward(); game.Do("click MAIL", "wait 2");
 		return game;
 	}
 

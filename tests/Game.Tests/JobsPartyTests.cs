@@ -9,7 +9,7 @@ public class JobsPartyTests
 	static GameSession AtParty(string mobileId)
 	{
 		var game = new GameSession(mobileId);
-		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1", "click Menu_List[2]", "wait 2");
+		game.CloseLoginReward(); game.Do("click Menu_List[2]", "wait 2");
 		return game;
 	}
 

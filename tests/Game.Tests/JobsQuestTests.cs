@@ -7,7 +7,7 @@ public class JobsQuestTests
 	static GameSession AtQuestMap(string mobileId)
 	{
 		var game = new GameSession(mobileId);
-		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1", "click Menu_List[1]", "wait 2");
+		game.CloseLoginReward(); game.Do("click Menu_List[1]", "wait 2");
 		return game;
 	}
 

@@ -9,7 +9,7 @@ public class JobsSettingsTests
 	static GameSession Home()
 	{
 		var game = new GameSession("veteran");
-		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1");
+		game.CloseLoginReward();
 		return game;
 	}
 

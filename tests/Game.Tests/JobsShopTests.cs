@@ -12,7 +12,6 @@ using Xunit;
 // issue 17: buying gems, the shop, the beginner offer, the rate-the-app prompt, the rewards wall
 public class JobsShopTests
 {
-	static void CloseLoginReward(GameSession game) { game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1"); }
 
 	// a request of the device "broke" straight to the server stand-in; answers the data of the reply event
 	static JToken Ask(GameSession game, string id, string reply, Dictionary<string, string> data)
@@ -32,7 +31,7 @@ public class JobsShopTests
 		Console.SetError(err);
 		try {
 			using (var game = new GameSession("broke")) {
-				CloseLoginReward(game);
+				game.CloseLoginReward();
 				game.Do("click BuyGems", "wait 2");
 				var s = game.Screens;
 				Assert.Contains("stack: payment, chrome", game.States);
@@ -51,7 +50,7 @@ public class JobsShopTests
 		KPayMgr.testPays = true;
 		try {
 			using (var game = new GameSession("broke")) {
-				CloseLoginReward(game);
+				game.CloseLoginReward();
 				game.Do("click BuyGems", "wait 2", "click pm_buy", "wait 2");
 				Assert.Contains("pm_gem_num (UILabel) \"65\"", game.Screens);
 			}
@@ -85,7 +84,7 @@ public class JobsShopTests
 	public void TheShopOpensTheGemPackagesAndTheInventoryComesBackToIt()
 	{
 		using (var game = new GameSession("veteran")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			game.Do("click Menu_Desc 5", "wait 2");
 			Assert.Contains("stack: payment, shop", game.States);
 			game.Do("click pm_close", "wait 1");
@@ -138,7 +137,7 @@ public class JobsShopTests
 	static GameSession TenPremiumSummons(int freezeUntil)
 	{
 		var game = new GameSession("rich");
-		CloseLoginReward(game);
+		game.CloseLoginReward();
 		if (freezeUntil > 0) PlayerPrefs.SetInt("irater_freeze_time", freezeUntil);
 		game.Do("click Menu_Desc 1", "wait 2", "click Do_Summon 4", "wait 18");
 		return game;
@@ -174,7 +173,7 @@ public class JobsShopTests
 	public void TheRewardsWallStaysOffWithoutAPlayerCertificate()
 	{
 		using (var game = new GameSession("veteran")) {
-			CloseLoginReward(game);
+			game.CloseLoginReward();
 			Assert.Contains("stack: chrome", game.States);
 			Assert.Contains("BuyGems (UIButton)", game.Screens);
 			Assert.DoesNotContain("Soda (UIButton)", game.Screens);

@@ -7,7 +7,7 @@ public class JobsSummonTests
 	static GameSession AtSummon()
 	{
 		var game = new GameSession("veteran");
-		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1", "click Menu_Desc 1", "wait 2");
+		game.CloseLoginReward(); game.Do("click Menu_Desc 1", "wait 2");
 		return game;
 	}
 
@@ -67,7 +67,7 @@ public class JobsSummonTests
 	{
 		using (var game = new GameSession("veteran"))
 		{
-			game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1", "click Menu_Desc 3", "wait 2", "click MainParty_DeckTable[0][1]", "wait 1");
+			game.CloseLoginReward(); game.Do("click Menu_Desc 3", "wait 2", "click MainParty_DeckTable[0][1]", "wait 1");
 			Assert.Contains("stack: CardProfile, MainParty", game.States);
 			var s = game.Screens;
 			Assert.Contains("Portrait (UITexture) texture=24005", s);

@@ -9,7 +9,7 @@ public class JobsUpgradeTests
 	static GameSession AtUpgrade(string mobileId, int tab = 0)
 	{
 		var game = new GameSession(mobileId);
-		game.Do("click Close_Btn", "wait 1", "click Close_Btn", "wait 1", "click Menu_List[2]", "wait 2", "click Menu_List[1]", "wait 2");
+		game.CloseLoginReward(); game.Do("click Menu_List[2]", "wait 2", "click Menu_List[1]", "wait 2");
 		if (tab > 0) game.Do("click Menu_List[" + tab + "]", "wait 2");
 		return game;
 	}
