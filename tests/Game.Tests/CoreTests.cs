@@ -179,6 +179,8 @@ namespace Game.Tests
 			thread.Start();
 			try
 			{
+				// a new process: no server time yet
+				typeof(ZENLANIX.Time).GetField("valid_", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 				Facade f = NewFacade();
 				var config = new NetEventsConfig();
 				config.events.Add(new NetEventsConfig.NetEvent { id = "doGacha", path = "doGacha", numRetries = 2 });
