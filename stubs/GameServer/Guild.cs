@@ -97,6 +97,6 @@ public sealed partial class World
 			g["desc"] = c.S("desc") ?? ""; Event(g, 16, c.p.name);
 			c.Ev("GuildService.editDesc", new JObject { ["status"] = 1 });
 		};
-		H["editCrest"] = c => c.Ev("editCrest", new JObject { ["status"] = GuildOf(c.p) == null ? 1 : 0 });
+		H["editCrest"] = c => c.Ev("editCrest", GuildVO(c.p));
 	}
 }

@@ -1,6 +1,6 @@
 using Xunit;
 
-// issue 19: guild gate, create, join, main page, members, leaderboard, options, leave, disband
+// issue 19: guild gate, create, crest, join, main page, members, leaderboard, options, leave, disband
 public class JobsGuildTests
 {
 	static GameSession Home(string mobileId)
@@ -16,6 +16,8 @@ public class JobsGuildTests
 		using (var game = Home("veteran")) {
 			Assert.StartsWith("stack: GuildGate, chrome", game.States);
 			game.Do("click CreateBtn", "wait 1", "type NameTextBg Iron_Wolves", "type DescTextBg We hunt bosses", "click CreateBtn", "wait 2");
+			Assert.StartsWith("stack: GuildEditCrest, chrome", game.States);
+			game.Do("click SaveBtn", "wait 2");
 			Assert.StartsWith("stack: GuildMain, chrome", game.States);
 			var main = game.Screens;
 			Assert.Contains("Title_GuildName (UILabel) \"Iron_Wolves\"", main);

@@ -89,7 +89,7 @@ internal class GameStateGuildCreate : GameState {
 		case "createGuild":
 			var newGuildData = JSON.ParseObject<GuildVO>(data.ToString());
 			PopState();
-			PushState("GuildMain", newGuildData);
+			PushState("GuildEditCrest", newGuildData);
 			return false;
 		default:
 			return false;

@@ -63,7 +63,7 @@ internal class GameStateGuildEditCrest : GameState {
 	}
 	
 	protected override void OnLeave(){
-	
+		PopScreen();
 	}
 	
 	public override bool OnNetEvent(string id, JToken data){
@@ -115,6 +115,7 @@ internal class GameStateGuildEditCrest : GameState {
 	{
 		PopState();
 		Request req = GetRequest("editCrest");
+		SendRequest(req);
 	}
 	private void ClearAllList()
 	{
