@@ -35,7 +35,11 @@ namespace Player
                     case "screens": return Screens();
                     case "states": return States();
                     case "click": return Click(a[1], a.Length > 2 ? int.Parse(a[2]) : 1);
-                    case "type": return Type(a[1], a.Length > 2 ? a[2] : "");
+                    case "type":
+                        // type <id> [n] <text>: a number before the text picks the n-th input with that id
+                        var t = a.Length > 2 ? a[2].Split(new[] { ' ' }, 2) : new[] { "" };
+                        int n;
+                        return t.Length > 1 && int.TryParse(t[0], out n) ? Type(a[1], t[1], n) : Type(a[1], a.Length > 2 ? a[2] : "");
                     case "drag":
                         var d = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         return Drag(d[1], float.Parse(d[2]), float.Parse(d[3]));
@@ -103,12 +107,12 @@ namespace Player
             if (input != null) return (node is UILabel ? " \"" + ((UILabel)node).text + "\"" : "") + " input=\"" + input.value + "\"";
             var label = node as UILabel;
             if (label != null) return " \"" + label.text + "\"";
+            var check = node as UICheckBox;
+            if (check != null) return " checked=" + check.isChecked;
             var sprite = node as UISprite;
             if (sprite != null) return " sprite=" + (sprite.sprite != null ? sprite.sprite.name : "");
             var tex = node as UITexture;
             if (tex != null) return " texture=" + (tex.texture != null ? tex.texture.name : "");
-            var check = node as UICheckBox;
-            if (check != null) return " checked=" + check.isChecked;
             var bar = node as UIProgressBar;
             if (bar != null) return " value=" + bar.sliderValue.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
             return "";
@@ -155,9 +159,9 @@ namespace Player
             return "dragged " + id;
         }
 
-        public string Type(string id, string text)
+        public string Type(string id, string text, int n = 1)
         {
-            var node = Find(id, 1);
+            var node = Find(id, n);
             var input = node == null ? null : node.GetComponent<UIInput>();
             if (input == null) return "no active input " + id;
             input.Submit(text);

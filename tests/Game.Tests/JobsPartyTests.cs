@@ -84,14 +84,14 @@ public class JobsPartyTests
 	{
 		using (var game = AtParty("captain"))
 		{
-			game.Do("click Menu_List[2]", "wait 2", "click optionList[0]", "click EditDeckName 1", "type input Alpha", "click Save", "wait 2");
+			game.Do("click Menu_List[2]", "wait 2", "click optionList[1]", "click EditDeckName 2", "type input 2 Alpha", "click Save", "wait 2");
 			Assert.Contains("stack: MainParty, chrome", game.States);
 			// take the Ranger out, then load the preset again
 			game.Do("click Menu_List[0]", "wait 2", "drag DeckColumn[2] 360 85", "wait 1", "click Menu_List[1]", "wait 2");
 			Assert.Contains("TotalCost (UILabel) \"10/19\"", game.Screens);
 			game.Do("click Menu_List[2]", "wait 2");
 			Assert.Contains("PartyName (UILabel) \"Alpha\"\n        HP (UILabel) \"1870\"", game.Screens);
-			game.Do("click optionList[0]", "click Load", "wait 2");
+			game.Do("click optionList[1]", "click Load", "wait 2");
 			Assert.Contains("TotalCost (UILabel) \"14/19\"", game.Screens);
 			game.Do("click Menu_List[2]", "wait 2", "click optionList[3]", "wait 1", "click ButtonOK", "wait 2");
 			Assert.Contains("tip (UILabel) \"4 / 6\"", game.Screens);
