@@ -153,9 +153,14 @@ public class JobsHomeTests
 	public void BackKeyClosesADialogThenOffersToQuit()
 	{
 		using (var game = new GameSession("veteran")) {
-			CloseLoginReward(game);
-			game.Do("click BpBar", "wait 1");
+			Shows(game, "stack: loginrewardDetail, loginreward, chrome");
+			game.Do("key escape", "wait 1");
+			Shows(game, "stack: loginreward, chrome");
+			game.Do("key escape", "wait 1", "click BpBar", "wait 1");
 			Shows(game, "Your BP is full.");
+			// the mask under the dialog takes a tap on the bar beneath it
+			game.Do("click BpBar", "wait 1");
+			Assert.StartsWith("stack: confirmDialoge, chrome", game.States);
 			game.Do("key escape", "wait 1");
 			Shows(game, "stack: chrome");
 			game.Do("key escape", "wait 1");

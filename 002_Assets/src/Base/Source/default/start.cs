@@ -135,6 +135,7 @@ public class start : MonoBehaviour
 		
 
         Facade.Instance.gameObject.AddComponent<DebugKey>();
+        EscapeResponseManager.CreateInstance();
 
         UICamera.genericEventHandler = Facade.Instance.gameObject;
 
