@@ -106,7 +106,9 @@ public class JobsShopTests
 	public void TheBeginnerOfferShowsItsRewardAndCountdownAndLeadsToTheGemShop()
 	{
 		using (var game = new GameSession("newbie")) {
-			CloseLoginRewardAbove(game, "BeginnerOffer");
+			// the login reward's mask lies over the offer: close the reward, then open the offer from its button
+			CloseLoginRewardAbove(game, "chrome");
+			game.Do("click BeginnerOffer", "wait 1");
 			var s = game.Screens;
 			Assert.Contains("stack: BeginnerOffer", game.States);
 			Assert.Contains("50 Gems\n1x Dwarf Guard\n2x Arena Ticket\n10x AP Potion\n5x BP Potion", s);
