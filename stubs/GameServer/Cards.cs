@@ -30,7 +30,7 @@ public sealed partial class World
 			while (ids.Count < 12) ids.Add(-1);
 			var d = ids.Take(12).Select(g => p.Card(g) != null ? g : -1).ToArray();
 			if (d[0] < 0 || d.Where(g => g >= 0).Distinct().Count() != d.Count(g => g >= 0)) { c.Fail(4); return; }
-			if (d.Select(p.Card).Where(x => x != null).Sum(x => (int)x["cost"]) > p.maxBP) { c.Fail(10015); return; }
+			if (d.Select(p.Card).Where(x => x != null).Sum(x => (int)x["cost"]) > p.maxBP) { c.Fail(4); return; }
 			if (t == 0) p.deck = d; else p.arenaDeck = d;
 			if (c.S("profile") != null) p.profile[t] = c.S("profile");
 			p.SendState(c, "deck", "playerinfo");

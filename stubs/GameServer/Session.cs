@@ -86,7 +86,7 @@ public sealed partial class World
 		return t;
 	}
 
-	// the offline first-time experience ran on canned events; its end state (level 2, cards, the gift summon in the party) becomes the player's
+	// the offline first-time experience ran on canned events; its end state (level 2, cards, the guide's card in the party) becomes the player's
 	void FteGrant(Player p)
 	{
 		var f = data["fte"];
@@ -94,7 +94,8 @@ public sealed partial class World
 		p.maxBP += (int)f["maxBP"]; p.curBP = p.maxBP;
 		foreach (var id in f["cards"]) p.AddCard((int)id);
 		p.cards.Remove(p.cards.FirstOrDefault(x => (int)x["id"] == (int)f["fodder"] && !p.InDeck((int)x["gid"])));
-		p.deck[1] = (int)p.AddCard((int)f["summon"][p.race.ToString()])["gid"];
+		p.AddCard((int)f["summon"][p.race.ToString()]);
+		p.deck[1] = (int)p.cards.Where(x => !p.InDeck((int)x["gid"])).OrderByDescending(x => (int)x["star"]).First()["gid"]; // EditParty's CardList[0]
 	}
 
 	JObject LoginStore(Player p)

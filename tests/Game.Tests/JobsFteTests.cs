@@ -25,20 +25,24 @@ public class JobsFteTests
 				"click ID_ClickArea", "wait 4", "click Card", "wait 3", "click ID_ClickArea", "wait 5", "click ID_ClickArea", "wait 5", "click Card", "wait 3",
 				"click ID_ClickArea", "wait 6");
 			Assert.Contains("stack: Versus, questexplore", game.States);
-			game.Do("click ID_ClickArea", "wait 8", "click ID_Skip", "wait 8");
+			game.Do("click ID_ClickArea", "wait 8");
+			Assert.DoesNotContain("skill.name.0", game.Screens);
+			game.Do("click ID_Skip", "wait 8");
 			Assert.Contains("stack: PVEResult", game.States);
 			Assert.Contains("ResultLable (UILabel) \"Victory\"", game.Screens);
 			// home, the gift summon and its card
 			game.Do("click ID_ClickArea", "wait 4", "click ID_ClickArea", "wait 3", "click ID_ClickArea", "wait 10");
 			Assert.Contains("stack: CardProfile, summon", game.States);
-			Assert.Contains("Name (UILabel) \"Hobbit Scout\"", game.Screens);
+			Assert.Contains("Name (UILabel) \"Stonebeard\"", game.Screens);
 			// party: the new card into the party, then enhance
 			game.Do("click Close", "wait 3", "click ID_ClickArea", "wait 3", "click ID_ClickArea", "wait 3",
 				"drag DeckColumn[1] 360 0", "wait 2", "drag CardList[0] -197 -44", "wait 2");
 			Assert.Contains("ID_GuideMsg (UILabel) \"Tap Back to save your party.\"", game.Screens);
-			game.Do("click ID_ClickArea", "wait 3", "click ID_ClickArea", "wait 4", "drag CardList[0] 313 247", "wait 2", "drag CardList[0] 313 247", "wait 2",
-				"click ID_ClickArea", "wait 6");
+			game.Do("click ID_ClickArea", "wait 3");
+			Assert.Contains("[0][1] (UIPanel)\n        border (UISpriteSliced)\n        Card (UITexture) texture=24005", game.Screens); // the saved party
+			game.Do("click ID_ClickArea", "wait 4", "drag CardList[0] 313 247", "wait 2", "drag CardList[0] 313 247", "wait 2", "click ID_ClickArea", "wait 6");
 			Assert.Contains("stack: enhanceResult", game.States);
+			Assert.Contains("EnhanceResult_OldHp (UILabel) \"650\"", game.Screens); // the Captain, CardList[0]
 			game.Do("click ID_ClickArea", "wait 3");
 			Assert.Contains("ID_GuideMsg (UILabel) \"Well done! Enjoy the game.\"", game.Screens);
 			Assert.True(GameStateFTE.IsInFte);

@@ -59,7 +59,8 @@ public class JobsHomeTests
 			Assert.Contains("itemNum (UILabel) \"X500\"", s);
 			Assert.Contains("itemNum (UILabel) \"X10\"", s);
 			Assert.Contains("dayGrid[6]", s);
-			Assert.Contains("tipNode (UILabel) \"7 more days to get", s);
+			Assert.Contains("tipNode (UILabel) \"7 more days to get Dragonlord", s);
+			Assert.Contains("Portrait (UITexture) texture=15001", s);
 			game.Do("click Close_Btn", "wait 1");
 			Shows(game, "stack: loginreward, chrome");
 			game.Do("click Close_Btn", "wait 1");

@@ -109,7 +109,7 @@ public class JobsShopTests
 			CloseLoginRewardAbove(game, "BeginnerOffer");
 			var s = game.Screens;
 			Assert.Contains("stack: BeginnerOffer", game.States);
-			Assert.Contains("50 Gems\n1x Dwarf Guard\n2x Arena Ticket\n10x AP Potion\n5x BP Potion", s);
+			Assert.Contains("50 Gems\n1x Shieldmaiden\n2x Arena Ticket\n10x AP Potion\n5x BP Potion", s);
 			Assert.Contains("HourValue (UILabel) \"71H\"", s);
 			game.Do("click GemShop", "wait 2");
 			Assert.Contains("stack: payment", game.States);

@@ -87,11 +87,13 @@ public class StartJobTests
 		using (var game = new GameSession()) {
 			string cached = fm.GetFullCacheFileName("ArtOTA/Scene/homepage");
 			if (cached != null) File.Delete(cached);
+			File.Delete(fm.CacheIndexFilePath);
 			RENNOTO.CoreOTA.GetInstance("default").Clear();
 			game.Login("veteran");
 			Assert.True(fm.remoteIndexLoaded);
 			cached = fm.GetFullCacheFileName("ArtOTA/Scene/homepage");
 			Assert.True(game.WaitFor(g => GameObject.Find("/homepage") != null), game.Screens);
+			Assert.Contains("\"cache_version\": \"", File.ReadAllText(fm.CacheIndexFilePath)); // for the next launch
 			var head = File.ReadAllBytes(cached);
 			Assert.Equal((byte)'P', head[0]);
 			Assert.Equal((byte)'K', head[1]);

@@ -49,6 +49,7 @@ namespace RENNOTO
 			fileMgr.DownLoadFile(path, (id, result) => { ok = result; done = true; });
 			while (!done) yield return null;
 			if (ok) {
+				fileMgr.SaveFileIndex();
 				AssetBundle bundle = AssetBundle.CreateFromFile(fileMgr.GetFullFileName(path));
 				ok = bundle != null;
 				if (ok) mounted[path] = bundle;

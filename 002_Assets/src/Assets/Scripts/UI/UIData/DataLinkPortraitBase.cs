@@ -33,6 +33,7 @@ public abstract class DataLinkPortraitBase : UIDataLink
 			{
 				if (jo[key] != null) return jo.Value<int>(key);
 			}
+			if (jo.Value<int>("type") == 2) return jo["extra"] is JObject ? GetCardImageId(jo["extra"]) : jo.Value<int>("subType"); // a card asset
 			return 0;
 		}
 		int id = 0;
