@@ -24,7 +24,7 @@ public sealed partial class World
 		return new JObject {
 			["bigArena"] = data["arena"]["bigArenaId"], ["childId"] = child["childId"], ["name"] = child["name"], ["arenaStatus"] = 1, ["playerCount"] = lad.Count,
 			["downCount"] = WeekEnd - Now, ["startDownCount"] = 0, ["points"] = pts, ["rank"] = rank, ["win"] = a["win"], ["fail"] = a["fail"], ["streak"] = streak,
-			["streakBonus"] = 5 * streak, ["chainEnd"] = 0, ["canRefresh"] = 1, ["refreshGems"] = 5, ["refreshTime"] = 600, ["timestamp"] = a["timestamp"],
+			["streakBonus"] = 5 * streak, ["chainEnd"] = Math.Max(0, ((int?)a["chainEnd"] ?? 0) - Now), ["canRefresh"] = 1, ["refreshGems"] = 5, ["refreshTime"] = 600, ["timestamp"] = a["timestamp"],
 			["limit"] = new JArray(child["limit"].Select(l => new JObject { ["type"] = l["type"], ["min"] = l["min"], ["max"] = l["max"],
 				["locked"] = (string)l["type"] == "Level" && (p.level < (int)l["min"] || p.level > (int)l["max"]) })),
 			["rewards"] = new JObject {

@@ -133,7 +133,7 @@ public sealed partial class World
 				if (lv != null && Prog(p, (string)lv["id"]) < 100) { p.progress[(string)lv["id"]] = 100; MapChanged(c); }
 			}
 			p.SendState(c, "playerinfo", "card", "inventory", "item");
-			c.Ev(c.id, new JObject { ["battle"] = battle, ["bossType"] = b["type"], ["bossSubType"] = 1, ["reward"] = reward,
+			c.Ev(c.id, new JObject { ["battle"] = battle, ["bossType"] = b["type"], ["bossSubType"] = (int?)b["subType"] ?? 1, ["reward"] = reward,
 				["baseReward"] = new JArray(Asset(3, 3, xp), Asset(3, 4, gold), Asset(3, 5, fpt)) });
 			LevelUp(c, before);
 			if (win == 1) c.Ev("bossList", BossList(p));

@@ -21,10 +21,14 @@ public sealed partial class World
 	static bool HasAttach(JObject m) => ((JArray)m["attachments"]).Count > 0;
 	static JObject List(IEnumerable<JObject> mails) => new JObject { ["mails"] = new JArray(mails.OrderByDescending(m => (int)m["mailId"])) };
 
+	// the mails above the id the client holds (updateSeed asks for them too, with mailMaxId and attachmentMaxId)
+	static JObject Inbox(Player p, int maxId) => List(p.inbox.Where(m => !HasAttach(m) && (int)m["mailId"] > maxId).Select(m => { var x = (JObject)m.DeepClone(); m["status"] = 1; return x; }));
+	static JObject Attachments(Player p, int maxId) => List(p.inbox.Where(m => HasAttach(m) && (int)m["mailId"] > maxId));
+
 	void Mail()
 	{
-		H["getInbox"] = c => c.Ev("getInbox", List(c.p.inbox.Where(m => !HasAttach(m) && (int)m["mailId"] > c.I("maxId")).Select(m => { var x = (JObject)m.DeepClone(); m["status"] = 1; return x; })));
-		H["getAttachmentList"] = c => c.Ev("getAttachmentList", List(c.p.inbox.Where(m => HasAttach(m) && (int)m["mailId"] > c.I("maxId"))));
+		H["getInbox"] = c => c.Ev("getInbox", Inbox(c.p, c.I("maxId")));
+		H["getAttachmentList"] = c => c.Ev("getAttachmentList", Attachments(c.p, c.I("maxId")));
 		H["getSentList"] = c => c.Ev("getSentList", List(c.p.sent));
 		H["delMail"] = c => {
 			var ids = Ids(c.S("mailIds"));

@@ -20,6 +20,7 @@ public sealed class Player
 	public readonly List<JObject> inbox = new List<JObject>(), sent = new List<JObject>(), notices = new List<JObject>();
 	public readonly List<string> blacklist = new List<string>();
 	public readonly HashSet<int> achieved = new HashSet<int>(), fteDone = new HashSet<int>();
+	public readonly Dictionary<int, int> fteAt = new Dictionary<int, int>();
 	public int loginDay, lastReward, offerEnd;
 	public JObject arena;
 	public int nextGid = 1, nextGift = 1, slots = 20, nextMail = 1;

@@ -141,6 +141,6 @@ public sealed partial class World
 		.Where(b => (bool?)b.Value["boss"] == true && BossHP(p, int.Parse(b.Name)) > 0 && p.created + (int)b.Value["dieAfter"] > Now).Select(b => {
 		int id = int.Parse(b.Name), hp = BossHP(p, id), die = p.created + (int)b.Value["dieAfter"];
 		return new JObject { ["bossId"] = b.Value["bossId"], ["battleId"] = id, ["downCount"] = (die - Now).ToString(), ["dieTime"] = die,
-			["level"] = b.Value["level"], ["battles"] = Prog(p, "attack:" + id), ["HP"] = hp };
+			["level"] = b.Value["level"], ["battles"] = Prog(p, "attack:" + id), ["HP"] = hp, ["cardId"] = b.Value["bossId"] };
 	})) };
 }

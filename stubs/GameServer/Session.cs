@@ -20,7 +20,7 @@ public sealed partial class World
 			c.Ev("mapList", MapList(p));
 			c.Ev("bossList", BossList(p));
 			p.SendState(c, "inventory", "giftbox");
-			c.Ev("fteStepData", new JArray(Enumerable.Range(1, 5).Select(i => new JObject { ["fteId"] = i, ["fteStep"] = p.fteDone.Contains(i) ? 99999 : 0, ["fteStatus"] = p.fteDone.Contains(i) ? 1 : 0 })));
+			c.Ev("fteStepData", new JArray(Enumerable.Range(1, 5).Select(i => new JObject { ["fteId"] = i, ["fteStep"] = p.fteDone.Contains(i) ? 99999 : p.fteAt.GetValueOrDefault(i), ["fteStatus"] = p.fteDone.Contains(i) ? 1 : 0 })));
 			c.Ev("loginTest", new JObject { ["world"] = "1", ["uid"] = p.uid, ["naid"] = "na" + p.uid, ["access_token"] = Token(p),
 				["loginToken"] = NewSession(p), ["upgrade"] = Older(c, latest), ["cdnUrl"] = c.host + "/cdn/", ["playerCertificate"] = null });
 		};
@@ -28,6 +28,7 @@ public sealed partial class World
 			c.p.SendState(c, "playerinfo");
 			c.Ev("getMsg", new JObject { ["msg"] = WbOffer(c.p) ? new JArray(Notices().Prepend(WbNotice())) : Notices() });
 			LoginReward(c);
+			c.Ev("getInbox", Inbox(c.p, c.I("mailMaxId"))); c.Ev("getAttachmentList", Attachments(c.p, c.I("attachmentMaxId")));
 		};
 		H["custom"] = c => Console.Error.WriteLine($"[GameServer] custom {c.S("type")} {string.Join(" ", c.q.Where(kv => kv.Key == "path" || kv.Key == "selection").Select(kv => kv.Key + "=" + kv.Value))}".TrimEnd());
 		H["clientError"] = c => Console.Error.WriteLine($"[GameServer] clientError {c.S("type")}: {c.S("msg")}");

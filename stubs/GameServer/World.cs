@@ -54,8 +54,11 @@ public sealed partial class World
 				Console.Error.WriteLine($"[GameServer] {id}: {e}");
 				return new JObject { ["ts"] = Now, ["events"] = new JArray(), ["error"] = id + " failed: " + e.Message, ["retry"] = false };
 			}
-			if (c.S("fteStep") != null && string.Equals(c.S("fteStepCommit"), "true", StringComparison.OrdinalIgnoreCase) && !c.ev.Any(e => (string)e["id"] == "serverLogicError"))
-				c.Ev("fteStepFinish", new JObject { ["fteId"] = c.I("fteId", 1), ["fteStep"] = c.I("fteStep") });
+			// the server finishes every step a request carries (before the step's own events, as the offline replay does); a committed step is kept for fteStepData
+			if (c.S("fteStep") != null && !c.ev.Any(e => (string)e["id"] == "serverLogicError")) {
+				if (string.Equals(c.S("fteStepCommit"), "true", StringComparison.OrdinalIgnoreCase)) c.p.fteAt[c.I("fteId", 1)] = c.I("fteStep");
+				c.ev.Insert(0, new JObject { ["id"] = "fteStepFinish", ["data"] = new JObject { ["fteId"] = c.I("fteId", 1), ["fteStep"] = c.I("fteStep") } });
+			}
 			return new JObject { ["ts"] = Now, ["events"] = c.ev };
 		}
 	}

@@ -44,10 +44,13 @@ public class JobsBattleTests
 			Assert.Contains("ResultLable (UILabel) \"Victory\"", s);
 			Assert.Contains("ExpValue (UILabel) \"80\"", s);
 			Assert.Contains("GoldValue (UILabel) \"200\"", s);
-			// the beaten boss leaves the list
+			// the beaten boss leaves the list; the special one left asks for a rating when beaten
 			game.Do("click Menu_List[1]", "wait 2");
 			Assert.Contains("stack: bosslist, questmain", game.States);
-			Assert.DoesNotContain("boss_bossname", game.Screens);
+			Assert.DoesNotContain("boss_levelValue (UILabel) \"8\"", game.Screens);
+			Assert.Contains("boss_list_avtar (UITexture) texture=31001", game.Screens);
+			game.Do("click boss_battle", "wait 2", "click Menu_List[0]", "wait 3", "click ID_Skip", "wait 4");
+			Assert.Contains("stack: AppIRater, PVEResult", game.States);
 		}
 	}
 
@@ -107,6 +110,8 @@ public class JobsBattleTests
 			game.Do("click Refresh", "wait 2");
 			Assert.Contains("stack: smallArena", game.States);
 			Assert.Contains("CurGems (UILabel) \"495\"", game.Screens);
+			game.Do("click AddStreak1Day", "wait 1", "click BuyOrUseBtn", "wait 3");
+			Assert.Contains("StreakTimer (UILabel) \"0 days 23:59:", game.Screens);
 		}
 	}
 

@@ -70,6 +70,26 @@ public class JobsFteTests
 		}
 	}
 
+	// an fte_ account runs the steps online: the server finishes each step a request carries and keeps the committed one for a restart
+	[Fact]
+	public void OnlineTheServerFinishesEveryStepAndARestartResumesAfterTheCommittedOne()
+	{
+		try {
+			using (var game = new GameSession("fte_abe"))
+			{
+				game.Do(Story);
+				game.Do("click Elf", "wait 1", "click Confirm", "wait 4", "click ID_ClickArea", "wait 3", "click ID_ClickArea", "wait 3", "click ID_ClickArea", "wait 3");
+				Assert.Contains("ID_GuideMsg (UILabel) \"Tap Go to explore.\"", game.Screens);
+				game.Do("click ID_ClickArea", "wait 6");
+				AppMgr.RestartGame(true);
+				game.Do("wait 2");
+				game.Login("fte_abe");
+				Assert.Contains("stack: chrome", game.States);
+				Assert.DoesNotContain("FTEGuide", game.Screens);
+			}
+		} finally { GameStateFTE.m_bOffline = true; }
+	}
+
 	// every step the server finishes (needServer) is finished by the offline replay of each race, before the step's own events
 	[Theory]
 	[InlineData(1)]

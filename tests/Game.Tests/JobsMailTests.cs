@@ -59,6 +59,18 @@ public class JobsMailTests
 	}
 
 	[Fact]
+	public void AMailSentToAPlayerAtHomeShowsOnTheBadgeAfterTheNextUpdateSeed()
+	{
+		using (var game = new GameSession("rich")) {
+			game.CloseLoginReward();
+			Post(game, "sendMail", "mobileId=veteran&to=Rich&title=Raid&content=Tonight");
+			typeof(start).Assembly.GetType("GameStateChrome").GetField("m_updateSeedTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -100000000f);
+			game.Do("wait 2");
+			Assert.Contains("MailCount (UILabel) \"2\"", game.Screens);
+		}
+	}
+
+	[Fact]
 	public void AnEmptyRecipientOrBodyIsRefusedAndNothingIsSent()
 	{
 		using (var game = OpenMail("veteran")) {

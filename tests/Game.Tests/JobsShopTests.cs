@@ -170,6 +170,17 @@ public class JobsShopTests
 	}
 
 	[Fact]
+	public void ASummonWithAFullCardStorageIsRefused()
+	{
+		using (var game = new GameSession("broke")) {
+			game.CloseLoginReward();
+			game.Do("click Menu_Desc 1", "wait 2", "click Do_Summon", "wait 3");
+			Assert.Contains("ConfirmDialoge_Desc (UILabel) \"Your card storage is full.\"", game.Screens);
+			Assert.Contains("ID_Card (UILabel) \"45/45\"", game.Screens);
+		}
+	}
+
+	[Fact]
 	public void TheRewardsWallStaysOffWithoutAPlayerCertificate()
 	{
 		using (var game = new GameSession("veteran")) {
