@@ -87,7 +87,7 @@ public class StartJobTests
 		using (var game = new GameSession()) {
 			string cached = fm.GetFullCacheFileName("ArtOTA/Scene/homepage");
 			if (cached != null) File.Delete(cached);
-			File.Delete(fm.CacheIndexFilePath);
+			if (File.Exists(fm.CacheIndexFilePath)) File.Delete(fm.CacheIndexFilePath);
 			RENNOTO.CoreOTA.GetInstance("default").Clear();
 			game.Login("veteran");
 			Assert.True(fm.remoteIndexLoaded);
