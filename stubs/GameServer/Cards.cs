@@ -11,7 +11,7 @@ public sealed partial class World
 			var g = data["gachas"].FirstOrDefault(x => (string)x["gachaId"] == c.S("gachaId"));
 			if (g == null) { c.Fail(4); return; }
 			var p = c.p; int max = (int)g["maxGachaTime"], n = 0;
-			if (p.cards.Count >= 40 + 5 * p.level) { c.Fail(10004); return; } // the card storage (playerinfo maxCard) is full
+			if (p.cards.Count >= p.maxCard) { c.Fail(10004); return; } // the card storage is full
 			var costs = g["cost"].ToList();
 			if ((int)g["isRetail"] == 0) {
 				var cost = costs.FirstOrDefault(x => p.Has(x) >= max);

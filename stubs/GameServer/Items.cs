@@ -53,7 +53,7 @@ public sealed partial class World
 			var p = c.p;
 			var list = c.id == "receiveAllGifts" ? p.gifts.ToList() : p.gifts.Where(g => (string)g["giftGid"] == c.S("giftGid")).ToList();
 			if (list.Count == 0) { c.Fail(4); return; }
-			if (p.cards.Count + list.Count(g => (int)g["type"] == 2) > 40 + 5 * p.level) { c.Fail(4); return; }
+			if (p.cards.Count + list.Count(g => (int)g["type"] == 2) > p.maxCard) { c.Fail(4); return; }
 			var got = new JArray(list.Select(g => { p.gifts.Remove(g); return p.Give(g); }));
 			p.SendState(c, "playerinfo", "card", "inventory", "item", "giftbox");
 			c.Ev(c.id, new JObject { ["assets"] = got });

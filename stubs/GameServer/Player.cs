@@ -9,6 +9,7 @@ public sealed class Player
 	public string mobileId, uid, name, guild;
 	public int race, exp, gold, gems, fp, curAP, maxAP, curBP, maxBP, points, aptime, bptime, pvewin, pvpwin, pvplose, arenaLock, created;
 	public int level => w.LevelOf(exp);
+	public int maxCard => 40 + 5 * level;
 	public readonly List<JObject> cards = new List<JObject>();
 	public int[] deck = Enumerable.Repeat(-1, 12).ToArray(), arenaDeck = Enumerable.Repeat(-1, 12).ToArray();
 	public string[] profile = { "", "" };
@@ -153,7 +154,7 @@ public sealed class Player
 			["level"] = lv, ["exp"] = exp, ["lastExp"] = w.levels[lv - 1], ["nextExp"] = lv < w.levels.Length ? w.levels[lv] : w.levels[lv - 1],
 			["gold"] = gold, ["gems"] = gems, ["curAP"] = curAP, ["maxAP"] = maxAP, ["curBP"] = curBP, ["maxBP"] = maxBP, ["aptime"] = aptime, ["bptime"] = bptime,
 			["recoverAP"] = 1, ["recoverBP"] = 1, ["recoverAPSpeed"] = 180, ["recoverBPSpeed"] = 60,
-			["maxCard"] = 40 + 5 * lv, ["curCard"] = cards.Count, ["curFriend"] = 0, ["maxFriend"] = 20, ["friendPoint"] = fp, ["points"] = points,
+			["maxCard"] = maxCard, ["curCard"] = cards.Count, ["curFriend"] = 0, ["maxFriend"] = 20, ["friendPoint"] = fp, ["points"] = points,
 			["fte"] = race == 0 ? 0 : 1, ["rank"] = 0, ["deckRank"] = Rank(deck), ["deckATK"] = Sum(deck, "ATK"), ["deckHP"] = Sum(deck, "HP"),
 			["star"] = deck.Select(Card).Where(c => c != null).Sum(c => (int)c["star"]), ["hero"] = (int?)Leader()?["id"] ?? 0, ["heroImg"] = (int?)Leader()?["id"] ?? 0,
 			["totalCost"] = deck.Select(Card).Where(c => c != null).Sum(c => (int)c["cost"]), ["pvewin"] = pvewin, ["pvpwin"] = pvpwin, ["pvplose"] = pvplose,

@@ -49,7 +49,7 @@ public sealed class GameSession : IDisposable
 		Fresh("LoginMessageDataLink", "m_sysMsgList", new SystemMsgListVO());
 	}
 
-	static void Fresh(string type, string field, object value)
+	public static void Fresh(string type, string field, object value)
 	{
 		typeof(start).Assembly.GetType(type).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, value);
 	}

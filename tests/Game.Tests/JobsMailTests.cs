@@ -64,7 +64,7 @@ public class JobsMailTests
 		using (var game = new GameSession("rich")) {
 			game.CloseLoginReward();
 			Post(game, "sendMail", "mobileId=veteran&to=Rich&title=Raid&content=Tonight");
-			typeof(start).Assembly.GetType("GameStateChrome").GetField("m_updateSeedTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -100000000f);
+			GameSession.Fresh("GameStateChrome", "m_updateSeedTime", -100000000f); // the next updateSeed is due
 			game.Do("wait 2");
 			Assert.Contains("MailCount (UILabel) \"2\"", game.Screens);
 		}
