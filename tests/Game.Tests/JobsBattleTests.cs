@@ -37,6 +37,7 @@ public class JobsBattleTests
 			var s = game.Screens;
 			Assert.Contains("ID_HpNum (UILabel) \"1870\"", s);
 			Assert.Contains("ID_HpNum (UILabel) \"4080\"", s);
+			Assert.Contains("Portrait (UITexture) texture=31001", s); // the boss team's portrait
 			Assert.True(game.WaitFor(g => g.Screens.Contains("ID_SkillName (UILabel) \"Strike\"")), game.Screens);
 			game.Do("click ID_Skip", "wait 3");
 			Assert.Contains("stack: PVEResult, bosslist, questmain", game.States);
