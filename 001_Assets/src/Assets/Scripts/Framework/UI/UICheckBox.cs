@@ -62,7 +62,7 @@ public class UICheckBox : UISprite
 	}
 	#endregion
 
-	List<UICheckBox> mBrothers = null;
+	List<UICheckBox> mBrothers = new List<UICheckBox>();
 	void Start() {
 		base.Start();
 		UICheckBox[] top = null;
