@@ -50,6 +50,17 @@ namespace ZENLANIX.UI {
 
         void CreateItem() {
             if (mNodes.Count >= nCount) {
+                for (int i = mNodes.Count - 1; i >= nCount; --i) {
+                    if (mNodes[i] != null) {
+                        if (Application.isPlaying) {
+                            GameObject.Destroy(mNodes[i].gameObject);
+                        }
+                        else {
+                            GameObject.DestroyImmediate(mNodes[i].gameObject);
+                        }
+                    }
+                    mNodes.RemoveAt(i);
+                }
                 return;
             }
 
