@@ -134,8 +134,9 @@ public class SoundHelper : MonoBehaviour {
 	}
 	
 	public static void PlayLastBG(){
-		if (lastBG_loop && !string.IsNullOrEmpty(bgEventName)) {
-			PlayBG(bgEventName, lastBG_loop);
+		if (lastBG_loop && !string.IsNullOrEmpty(bgEventName) && isMusicOn) {
+			FabricStopSound(bgEventName);
+			FabricPlaySound(bgEventName);
 		}
 	}
 
