@@ -42,8 +42,11 @@ namespace ZENLANIX.UI
                                 if (refPrefab_ != value)
                                 {
                                         refPrefab_ = value;
-                                        size_ = refPrefab_.size;
-                                        unifiedSize_ = refPrefab_.unifiedSize;
+                                        if (refPrefab_ != null)
+                                        {
+                                                size_ = refPrefab_.size;
+                                                unifiedSize_ = refPrefab_.unifiedSize;
+                                        }
                                         DeleteObject();
                                         CreateObject();
                                 }
