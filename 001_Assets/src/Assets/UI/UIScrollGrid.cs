@@ -248,10 +248,16 @@ namespace ZENLANIX.UI
 			float width = rect.height;
 			float height = rect.width;
 			
-			rect.height = rect.height * max;
-			
-			if( frameSize.y > rect.height ){
-				return Vector2.one;
+			if( direction_ == UIScrollList.ScrollDirection.Vertical ){
+				rect.height = rect.height * max;
+				if( frameSize.y > rect.height ){
+					return Vector2.one;
+				}
+			}else{
+				rect.width = rect.width * max;
+				if( frameSize.x > rect.width ){
+					return Vector2.one;
+				}
 			}
 			
 			int focus = Mathf.Clamp(Mathf.RoundToInt(focus_), 0, max - 1);
