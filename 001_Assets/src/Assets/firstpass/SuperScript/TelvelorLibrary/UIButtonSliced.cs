@@ -142,14 +142,14 @@ public class UIButtonSliced : UISpriteSliced
 	}
 
 	protected virtual void OnHover (bool isOver) {
-		if( isEnabled ) state = isOver ? State.Hover : State.Normal;
+		if( isEnabled && state_ != State.Checked ) state = isOver ? State.Hover : State.Normal;
 	}
 
 	public override void OnPress (bool isPressed)
 	{
 		base.OnPress( isPressed );
 
-		if (!isEnabled)	return;
+		if (!isEnabled || state_ == State.Checked)	return;
 
 		if (isPressed) {
 			state = State.Pressed;
