@@ -29,7 +29,11 @@ namespace FC.DS
             {
                 object parent = Walk(data_, segs, segs.Count - 1);
                 if (parent != null)
+                {
                     SetChild(parent, segs[segs.Count - 1], value);
+                    if (segs.Count == 1)
+                        data_ = (T)parent;
+                }
             }
             NotifyChanged(path);
         }
