@@ -115,6 +115,7 @@ namespace ZENLANIX.UI
                     StopCoroutine("TimeProcess");
                 }
                 this.mRunning = true;
+                this.mLastUpdateTime = Time.realtimeSinceStartup;
                 StartCoroutine("TimeProcess", this.mTimeGap);
             }
         }
@@ -191,7 +192,7 @@ namespace ZENLANIX.UI
 
             if (mTd == TimerDirection.TD_Down) {
                 mTime -= mTimeGap * t;
-                if (mTime < 0) {
+                if (mTime <= 0) {
                     mTime = 0;
                     mRunning = false;
                 }
