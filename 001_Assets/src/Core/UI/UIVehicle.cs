@@ -34,6 +34,9 @@ namespace ZENLANIX.UI
                 if(instance_ != value) {
                     DeleteObject();
                     instance_ = value;
+                    if (instance_ == null) {
+                        return;
+                    }
                     UITools.SetLayer(instance_, base.gameObject.layer);
                     Assets.FixupEditorMaterials(instance_);
 
@@ -101,7 +104,7 @@ namespace ZENLANIX.UI
             instance_.transform.position = this.transform.position;
             instance_.transform.rotation = this.transform.rotation;
 
-            Renderer[] renderers = GetComponentsInChildren<Renderer>();
+            Renderer[] renderers = instance_.GetComponentsInChildren<Renderer>();
             if(renderers != null)
             {
                 foreach (var item in renderers)
