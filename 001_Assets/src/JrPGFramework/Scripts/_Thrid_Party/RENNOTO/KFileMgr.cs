@@ -197,7 +197,7 @@ namespace RENNOTO
 				path = buildInPath;
 				compressed = false;
 			}
-			if (InVersionFolder) {
+			if (InVersionFolder && compressed) {
 				path = Path.Combine(RemoteDataPath, f.remote_version);
 			}
 			path = Path.Combine(path, f.name);
@@ -609,9 +609,12 @@ namespace RENNOTO
 				success = false;
 				KDebug.Log(".. KFileMgr.DecompressToDisk bytes:{0} exception:{1}", source.Length,  e.Message);
 				// no need decompress
-				outputStream.Position = 0;
-				outputStream.Write(source, 0, source.Length);
-				success = true;
+				if (outputStream != null) {
+					outputStream.SetLength(0);
+					outputStream.Position = 0;
+					outputStream.Write(source, 0, source.Length);
+					success = true;
+				}
 			} finally {
 				if (outputGzipStream != null) {
 					outputGzipStream.Close();
@@ -630,7 +633,7 @@ namespace RENNOTO
 		}
 
 		public void DeleteFile(KFile f) {
-			string fp = GetFullCacheFileName(f.name);
+			string fp = GetFullCacheFileName(f.id);
 			DeleteFile(fp);
 		}
 
