@@ -133,7 +133,7 @@ namespace ZENLANIX.Net
                         break;
                     }
                 }
-
+                else
                 {
                     res.error = www_error ?? "unknown";
                     res.fatal = true;
