@@ -258,6 +258,24 @@ class KC_LRU<T> : KC_PQ<T>
   {
     base.Push(key, data, new int[]{1});
   }
+
+  protected override int CalcInsertIndex(PQ_NODE<T> node, int[] args)
+  {
+    return this.count;
+  }
+
+  public override T GetCache(string key)
+  {
+    T data = base.GetCache(key);
+    if (this.lastIndex >= 0)
+    {
+      PQ_NODE<T> node = this.cache[this.lastIndex];
+      this.cache.RemoveAt(this.lastIndex);
+      this.cache.Add(node);
+      this.lastIndex = this.cache.Count - 1;
+    }
+    return data;
+  }
 }
 
 }
