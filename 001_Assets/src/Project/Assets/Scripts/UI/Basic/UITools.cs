@@ -210,7 +210,7 @@ namespace ZENLANIX.UI {
 
         public static void SetLayer(GameObject obj, int layer) {
             obj.layer = layer;
-            Transform[] transforms = obj.GetComponentsInChildren<Transform>();
+            Transform[] transforms = obj.GetComponentsInChildren<Transform>(true);
             if (transforms != null) {
                 foreach (var t in transforms) {
                     t.gameObject.layer = layer;
