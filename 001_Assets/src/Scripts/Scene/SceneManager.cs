@@ -76,7 +76,7 @@ namespace ZENLANIX.Scene
                 yield break;
             }
 
-            info.callback = cb;
+            info.callback = cb ?? (s => { });
             info.unload = false;
 
             if (!info.isInPack)
