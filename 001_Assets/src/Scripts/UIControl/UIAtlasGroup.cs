@@ -127,7 +127,7 @@ namespace ZENLANIX.UI
             {
                 if ( atlasList_.Count > 0 )
                 {
-                    atlasName_ = atlasList_[0].name;
+                    atlasName = atlasList_[0].name;
                 }
                 else
                 {
