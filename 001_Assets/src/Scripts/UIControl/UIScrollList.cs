@@ -188,10 +188,10 @@ namespace ZENLANIX.UI
             Rect box = UITools.CaculateChildrenSize2(tempNode_);
             float height = box.height;
             float width = box.width;
-            float totalHeight = box.height * count;
+            float totalHeight = horizal ? box.width * count : box.height * count;
 
-            box.height = totalHeight;
-            if ( frameSize.y > totalHeight )
+            if ( horizal ) { box.width = totalHeight; } else { box.height = totalHeight; }
+            if ( (horizal ? frameSize.x : frameSize.y) > totalHeight )
             {
                 return Vector2.one;
             }
