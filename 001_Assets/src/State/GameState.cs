@@ -130,7 +130,8 @@ namespace ZENLANIX.State
         public void HideScreensCreated()
         {
             foreach (var s in screensCreated_)
-                s.gameObject.SetActive(false);
+                if (s != null)
+                    s.gameObject.SetActive(false);
             foreach (var id in scenesCreated_)
             {
                 ShowScene(id, false);
