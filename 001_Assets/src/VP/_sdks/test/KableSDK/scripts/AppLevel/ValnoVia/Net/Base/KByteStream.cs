@@ -407,6 +407,7 @@ namespace ValnoVia.Net
 					int oldSize = size;
 					
 					size += lastOverCap;
+					size = Math.Max(size, writeIdx - startIdx + need);
 
 					// double per cap
 					lastOverCap *= 2;
