@@ -50,7 +50,7 @@ namespace ValnoVia.Net{
         }
         public bool ISLast{
         	get{
-        		return _curStep == _maxStep;
+        		return _curStep == _maxStep - 1;
         	}
         }
         #endregion
@@ -63,7 +63,7 @@ namespace ValnoVia.Net{
         /// <param name="size">Size.</param>
         public void SetStepSize(int size,int step = -1){
         	
-        	if(step < 0 ) step = _curStep + 1;
+        	if(step < 0 ) step = (_curStep + 1) % _maxStep;
         	
         	_stepSize[step] = size;
         }
