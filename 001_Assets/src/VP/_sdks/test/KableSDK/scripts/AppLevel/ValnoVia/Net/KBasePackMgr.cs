@@ -51,7 +51,7 @@ namespace ValnoVia.Net
                     WillDecodeWithNextStep(has);
                 }
 
-                return true;
+                return has > 0;
             }
             else
             {
