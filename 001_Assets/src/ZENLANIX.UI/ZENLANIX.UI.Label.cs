@@ -774,6 +774,7 @@ namespace ZENLANIX.UI
 		public bool Wrap(string text, out string final, int height)
 		{
 			UpdateUIText();
+			UIText.rectHeight = height;
 			return UIText.WrapText(text, out final);
 		}
 
