@@ -178,6 +178,7 @@ namespace ZENLANIX.UI
                 {
                     case TypeCode.Int32:
                     case TypeCode.UInt32:
+                    case TypeCode.Int64:
                         SetProgress(Convert.ToInt32(v));
                         break;
 
