@@ -219,6 +219,7 @@ public class GameStateBattle : GameState
         {
             rivalTeamRoot.gameObject.SetActive(true);
             emptyTeamCount = 0;
+            teamCounts = new int[3];
             for (i = 1; i <= 3; i++)
             {
                 var selfTeamcards = battle.SelectToken("battle.rivalSquads.squad_" + i + ".cards");
@@ -289,6 +290,7 @@ public class GameStateBattle : GameState
         {
             case "battle":
             case "FTEBattle":
+                isArenaBattle = false;
                 GotoState(StateName, data,false);
                 return true;         
             case "bossBattle":
