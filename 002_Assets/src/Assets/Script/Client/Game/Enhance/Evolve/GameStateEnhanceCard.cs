@@ -347,7 +347,7 @@ public class GameStateEnhanceCard : GameStateUpgradeBaseState
 		
 		UpdateData(sacrificeCards, ListOption.ADD, enhanceCard );
 		UpdateData(selectedCards, ListOption.DELETE, enhanceCard );
-		UpdateEnhanceDetailInfo(enhanceCardDetail.mainInfo);
+		UpdateEnhanceDetailInfo(baseCard);
 		
 		if(baseCard != null && selectedCards.list != null && selectedCards.list.Count > 0)
 		{
