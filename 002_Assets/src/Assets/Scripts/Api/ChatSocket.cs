@@ -244,7 +244,7 @@ public class ChatSocket : KSocket<CBasePack>
     }
 
     //#################### Ignore List ###############
-    protected List<string> _ignoreUserList;
+    protected List<string> _ignoreUserList = new List<string>();
     public List<string> IgnoreUserList
     {
         get { return _ignoreUserList; }
