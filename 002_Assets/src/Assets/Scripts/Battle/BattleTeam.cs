@@ -425,7 +425,8 @@ public class BattleTeam : UIDataLink
             var oltBuff = buffs[buffID] as JObject;
             int buffNum = Util.ParseInt(oltBuff["buffNum"]);
             buffNum += Util.ParseInt(buff["buffNum"]);
-            (buff["buffNum"] as JValue).Value = buffNum;
+            (oltBuff["buffNum"] as JValue).Value = buffNum;
+            SyncBuffList();
             CaculateBuff(buff);
             yield break;
         }
