@@ -224,7 +224,7 @@ public class GameStateMenu : GameState
         UIGeneralNodeLink.Link(curGmesNode, "playerinfo", "gems");
 
         UINode buyGemsNode = screen.GetUINode("BuyGems");
-        buyGemsNode.gameObject.SetActive(data.bShowBuyGems);
+        buyGemsNode.gameObject.SetActive(data != null && data.bShowBuyGems);
 
         UIEventListener listener = UIEventListener.Get(buyGemsNode.gameObject);
         listener.onClick = OnBuyGems;
