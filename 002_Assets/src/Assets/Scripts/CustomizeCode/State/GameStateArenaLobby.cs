@@ -546,6 +546,11 @@ public class GameStateArenaLobby : GameState
 
     private void OnTimerTick(object sender, SimpleEventArgs args)
     {
+        if (curSmallArena.arenaStatus != (int)SmallArenaVO.ArenaStatus.Unopened)
+        {
+            return;
+        }
+
         openDownCounting.text = go_timer.GetFormatTimer();
         curSmallArena.startDownCount = go_timer.timeSecs;
 
