@@ -40,6 +40,7 @@ public class BossItemLink : UIDataLink
             mBattleId = jt.Value<int>("battleId");
             string downcount = jt.Value<string>("downCount");
             int dieTime = jt.Value<int>("dieTime");
+            mCanBattle = true;
             if (downcount == "-1")
             {
                 mBossTime.text = StringUtil.GetString("boss.downcount.undying", string.Empty);
