@@ -211,6 +211,15 @@ public class QuestCiytItemListDataLink : UIDataLink
                 {
                     SetDefaultCityIcon(data);
                 }
+                else
+                {
+                    mCityImg.gameObject.SetActive(true);
+                    mCityImg.spriteName = cityIcon;
+                }
+            }
+            else
+            {
+                SetDefaultCityIcon(data);
             }
         }
         else
@@ -246,6 +255,10 @@ public class QuestCiytItemListDataLink : UIDataLink
                 if (string.IsNullOrEmpty(cityIcon))
                 {
                     SetDefaultCityStatusIcon(data,stepProgress,cardProgress);
+                }
+                else
+                {
+                    mStatusImg.spriteName = cityIcon;
                 }
             }
         }
