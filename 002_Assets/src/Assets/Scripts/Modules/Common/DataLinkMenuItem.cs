@@ -81,6 +81,7 @@ public class DataLinkMenuItem : UIDataLink
         if (escapeResponse)
         {
             EscapeResponseManager.UnRegisterResponse(this.gameObject);
+            escapeResponse = false;
         }
     }
 }
