@@ -38,6 +38,7 @@ internal class GameStateGuildCreate : GameState {
 		{
 			ZENLANIX.Debug.LogWarning ("The guildData is null! Cann't enter GuildCreate!");
 			PopState();
+			return;
 		}
 		UIScreen screen = CreateScreen(id);
 		
