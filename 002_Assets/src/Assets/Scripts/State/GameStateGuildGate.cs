@@ -39,6 +39,7 @@ internal class GameStateGuildGate : GameState {
 		{
 			ZENLANIX.Debug.LogWarning ("The guildData is null! Cann't enter GuildGate!");
 			PopState();
+			return;
 		}
 		
 		int playerLevel = PlayerInfoUtil.level;	
