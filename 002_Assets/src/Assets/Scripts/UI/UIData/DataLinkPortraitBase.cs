@@ -53,7 +53,8 @@ public abstract class DataLinkPortraitBase : UIDataLink
 		}
 		else
 		{
-			UISprite sprite = node.GetComponentInChildren<UISprite>();
+			UISprite[] sprites = node.GetComponentsInChildren<UISprite>(true);
+			UISprite sprite = sprites.Length > 0 ? sprites[0] : null;
 			if (sprite != null) sprite.sprite = Assets.Load<Sprite>(path);
 		}
 
