@@ -90,7 +90,7 @@ public class UIFTEDragArrow : MonoBehaviour
 		Vector2 forward = to - from;
 		arrowSize.x =forward.magnitude;
 		selfNode_.size = arrowSize;
-		selfNode_.rotation = Vector2.Angle(Vector2.right, forward);
+		selfNode_.rotation = Mathf.Atan2(forward.y, forward.x) * Mathf.Rad2Deg;
 		
 		if(forward.x<0)
 		{
