@@ -116,7 +116,7 @@ public class UINodeLockTarget : MonoBehaviour
 		//!! tricky
 		if(hightlightNode == null)
 		{
-			hightlightNode = targetNode;
+			hightlightNode = highlightParent ? targetNode.parent : targetNode;
 			originLayer = hightlightNode.layer;
 		}
 		if(highlightParent)
