@@ -80,7 +80,7 @@ public class DeckItemVO
 		HP  = o.HP;
 		ATK   = o.ATK;
 		skillId = o.skillId;
-		clan    = o.clan;
+		clan_   = o.clan_;
 		gender = o.gender;
 		cost    = o.cost;
 		star    = o.star;
