@@ -77,6 +77,9 @@ public class GameStateVersus : GameState
         Request r = GetRequest("getVSInfo");
         r.AddData("playerGuild", opponentPlayerID);
         SendRequest(r);
+        opponentPlayerID_ = opponentPlayerID;
+        bigArenaID_ = string.Empty;
+        childArenaID_ = string.Empty;
         bFTE_ = false;
     }
 
