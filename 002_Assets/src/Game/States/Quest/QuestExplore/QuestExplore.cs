@@ -1003,6 +1003,7 @@ public class QuestExplore : GameState
             if (!string.IsNullOrEmpty(item1))
             {
                 mDropItem1.parent.gameObject.SetActive(true);
+                mDropItem1.gameObject.SetActive(true);
 
                 //tmp link item
                 CommonItemDataLink.Link(mDropItem1, DataStore_QuestMove, item1);
@@ -1025,6 +1026,7 @@ public class QuestExplore : GameState
             if (!string.IsNullOrEmpty(item2))
             {
                 mDropItem2.parent.gameObject.SetActive(true);
+                mDropItem2.gameObject.SetActive(true);
 
                 //tmp link item
                 CommonItemDataLink.Link(mDropItem2, DataStore_QuestMove, item2);
@@ -1047,6 +1049,7 @@ public class QuestExplore : GameState
             if (!string.IsNullOrEmpty(item3))
             {
                 mDropItem3.parent.gameObject.SetActive(true);
+                mDropItem3.gameObject.SetActive(true);
 
                 //tmp link item
                 CommonItemDataLink.Link(mDropItem3, DataStore_QuestMove, item3);
