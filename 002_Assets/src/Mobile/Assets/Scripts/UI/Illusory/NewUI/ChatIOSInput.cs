@@ -36,7 +36,7 @@ public class ChatIOSInput : MonoBehaviour {
 		inputP.height	= KPlatform.px2dip((int) ( (panel.size.y + heightBias) * UIScreen.PixelDensity));
 		
 		inputP.x		= KPlatform.px2dip((int) (panel.position.x * UIScreen.PixelDensity ));
-		inputP.y		= KPlatform.px2dip((int)panel.position.y + 1024);	
+		inputP.y		= KPlatform.px2dip((int) (panel.position.y * UIScreen.PixelDensity ));	
 		
 		inputP.text 	= firstShowStr;
 		KInputMgr.openInput(this.target, inputP);
