@@ -214,7 +214,7 @@ public class BattleController : ZENLANIX.UI.UIDataLink {
                 for (var i = 1; i <= 3; i++) {
                     var key = "squad_" + i;
                     var teamData = teamsData[key] as JObject;
-                    var hp = teamData.Value<int>("HP");
+                    var hp = teamData != null ? teamData.Value<int>("HP") : 0;
                     if (hp > 0) {
                         yield return SetActive(side, key).Run(CoroutineTag);
                         break;
@@ -226,7 +226,7 @@ public class BattleController : ZENLANIX.UI.UIDataLink {
                 for (var i = 1; i <= 3; i++) {
                     var key = "squad_" + i;
                     var teamData = teamsData2[key] as JObject;
-                    var hp = teamData.Value<int>("HP");
+                    var hp = teamData != null ? teamData.Value<int>("HP") : 0;
                     if (hp > 0) {
                         yield return SetActive(side, key).Run(CoroutineTag);
                         break;
