@@ -145,6 +145,7 @@ public class AttachmentMail : MailBase
 		{
 			if (m_AttachmentsList.mails.Count > 100)
 			{
+				MailListVO.Sort(m_AttachmentsList);
 				m_AttachmentsList.mails.RemoveAt(m_AttachmentsList.mails.Count - 1);
 			}
 			m_AttachmentsList.mails.Add(item);
