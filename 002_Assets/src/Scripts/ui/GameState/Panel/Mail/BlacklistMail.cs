@@ -64,7 +64,7 @@ public class BlacklistMail : MailBase
 		{
 			if (m_BlackList.blackList.Count > 100)
 			{
-				m_BlackList.blackList.RemoveAt(m_BlackList.blackList.Count - 1);
+				m_BlackList.blackList.RemoveAt(0);
 			}
 			m_BlackList.blackList.Add(item);
 		}
