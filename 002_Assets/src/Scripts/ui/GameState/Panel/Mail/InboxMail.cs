@@ -114,6 +114,7 @@ public class InboxMail : MailBase
 		{
 			if (m_MessagesMailList.mails.Count > 100)
 			{
+				MailListVO.Sort(m_MessagesMailList);
 				m_MessagesMailList.mails.RemoveAt(m_MessagesMailList.mails.Count - 1);
 			}
 			m_MessagesMailList.mails.Add(item);
