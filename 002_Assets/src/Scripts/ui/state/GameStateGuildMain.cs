@@ -736,7 +736,7 @@ class GameStateGuildMain : GameState
         }
         
         count = leaderItemList.list.Count;
-        if (count > LOOKUP_COUNT && count < SEEMORE_COUNT * LOOKUP_COUNT)
+        if (count >= LOOKUP_COUNT && count < SEEMORE_COUNT * LOOKUP_COUNT)
         {
             GuildItemData data = new GuildItemData();
             data.showMore = true;
