@@ -19,7 +19,7 @@ public class ServerItemDataLink : UIDataLink
 			}
 			
 			c.mServerName = go.GetUINode("server_name") as UILabel;
-			c.mServerName = go.GetUINode("server_address") as UILabel;
+			c.mServerAddress = go.GetUINode("server_address") as UILabel;
 
 			c.dataStoreID = dsID;
 			c.dataPath    = path;
