@@ -415,6 +415,8 @@ public class QuestEventMgr {
 			int totalExp = 0;
 			int totalGold = 0;
 			int countIndex = 0;//相对路径使用
+			bool itemQueued = false;
+			CommandType dropResType = null;
 			foreach (var single in temp) {
 				int type = single.Value<int>("type");
 				if (type == 1) {
@@ -422,7 +424,10 @@ public class QuestEventMgr {
 					dropItem.token = content;
 					dropItem.tokenString = content.ToString ();
 					dropItem.type = ET_DROP_ITEM;
-					mCommandList.Enqueue (dropItem);
+					if(!itemQueued) {
+						mCommandList.Enqueue (dropItem);
+						itemQueued = true;
+					}
 				}else if(type == 3) {
 					// 金币或者经验
 					int subType = single.Value<int>("subType");
@@ -432,13 +437,15 @@ public class QuestEventMgr {
 						totalGold = single.Value<int>("count");
 					}
 					if(totalExp > 0 || totalGold > 0) {
-						CommandType dropResType = new CommandType ();
-						dropResType.token = content;
-						dropResType.tokenString = content.ToString ();
-						dropResType.type = ET_DROPRES;
+						if(dropResType == null) {
+							dropResType = new CommandType ();
+							dropResType.token = content;
+							dropResType.tokenString = content.ToString ();
+							dropResType.type = ET_DROPRES;
+							mCommandList.Enqueue (dropResType);
+						}
 						dropResType.param1 = totalExp;
 						dropResType.param2 = totalGold;
-						mCommandList.Enqueue (dropResType);
 						var qe = who as QuestExplore;
 						if(qe != null) {
 							qe.RestResInfo(totalExp, totalGold);
