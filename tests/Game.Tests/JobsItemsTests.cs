@@ -30,6 +30,21 @@ public class JobsItemsTests
 	}
 
 	[Fact]
+	public void ItemsAboveTheirStackSizeFillOneCellPerStack()
+	{
+		using (var game = new GameSession("captain")) {
+			game.CloseLoginReward();
+			game.Do("click Chrome_Inventory", "wait 2");
+			var s = game.Screens;
+			Assert.Contains("iv_info_size (UILabel) \"6/20\"", s);
+			Assert.Contains("itemNum (UILabel) \"X9\"", s);
+			Assert.Contains("itemNum (UILabel) \"X3\"", s);
+			Assert.Contains("iv_item_root[19]", s);
+			Assert.DoesNotContain("iv_item_root[20]", s);
+		}
+	}
+
+	[Fact]
 	public void ACardGiftIsRefusedWhileTheCardStorageIsFull()
 	{
 		using (var game = new GameSession("broke")) {

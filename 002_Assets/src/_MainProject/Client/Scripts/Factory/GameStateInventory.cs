@@ -533,16 +533,17 @@ public class GameInventoryState : GameState
                 item = array[i].ToString() + ",";
                 if (itemCount > itemStack && itemStack != 0)
                 {
-                    int leftCount = itemCount % itemStack;
+                    item = string.Empty;
+                    int leftCount = itemCount / itemStack;
                     for (int j = 0; j < leftCount; ++j)
                     {
-                        item = buildItem(type, itemID, itemStack);
+                        item += buildItem(type, itemID, itemStack);
                         mCurrentItemNumber++;
                     }
-                    int count1 = itemCount / itemStack;
+                    int count1 = itemCount % itemStack;
                     if (count1 > 0)
                     {
-                        item = buildItem(type, itemID, count1);
+                        item += buildItem(type, itemID, count1);
                         mCurrentItemNumber++;
                     }
                 }
@@ -557,7 +558,7 @@ public class GameInventoryState : GameState
                 mCurrentSelectIndex = 0;
             }
             string empty = buildItem(-1, -1, -1);
-            for (int i = count; i < mCurrentMaxItemNumber; ++i)
+            for (int i = mCurrentItemNumber; i < mCurrentMaxItemNumber; ++i)
             {
                 jsonStr += empty;
             }
