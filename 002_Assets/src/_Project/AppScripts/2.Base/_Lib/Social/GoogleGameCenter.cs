@@ -36,7 +36,7 @@ public class GoogleGameCenter : GameCenterBase, IActionHandler {
 			if (state == 3){
 				KDebug.Log("GoogleService.AC_STATE_CHANGED connect success!");
 				bConnectError = false;
-				bStarted = false;
+				bStarted = true;
 			}else if (state == 1 && bStarted){
 				KDebug.Log("Google service disconnected!");
 				bStarted = false;
@@ -48,7 +48,7 @@ public class GoogleGameCenter : GameCenterBase, IActionHandler {
 			if (connected){
 				KDebug.Log("GoogleService.AC_STATE_CHANGED connect success!");
 				bConnectError = false;
-				bStarted = false;
+				bStarted = true;
 				PlayerPrefs.SetInt("GPlusAutoFailed", 0);
 			}else if (bStarted) {
 				KDebug.Log("Google service disconnected!");
