@@ -1001,6 +1001,15 @@ public class DeckProxy
 	
 	public int CaculateTotalBattleCost(PartyType type)
 	{
+		PartyType curType = partyType;
+		DeckTableData curTable = deckTableData;
+		DeckProfileVO curProfile = deckProfile;
+		bool recovered = false;
+		if(type != partyType)
+		{
+			InitData(type);
+			recovered = true;
+		}
 		int cost = CaculateTotalCost(type);
 		int cutPercent = 0;
 		SkillVO skillVo = CaculateSkillByEvolveLevel();
@@ -1013,6 +1022,12 @@ public class DeckProxy
 			}
 			cost = Mathf.FloorToInt((100-cutPercent)*cost/100);
 		}
+		if(recovered)
+		{
+			InitData(curType);
+			deckTableData = curTable;
+			deckProfile = curProfile;
+		}
 		
 		cost = Mathf.Max(cost,0);
 		
@@ -1022,6 +1037,8 @@ public class DeckProxy
 	public int CaculateTotalCost(PartyType type)
 	{
 		PartyType curType = partyType;
+		DeckTableData curTable = deckTableData;
+		DeckProfileVO curProfile = deckProfile;
 		bool recovered = false;
 		if(type != partyType)
 		{
@@ -1046,6 +1063,8 @@ public class DeckProxy
 		if(recovered)
 		{
 			InitData(curType);
+			deckTableData = curTable;
+			deckProfile = curProfile;
 		}
 		cost = Mathf.Max(cost,0);
 		return cost;
