@@ -84,6 +84,7 @@ public class GameStateSmallArena : GameState
 			if (null != fightingRoomData)
 			{
 				fightingRoomData.FixData();
+				fightingRoomData.smallArena.bigArena = bigArenaID;
 			}
 			SetMiddlePanelContent();
 			
