@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
@@ -33,10 +34,24 @@ public class SoapObject
 		sb.Append("</").Append(name).Append('>');
 	}
 
+	private string SoapAction()
+	{
+		string attr = ServiceNS ?? "";
+		int a = attr.IndexOfAny(new[] { '"', '\'' });
+		int b = attr.LastIndexOfAny(new[] { '"', '\'' });
+		string ns = b > a ? attr.Substring(a + 1, b - a - 1) : "";
+		if (ns.Length > 0 && !ns.EndsWith("/"))
+			ns += "/";
+		return "\"" + ns + Service.Substring(Service.IndexOf(':') + 1) + "\"";
+	}
+
 	public IEnumerator RequestAsync(SimpleTree<DictionaryEntry> parameters, System.Action<string> callback, int timeout)
 	{
 		float start = UnityEngine.Time.realtimeSinceStartup;
-		using (WWW www = new WWW(SoapUrl, Encoding.UTF8.GetBytes(BuildEnvelope(parameters))))
+		var headers = new Dictionary<string, string>();
+		headers["Content-Type"] = "text/xml; charset=utf-8";
+		headers["SOAPAction"] = SoapAction();
+		using (WWW www = new WWW(SoapUrl, Encoding.UTF8.GetBytes(BuildEnvelope(parameters)), headers))
 		{
 			while (!www.isDone && UnityEngine.Time.realtimeSinceStartup - start < timeout)
 				yield return null;
