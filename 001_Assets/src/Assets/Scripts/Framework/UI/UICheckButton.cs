@@ -4,7 +4,7 @@ using ZENLANIX;
 using ZENLANIX.UI;
 
 public class UICheckButton : UIButton {
-	List<UICheckButton> mBrothers = null;
+	List<UICheckButton> mBrothers = new List<UICheckButton>();
 
 	[SerializeField, HideInInspector]
 	private Sprite checkedSprite_ = null;
