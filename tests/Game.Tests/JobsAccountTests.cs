@@ -7,7 +7,7 @@ using UnityEngine;
 using ValnoVia.Social;
 using Xunit;
 
-// issue 21: Privetor ID, Facebook, Google Play / Game Center, the partner (WB) account reward
+// Privetor ID, Facebook, Google Play / Game Center, the partner (WB) account reward
 public class JobsAccountTests
 {
 

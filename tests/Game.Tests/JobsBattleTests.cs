@@ -1,6 +1,6 @@
 using Xunit;
 
-// issue 13: PvE battle, the PvP arena, the debug self battle
+// PvE battle, the PvP arena, the debug self battle
 public class JobsBattleTests
 {
 	static GameSession AtHome(string mobileId)

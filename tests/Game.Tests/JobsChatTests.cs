@@ -9,7 +9,7 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// issue 10: the chat dialog over ChatSocket/KSocket and the server stand-in's chat relay
+// the chat dialog over ChatSocket/KSocket and the server stand-in's chat relay
 public class JobsChatTests
 {
 	// a second player on the same server: logs in over HTTP, then speaks the chat frames (int32 type, int32 length, JSON)

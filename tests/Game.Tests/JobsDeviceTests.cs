@@ -5,7 +5,7 @@ using UnityEngine;
 using ValnoVia.KPush;
 using Xunit;
 
-// issue 22: local push reminders, sound and music, analytics and ads, client error reports
+// local push reminders, sound and music, analytics and ads, client error reports
 public class JobsDeviceTests
 {
 

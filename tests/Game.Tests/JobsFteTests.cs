@@ -4,7 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Xunit;
 
-// issue 8: the first-time experience of a new player (story, race, guided steps, offline replay, broken FTE)
+// the first-time experience of a new player (story, race, guided steps, offline replay, broken FTE)
 public class JobsFteTests
 {
 	static readonly string[] Story = { "click StoryBoard", "click StoryBoard", "click StoryBoard", "click StoryBoard", "click StoryBoard", "wait 1" };

@@ -1,6 +1,6 @@
 using Xunit;
 
-// issue 19: guild gate, create, crest, join, main page, members, leaderboard, options, leave, disband
+// guild gate, create, crest, join, main page, members, leaderboard, options, leave, disband
 public class JobsGuildTests
 {
 	static GameSession Home(string mobileId)

@@ -3,7 +3,7 @@ using System.IO;
 using System.Net.Http;
 using Xunit;
 
-// issue 9: home hub and menu, daily login reward, system notices, the dialogs the server can force
+// home hub and menu, daily login reward, system notices, the dialogs the server can force
 public class JobsHomeTests
 {
 	static void CloseLoginReward(GameSession game)

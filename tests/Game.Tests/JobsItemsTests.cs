@@ -1,6 +1,6 @@
 using Xunit;
 
-// issue 16: inventory and gift box, using or buying a consumable, the player profile and rename
+// inventory and gift box, using or buying a consumable, the player profile and rename
 public class JobsItemsTests
 {
 

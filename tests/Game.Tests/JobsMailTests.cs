@@ -1,7 +1,7 @@
 using System.Net.Http;
 using Xunit;
 
-// issue 18: mail (job 30): inbox, notices, sent, blacklist, attachments and the compose/read/sent/loot states
+// mail: inbox, notices, sent, blacklist, attachments and the compose/read/sent/loot states
 public class JobsMailTests
 {
 	// a request to the server stand-in as another player's client would send it; answers the reply

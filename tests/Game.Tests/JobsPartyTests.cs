@@ -2,7 +2,7 @@ using System.Net.Http;
 using System.Text;
 using Xunit;
 
-// issue 14: view or switch party, edit party (drag through UICursor, sort, setDeck), party presets
+// view or switch party, edit party (drag through UICursor, sort, setDeck), party presets
 public class JobsPartyTests
 {
 	// a player at MainParty (home menu entry 3)

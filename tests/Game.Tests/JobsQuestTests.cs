@@ -1,6 +1,6 @@
 using Xunit;
 
-// issue 12: quest map, exploring a level, boss list, level-up popup, stat points
+// quest map, exploring a level, boss list, level-up popup, stat points
 public class JobsQuestTests
 {
 	// logged in, the daily reward closed, at the quest map

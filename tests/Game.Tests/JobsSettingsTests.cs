@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// issue 20: achievements, settings, language, help
+// achievements, settings, language, help
 public class JobsSettingsTests
 {
 	static GameSession Home()

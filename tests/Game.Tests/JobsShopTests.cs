@@ -9,7 +9,7 @@ using UnityEngine;
 using ValnoVia.KPay;
 using Xunit;
 
-// issue 17: buying gems, the shop, the beginner offer, the rate-the-app prompt, the rewards wall
+// buying gems, the shop, the beginner offer, the rate-the-app prompt, the rewards wall
 public class JobsShopTests
 {
 

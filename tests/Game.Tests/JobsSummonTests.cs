@@ -1,6 +1,6 @@
 using Xunit;
 
-// issue 11: summon cards (gacha), the summon animation and its result, the card profile
+// summon cards (gacha), the summon animation and its result, the card profile
 public class JobsSummonTests
 {
 	// veteran (500 gems, 200 friend points, 1 summon stone, 7 cards) at the summon screen

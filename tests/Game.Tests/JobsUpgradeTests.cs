@@ -2,7 +2,7 @@ using System.Net.Http;
 using System.Text;
 using Xunit;
 
-// issue 15: enhance, evolve and sell cards (GameStateUpgradeBaseState and its three states)
+// enhance, evolve and sell cards (GameStateUpgradeBaseState and its three states)
 public class JobsUpgradeTests
 {
 	// a player at enhanceCard (home: Party, then its menu's Upgrade); tab 0 stays there, else the menu entry (1 evolve, 2 sell)

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// issue 7: boot, server choice, device-account login, OTA download
+// boot, server choice, device-account login, OTA download
 public class StartJobTests
 {
 	[Fact]
