@@ -1,6 +1,6 @@
 using Xunit;
 
-// issue 16: inventory and gift box, using or buying a consumable, the player profile and rename
+// inventory and gift box, using or buying a consumable, the player profile and rename
 public class JobsItemsTests
 {
 
@@ -26,6 +26,21 @@ public class JobsItemsTests
 			s = game.Screens;
 			Assert.Contains("CurGems (UILabel) \"105\"", s);
 			Assert.DoesNotContain("itemNum (UILabel) \"X5\"", s);
+		}
+	}
+
+	[Fact]
+	public void ItemsAboveTheirStackSizeFillOneCellPerStack()
+	{
+		using (var game = new GameSession("captain")) {
+			game.CloseLoginReward();
+			game.Do("click Chrome_Inventory", "wait 2");
+			var s = game.Screens;
+			Assert.Contains("iv_info_size (UILabel) \"6/20\"", s);
+			Assert.Contains("itemNum (UILabel) \"X9\"", s);
+			Assert.Contains("itemNum (UILabel) \"X3\"", s);
+			Assert.Contains("iv_item_root[19]", s);
+			Assert.DoesNotContain("iv_item_root[20]", s);
 		}
 	}
 
