@@ -9,7 +9,7 @@ namespace ZENLANIX {
 
 internal class DefaultBundleIdGetter : IBundleIdGetter {
   public string GetBundleID(string path) {
-    string[] strs = path.Split(System.IO.Path.DirectorySeparatorChar);
+    string[] strs = path.Split('/');
     return strs[1];
   }
 }

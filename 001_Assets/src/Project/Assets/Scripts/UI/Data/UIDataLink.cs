@@ -3,7 +3,7 @@ namespace ZENLANIX.UI {
     using ZENLANIX;
     using ZENLANIX.DS;
 
-    public abstract class UIDataLink : DataSubscriber {
+    public class UIDataLink : DataSubscriber {
         private EventEmitter actions_ = new EventEmitter();
 
         protected UIDataLink() {
